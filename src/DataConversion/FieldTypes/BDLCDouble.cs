@@ -1,0 +1,277 @@
+using System;
+using System.Globalization;
+using Microsoft.SharePoint;
+
+namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
+{
+    /// <summary>
+    /// Wraps a numeric value from the data source as a nullable double; DBNull becomes an empty
+    /// value, which is written as an empty SetVar and compares equal only to an empty item value.
+    /// </summary>
+    internal class BDLCDouble : BDLCField
+    {
+        #region Members
+
+        /// <summary>
+        /// Holds the Culture information
+        /// </summary>
+        private readonly CultureInfo _cultureInfo;
+
+        /// <summary>
+        /// Indicates whether this instance is null.
+        /// </summary>
+        private readonly bool _isNull;
+
+        /// <summary>
+        /// Holds the _value that this instance represents
+        /// </summary>
+        private readonly double _value;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="BDLCDouble"/> class.
+        /// </summary>
+        /// <param name="value">The _value.</param>
+        /// <param name="cultureInfo">The culture information.</param>
+        public BDLCDouble(object value, CultureInfo cultureInfo)
+        {
+            _cultureInfo = cultureInfo;
+
+            if (value != DBNull.Value)
+            {
+                // NumberFormat is edited in place, so this assumes the culture passed in is not
+                // read-only; a read-only culture such as CultureInfo.InvariantCulture would throw
+                // InvalidOperationException on the next line.
+                NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+                nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
+                nfi.NumberGroupSeparator = string.Empty;
+                double parsedValue;
+                string stringValue = value.ToString();
+                // The point separator is tried first, then the comma. Group separators are cleared
+                // so "1,5" is not read as fifteen. Under the point separator, "1.5" parses to 1.5.
+                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                {
+                    _value = parsedValue;
+                    return;
+                }
+
+                // With the comma separator, "1,5" parses to 1.5. If both attempts fail, _value
+                // stays 0 and the instance is not null, so unparsable text becomes zero.
+                nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
+
+                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                {
+                    _value = parsedValue;
+                }
+            }
+            else
+            {
+                _isNull = true;
+            }
+        }
+
+        /// <summary>
+        /// Same parsing as the two-argument constructor; spFieldType is accepted but not used.
+        /// </summary>
+        public BDLCDouble(object value, CultureInfo cultureInfo, SPFieldType spFieldType)
+        {
+            _cultureInfo = cultureInfo;
+
+            if (value != DBNull.Value)
+            {
+                NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+                nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
+                nfi.NumberGroupSeparator = string.Empty;
+                double parsedValue;
+                string stringValue = value.ToString();
+                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                {
+                    _value = parsedValue;
+                    return;
+                }
+
+                nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
+
+                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                {
+                    _value = parsedValue;
+                }
+            }
+            else
+            {
+                _isNull = true;
+            }
+        }
+        #endregion
+
+        public override void EnforceTypeChange()
+        {
+        }
+
+        /// <param name="internalFieldName">Internal name of the field.</param>
+        public override string GetBatchSetVarNode(string internalFieldName)
+        {
+            if (Value == null)
+            {
+                return string.Format(SET_VAR_FORMAT, internalFieldName, string.Empty);
+            }
+            // Formatting always uses a point and no grouping, so the batch text is the same
+            // whatever the culture.
+            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
+            nfi.NumberGroupSeparator = string.Empty;
+
+            string strValue = Value.Value.ToString(nfi);
+            // Exponent notation such as "1.5E+20" is passed unchanged, because cutting it would
+            // drop the exponent.
+            if (!strValue.ToLower().Contains("e+"))
+            {
+                // Only long decimal strings are shortened, to MAXIMUM_DIGITS_FLOAT characters.
+                // Long integers without a separator are kept whole.
+                if (strValue.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
+                {
+                    if (strValue.Contains(Constants.NumberSeparatorPoint) || strValue.Contains(Constants.NumberSeparatorComma))
+                    {
+                        strValue = strValue.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
+                    }
+                }
+            }
+            return string.Format(SET_VAR_FORMAT, internalFieldName, strValue);
+        }
+
+        /// <summary>
+        /// Returns a <see cref="System.String"/> that represents this instance.
+        /// </summary>
+        /// <returns>
+        /// A <see cref="System.String"/> that represents this instance.
+        /// </returns>
+        public override string ToString()
+        {
+            if (_isNull)
+            {
+                return string.Empty;
+            }
+            return _value.ToString(_cultureInfo.NumberFormat);
+        }
+
+        /// <summary>
+        /// Gets the _value that this instance represents
+        /// </summary>
+        /// <value>
+        /// The _value that this instance represents
+        /// </value>
+        public double? Value
+        {
+            get
+            {
+                // if NULL then return NULL
+                if (_isNull)
+                {
+                    return null;
+                }
+                return _value;
+            }
+        }
+
+        public override bool IsEqualTo(SPField field, SPListItem item)
+        {
+            object rawValue = item[field.Id];
+
+            // If either side is empty, equality holds only when both are empty, because a null
+            // double? equals only null.
+            if (AtLeastOneValueIsNullOrEmpty(rawValue))
+                return CompareNullOrEmpty(rawValue);
+
+            // Fields that are not numeric compare as text, so a Text column holding "3.0" still
+            // matches the value 3.
+            switch (field.Type)
+            {
+                case SPFieldType.Text:
+                case SPFieldType.Note:
+                    return CompareText(rawValue);
+                case SPFieldType.Number:
+                    return CompareNumber(field, rawValue);
+                case SPFieldType.Currency:
+                    return CompareCurreny(field, rawValue);
+                default: // on any other field types, try to compare text
+                    return CompareText(rawValue);
+            }
+        }
+
+        #region Compare Methods
+        private bool AtLeastOneValueIsNullOrEmpty(object rawValue)
+        {
+            return (rawValue == null || !Value.HasValue);
+        }
+
+        private bool CompareNullOrEmpty(object rawValue)
+        {
+            return (Value.Equals(rawValue));
+        }
+
+        private bool CompareText(object rawValue)
+        {
+            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
+            nfi.NumberGroupSeparator = string.Empty;
+
+            double outValue;
+            string stringRawValue = rawValue.ToString();
+            if(double.TryParse(stringRawValue, NumberStyles.Number, nfi, out outValue))
+            {
+                return (outValue == Value);
+            }
+
+            return (rawValue.ToString() == Value.ToString());
+        }
+
+        private bool CompareNumber(SPField field, object rawValue)
+        {
+            SPFieldNumber fieldAsNumber = field as SPFieldNumber;
+            
+            // if it couldn't convert the type to SPFieldNumber so no check here
+            if (fieldAsNumber == null)
+                return false;
+            
+            double doubleValue = Convert.ToDouble(rawValue);
+            // The local value is shortened the same way as in GetBatchSetVarNode, so a stored item
+            // written by this class compares equal to a fresh value that has the same digits.
+            string decStrNoNullVal = Value.Value.ToString(_cultureInfo.NumberFormat);
+            if (!decStrNoNullVal.ToLower().Contains("e+"))
+            {
+                if (decStrNoNullVal.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
+                {
+                    if (decStrNoNullVal.Contains(Constants.NumberSeparatorPoint) || decStrNoNullVal.Contains(Constants.NumberSeparatorComma))
+                    {
+                        decStrNoNullVal = decStrNoNullVal.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
+                    }
+                }
+            }
+
+            // This parses with the culture's number format, which was changed earlier to use a
+            // point and no grouping, so it reads back what ToString produced.
+            double formattedDoubleValue = double.Parse(decStrNoNullVal, _cultureInfo.NumberFormat);
+            
+            // well this is not perfect, since rounding happens, but it will be the best we've got
+            return (formattedDoubleValue.Equals(doubleValue));
+        }
+
+        private bool CompareCurreny(SPField field, object rawValue)
+        {
+            // convert and check value
+            SPFieldCurrency fieldAsCurrency = field as SPFieldCurrency;
+
+            // if it couldn't convert the type to SPFieldCurrency so no check here
+            if (fieldAsCurrency == null)
+                return false;
+
+            double doubleValue = Convert.ToDouble(rawValue);
+            // Currency is compared as an exact double, with no rounding or shortening.
+            return (Value.Value.Equals(doubleValue));
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+namespace Syrilix.SharePoint.UI.Administration.Lists
+{
+    public enum SynchronisationType
+    {
+        Add,
+        Update,
+        Delete,
+        /// <summary>
+        /// -1 marks "no type", and the workflow start refuses to run with it.
+        /// </summary>
+        EMPTY = -1,
+    }
+}
