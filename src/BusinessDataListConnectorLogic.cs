@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Web;
 using Syrilix.License.Base.Exceptions;
+using LicenseException = Syrilix.License.Base.Exceptions.LicenseException;
 using Syrilix.SharePoint.Base.License;
 using Syrilix.SharePoint.UI.Administration.Lists.Batch;
 using Syrilix.SharePoint.UI.Administration.Lists.Configuration;
@@ -18,7 +19,6 @@ using Syrilix.SharePoint.UI.Administration.Lists.License;
 using Syrilix.SharePoint.UI.Administration.Lists.Logging;
 using Syrilix.SharePoint.UI.Administration.Lists.Security;
 using Syrilix.SharePoint.UI.Administration.Lists.TimerJob;
-using Syrilix.SharePoint.UI.Administration.Lists.Workflows;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Collections;
@@ -686,7 +686,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             // Without a valid licence, data is fetched in shareware mode, and lists above
             // ROW_LIMIT_SHAREWAREMODE items are not updated at all. The refusal comes back as the
             // result text, not as an exception.
-            NumberOfData numberOfData = ValidateLicense() ? NumberOfData.AllData : NumberOfData.SharewareMode;
+            NumberOfData numberOfData = ValidateLicense() ? NumberOfData.All : NumberOfData.SharewareMode;
 
             if (_list.ItemCount > Constants.ROW_LIMIT_SHAREWAREMODE && (numberOfData == NumberOfData.SharewareMode))
             {

@@ -920,6 +920,42 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         }
 
         /// <summary>
+        /// Brings the after-property value of a single lookup field, given as the id alone ("5"),
+        /// as a hashed id ("5;#") or as "5;#Berlin", into the common lookup string "5;#Berlin"
+        /// that the item itself holds; a numeric source column gets the id alone. The missing
+        /// text is read from the lookup list that the field's schema names. Other fields and
+        /// values that do not start with an id pass unchanged.
+        /// </summary>
+        internal static object GetCommonLookupStringFromHashedId(object value, SPListItem item, SPField field, Type type)
+        {
+            var text = value as string;
+            // A multi lookup ("1;#;#2;#") holds more than one id and is left as it is.
+            if (field.Type != SPFieldType.Lookup || string.IsNullOrEmpty(text) || text.Split(new[] { ";#" }, StringSplitOptions.None).Length > 2)
+                return value;
+
+            var lookupValue = new DataConversion.BdlcLookupValue(text);
+            if (lookupValue.LookupId == -1)
+                return value;
+
+            if (type != typeof(string))
+                return lookupValue.LookupId;
+
+            if (string.IsNullOrEmpty(lookupValue.LookupValue))
+            {
+                XmlDocument fieldXml = new XmlDocument();
+                fieldXml.XmlResolver = null;
+                fieldXml.LoadXml(field.SchemaXml);
+                string lookupListId = fieldXml.FirstChild.Attributes["LookupList"].Value;
+                XmlAttribute showField = fieldXml.FirstChild.Attributes["ShowField"];
+
+                SPListItem lookupItem = item.Web.Lists[new Guid(lookupListId)].GetItemById(lookupValue.LookupId);
+                lookupValue.LookupValue = Convert.ToString(lookupItem[showField != null ? showField.Value : Constants.TITLE_FIELD_INTERNAL_NAME]);
+            }
+
+            return lookupValue.LookupId + ";#" + lookupValue.LookupValue;
+        }
+
+        /// <summary>
         /// Smart stripping of outer div tags for HTML content
         /// </summary>
         /// <param name="value">Expressional text</param>

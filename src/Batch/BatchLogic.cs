@@ -9,7 +9,6 @@ using Syrilix.SharePoint.UI.Administration.Lists.DataLayer;
 using Syrilix.SharePoint.UI.Administration.Lists.Logging;
 using Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes;
 using Syrilix.SharePoint.UI.Administration.Lists.Exceptions;
-using Syrilix.SharePoint.UI.Toolbox.License;
 
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;

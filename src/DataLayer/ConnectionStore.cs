@@ -206,7 +206,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
 
             // Opens the configuration of the web application root, so the key has to be in that
             // application's AppSettings, not in a subfolder's configuration.
-            Configuration configuration = WebConfigurationManager.OpenWebConfiguration("/", siteName);
+            System.Configuration.Configuration configuration = WebConfigurationManager.OpenWebConfiguration("/", siteName);
             AppSettingsSection appSettings = configuration.AppSettings;
 
             if (appSettings == null)

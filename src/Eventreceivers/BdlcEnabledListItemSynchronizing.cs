@@ -2,7 +2,6 @@ using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using System.Web;
-using Syrilix.SharePoint.UI.Administration.Lists.Utils;
 using Syrilix.SharePoint.UI.Administration.Lists.Logging;
 using Syrilix.SharePoint.UI.Administration.Lists.Exceptions;
 

@@ -12,6 +12,7 @@ using Syrilix.SharePoint.UI.Administration.Lists.DataLayer;
 using Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes;
 using Syrilix.SharePoint.UI.Administration.Lists.WebServices;
 using Syrilix.SharePoint.UI.Administration.Lists.Exceptions;
+using Classes = Syrilix.SharePoint.UI.Administration.Lists;
 
 namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 {

@@ -1,6 +1,7 @@
 using System.Web.Services.Description;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Classes = Syrilix.SharePoint.UI.Administration.Lists;
 
 namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 {
