@@ -1,0 +1,18 @@
+// Stand-in for SharePoint's SPException.
+using System;
+using System.Runtime.Serialization;
+
+namespace Microsoft.SharePoint
+{
+    [Serializable]
+    public class SPException : Exception
+    {
+        public SPException() { }
+
+        public SPException(string message) : base(message) { }
+
+        public SPException(string message, Exception innerException) : base(message, innerException) { }
+
+        protected SPException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+    }
+}

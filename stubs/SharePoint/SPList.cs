@@ -1,0 +1,133 @@
+// Stand-in for SharePoint's SPList and SPDocumentLibrary: a handle on a list of the in-memory farm
+// (fields, views, root folder, items, event receivers, workflow associations).
+using System;
+using System.Collections.Generic;
+using Microsoft.SharePoint.Workflow;
+
+namespace Microsoft.SharePoint
+{
+    public class SPList
+    {
+        internal readonly SPListCollection Collection;
+        internal readonly ListData Data;
+        private SPFieldCollection _fields;
+        private string _title;
+        private string _description;
+        private bool? _allowDeletion;
+
+        internal SPList(SPListCollection collection, ListData data)
+        {
+            Collection = collection;
+            Data = data;
+        }
+
+        public Guid ID { get { return Data.Id; } }
+
+        /// <summary>A new title is stored by Update.</summary>
+        public string Title
+        {
+            get { return _title ?? Data.Title; }
+            set { _title = value; }
+        }
+
+        public string Description
+        {
+            get { return _description ?? Data.Description; }
+            set { _description = value; }
+        }
+
+        public bool AllowDeletion
+        {
+            get { return _allowDeletion ?? Data.AllowDeletion; }
+            set { _allowDeletion = value; }
+        }
+
+        public SPListTemplateType BaseTemplate { get { return (SPListTemplateType)Data.BaseTemplate; } }
+
+        public SPWeb ParentWeb { get { return Collection.Web; } }
+
+        public SPListCollection Lists { get { return Collection; } }
+
+        public SPFieldCollection Fields { get { return _fields ?? (_fields = new SPFieldCollection(this)); } }
+
+        /// <summary>All items, in ID order.</summary>
+        public SPListItemCollection Items
+        {
+            get { return new SPListItemCollection(this, new List<ItemData>(Data.Items)); }
+        }
+
+        public int ItemCount { get { return Data.Items.Count; } }
+
+        public SPView DefaultView
+        {
+            get { return new SPView(this, Data.Views.Find(v => v.DefaultView)); }
+        }
+
+        /// <summary>Server-relative URL of the default view page.</summary>
+        public string DefaultViewUrl
+        {
+            get { return ParentWeb.ServerRelative(Data.Views.Find(v => v.DefaultView).Url); }
+        }
+
+        public SPFolder RootFolder { get { return new SPFolder(this); } }
+
+        public SPEventReceiverDefinitionCollection EventReceivers
+        {
+            get { return new SPEventReceiverDefinitionCollection(Data.Receivers); }
+        }
+
+        public SPWorkflowAssociationCollection WorkflowAssociations
+        {
+            get { return new SPWorkflowAssociationCollection(this); }
+        }
+
+        /// <summary>A new item, stored (and the item events fired) by its Update.</summary>
+        public SPListItem AddItem()
+        {
+            if (Data.IsDocumentLibrary)
+                throw new SPException("To add an item to a document library, use SPFileCollection.Add()");
+            return new SPListItem(this, null);
+        }
+
+        public SPListItem GetItemById(int id)
+        {
+            ItemData item = Data.FindItem(id);
+            if (item == null)
+                throw new ArgumentException("Item does not exist. It may have been deleted by another user.");
+            return new SPListItem(this, item);
+        }
+
+        /// <summary>Items matching the query; the stand-in honours OrderBy only (items are in ID order otherwise).</summary>
+        public SPListItemCollection GetItems(SPQuery query)
+        {
+            return new SPListItemCollection(this, query.Apply(this, new List<ItemData>(Data.Items)));
+        }
+
+        /// <summary>Stores the title, description and AllowDeletion set on this handle.</summary>
+        public void Update()
+        {
+            if (_title != null)
+                Data.Title = _title;
+            if (_description != null)
+                Data.Description = _description;
+            if (_allowDeletion.HasValue)
+                Data.AllowDeletion = _allowDeletion.Value;
+            _title = null;
+            _description = null;
+            _allowDeletion = null;
+        }
+
+        public void Delete()
+        {
+            ParentWeb.Lists.Delete(ID);
+        }
+    }
+
+    public class SPDocumentLibrary : SPList
+    {
+        internal SPDocumentLibrary(SPListCollection collection, ListData data)
+            : base(collection, data)
+        {
+        }
+    }
+}

@@ -1,0 +1,182 @@
+// Stand-in for SharePoint's SPListCollection and SPListTemplateType: the lists of a web, and how
+// a list is made (with the built-in fields and default view of a generic list or document library).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace Microsoft.SharePoint
+{
+    public enum SPListTemplateType
+    {
+        InvalidType = -1,
+        GenericList = 100,
+        DocumentLibrary = 101,
+        Survey = 102,
+        Links = 103,
+        Announcements = 104,
+        Contacts = 105,
+        Events = 106,
+        Tasks = 107,
+        DiscussionBoard = 108,
+        PictureLibrary = 109
+    }
+
+    public class SPListCollection : IEnumerable
+    {
+        private readonly SPWeb _web;
+
+        internal SPListCollection(SPWeb web)
+        {
+            _web = web;
+        }
+
+        public SPWeb Web { get { return _web; } }
+
+        public int Count { get { return _web.Data.Lists.Count; } }
+
+        public SPList this[Guid uniqueID]
+        {
+            get { return GetList(uniqueID, true); }
+        }
+
+        public SPList this[string strListName]
+        {
+            get
+            {
+                ListData list = _web.Data.Lists.Find(l => string.Equals(l.Title, strListName, StringComparison.OrdinalIgnoreCase));
+                if (list == null)
+                    throw new ArgumentException("List '" + strListName + "' does not exist at site with URL '" + _web.Url + "'.");
+                return Wrap(list);
+            }
+        }
+
+        public SPList GetList(Guid uniqueID, bool fetchMetadata)
+        {
+            ListData list = _web.Data.Lists.Find(l => l.Id == uniqueID);
+            if (list == null)
+                throw new SPException("List does not exist. The list with the id " + uniqueID + " is not in the web <" + _web.Url + ">.");
+            return Wrap(list);
+        }
+
+        /// <summary>Makes a list from a template with a URL derived from the title; returns its id.</summary>
+        public Guid Add(string title, string description, SPListTemplateType templateType)
+        {
+            string name = StripUrlCharacters(title);
+            string url = templateType == SPListTemplateType.DocumentLibrary ? name : "Lists/" + name;
+            return Add(title, description, url, null, (int)templateType, null);
+        }
+
+        /// <summary>Makes a list at the given web-relative URL; a template other than 101 gives a generic list.</summary>
+        public Guid Add(string title, string description, string url, string featureId, int templateType, string docTemplateType)
+        {
+            if (string.IsNullOrEmpty(title))
+                throw new ArgumentNullException("title");
+            url = (url ?? StripUrlCharacters(title)).Trim('/');
+            foreach (ListData existing in _web.Data.Lists)
+            {
+                if (string.Equals(existing.Title, title, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(existing.Url, url, StringComparison.OrdinalIgnoreCase))
+                    throw new SPException("A list, survey, discussion board, or document library with the specified title or URL already exists in this Web site. Please choose another title.");
+            }
+            ListData list = ListFactory.Create(_web.Data, title, description ?? string.Empty, url, templateType);
+            _web.Data.Lists.Add(list);
+            return list.Id;
+        }
+
+        /// <summary>Deletes a list; a list whose AllowDeletion is off is refused.</summary>
+        public void Delete(Guid uniqueID)
+        {
+            ListData list = _web.Data.Lists.Find(l => l.Id == uniqueID);
+            if (list == null)
+                throw new SPException("List does not exist. The list with the id " + uniqueID + " is not in the web <" + _web.Url + ">.");
+            if (!list.AllowDeletion)
+                throw new SPException("The list <" + list.Title + "> cannot be deleted because its AllowDeletion property is false.");
+            _web.Data.Lists.Remove(list);
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            foreach (ListData list in new List<ListData>(_web.Data.Lists))
+                yield return Wrap(list);
+        }
+
+        internal SPList Wrap(ListData list)
+        {
+            return list.IsDocumentLibrary ? new SPDocumentLibrary(this, list) : new SPList(this, list);
+        }
+
+        private static string StripUrlCharacters(string title)
+        {
+            var chars = new List<char>();
+            foreach (char c in title)
+            {
+                if ("~\"#%&*:<>?\\{|}/".IndexOf(c) < 0)
+                    chars.Add(c);
+            }
+            return new string(chars.ToArray()).Trim();
+        }
+    }
+
+    /// <summary>Builds the records of a new list: built-in fields and the default view.</summary>
+    internal static class ListFactory
+    {
+        internal static ListData Create(WebData web, string title, string description, string url, int templateType)
+        {
+            bool library = templateType == (int)SPListTemplateType.DocumentLibrary;
+            var list = new ListData
+            {
+                Web = web,
+                Title = title,
+                Description = description,
+                Url = url,
+                BaseTemplate = templateType,
+                IsDocumentLibrary = library
+            };
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.ContentTypeId, "ContentTypeId", "Content Type ID", SPFieldType.ContentTypeId, true, true));
+            if (library)
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.FileLeafRef, "FileLeafRef", "Name", SPFieldType.File, false, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Title, "Title", "Title", SPFieldType.Text, false, false, !library));
+            FieldData contentType = BuiltIn(SPBuiltInFieldId.ContentType, "ContentType", "Content Type", SPFieldType.Computed, false, false);
+            contentType.Group = "_Hidden";
+            list.Fields.Add(contentType);
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.ID, "ID", "ID", SPFieldType.Counter, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Modified, "Modified", "Modified", SPFieldType.DateTime, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Created, "Created", "Created", SPFieldType.DateTime, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Author, "Author", "Created By", SPFieldType.User, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Editor, "Editor", "Modified By", SPFieldType.User, false, true));
+            var view = new ViewData { Title = "All Items", DefaultView = true };
+            if (library)
+            {
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkFilenameNoMenu, "LinkFilenameNoMenu", "Name", SPFieldType.Computed, false, true));
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkFilename, "LinkFilename", "Name", SPFieldType.Computed, false, true));
+                view.Url = url + "/Forms/AllItems.aspx";
+                view.ViewFields.AddRange(new[] { "LinkFilename", "Modified", "Editor" });
+            }
+            else
+            {
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.Attachments, "Attachments", "Attachments", SPFieldType.Attachments, false, false));
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitleNoMenu, "LinkTitleNoMenu", "Title", SPFieldType.Computed, false, true));
+                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitle, "LinkTitle", "Title", SPFieldType.Computed, false, true));
+                view.Url = url + "/AllItems.aspx";
+                view.ViewFields.AddRange(new[] { "Attachments", "LinkTitle" });
+            }
+            list.Views.Add(view);
+            return list;
+        }
+
+        private static FieldData BuiltIn(Guid id, string internalName, string title, SPFieldType type, bool hidden, bool readOnly, bool required = false)
+        {
+            return new FieldData
+            {
+                Id = id,
+                InternalName = internalName,
+                Title = title,
+                Type = type,
+                Hidden = hidden,
+                ReadOnly = readOnly,
+                Required = required,
+                Group = hidden ? "_Hidden" : string.Empty
+            };
+        }
+    }
+}

@@ -1,0 +1,111 @@
+// Stand-in for SharePoint's SPUtility: localized resource strings (read from Resources/<file>.resx
+// beside the running assemblies), ISO 8601 dates and e-mail.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Xml;
+
+namespace Microsoft.SharePoint.Utilities
+{
+    public static class SPUtility
+    {
+        private const string ResourcePrefix = "$Resources:";
+        private static readonly Dictionary<string, Dictionary<string, string>> _resourceFiles =
+            new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
+
+        /// <summary>
+        /// Resolves "$Resources:file,key" (or "$Resources:key" in the default file) for the
+        /// language, falling back to the file without a culture; any other text, or a key no
+        /// file has, is returned unchanged.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
+        {
+            if (source == null || !source.StartsWith(ResourcePrefix, StringComparison.Ordinal))
+                return source;
+            string expression = source.Substring(ResourcePrefix.Length);
+            string file = defaultResourceFile;
+            string key = expression;
+            int comma = expression.IndexOf(',');
+            if (comma >= 0)
+            {
+                file = expression.Substring(0, comma).Trim();
+                key = expression.Substring(comma + 1).Trim();
+            }
+            if (string.IsNullOrEmpty(file))
+                return source;
+
+            var folders = new List<string> { AppDomain.CurrentDomain.BaseDirectory };
+            string callerFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
+            if (!string.IsNullOrEmpty(callerFolder))
+                folders.Add(callerFolder);
+
+            CultureInfo culture = null;
+            try
+            {
+                culture = new CultureInfo((int)language);
+            }
+            catch (ArgumentException)
+            {
+            }
+            var names = new List<string>();
+            if (culture != null)
+            {
+                names.Add(file + "." + culture.Name + ".resx");
+                names.Add(file + "." + culture.TwoLetterISOLanguageName + ".resx");
+            }
+            names.Add(file + ".resx");
+
+            foreach (string name in names)
+            {
+                foreach (string folder in folders)
+                {
+                    Dictionary<string, string> entries = Load(Path.Combine(folder, "Resources", name));
+                    string value;
+                    if (entries != null && entries.TryGetValue(key, out value))
+                        return value;
+                }
+            }
+            return source;
+        }
+
+        /// <summary>The date as SharePoint's ISO 8601 text, e.g. "2010-03-04T05:06:07Z" (no time zone conversion).</summary>
+        public static string CreateISO8601DateTimeFromSystemDateTime(DateTime dtValue)
+        {
+            return dtValue.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>Not part of this stand-in yet.</summary>
+        public static bool SendEmail(SPWeb web, bool fAppendHtmlTag, bool fHtmlEncode, string to, string subject, string htmlBody)
+        {
+            throw new NotImplementedException("SPUtility.SendEmail is not part of the SharePoint stand-in yet.");
+        }
+
+        private static Dictionary<string, string> Load(string path)
+        {
+            lock (_resourceFiles)
+            {
+                Dictionary<string, string> entries;
+                if (_resourceFiles.TryGetValue(path, out entries))
+                    return entries;
+                if (File.Exists(path))
+                {
+                    entries = new Dictionary<string, string>(StringComparer.Ordinal);
+                    var document = new XmlDocument { XmlResolver = null };
+                    document.Load(path);
+                    foreach (XmlElement data in document.SelectNodes("/root/data"))
+                    {
+                        XmlNode value = data.SelectSingleNode("value");
+                        if (data.GetAttribute("type").Length == 0 && value != null)
+                            entries[data.GetAttribute("name")] = value.InnerText;
+                    }
+                }
+                _resourceFiles[path] = entries;
+                return entries;
+            }
+        }
+    }
+}

@@ -1,0 +1,11 @@
+// Stand-in for SharePoint's Microsoft.SharePoint.WebControls.BaseFieldControl: the control that
+// renders a field (SPField.FieldRenderingControl).
+using System.Web.UI;
+
+namespace Microsoft.SharePoint.WebControls
+{
+    public class BaseFieldControl : Control
+    {
+        public string FieldName { get; set; }
+    }
+}
