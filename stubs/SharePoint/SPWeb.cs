@@ -156,7 +156,8 @@ namespace Microsoft.SharePoint
                 if (other.ParentId == Data.Id)
                     throw new SPException("The web <" + Url + "> cannot be deleted because it has sub webs.");
             }
-            EventDispatcher.FireWebEvent(this, SPEventReceiverType.WebDeleting);
+            if (!EventDispatcher.FireWebEvent(this, SPEventReceiverType.WebDeleting))
+                return;
             Data.Site.Webs.Remove(Data.Id);
             EventDispatcher.FireWebEvent(this, SPEventReceiverType.WebDeleted);
         }

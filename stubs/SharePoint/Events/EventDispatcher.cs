@@ -48,11 +48,12 @@ namespace Microsoft.SharePoint
             return true;
         }
 
-        internal static void FireWebEvent(SPWeb web, SPEventReceiverType type)
+        /// <summary>Returns false when a receiver cancelled without an error; throws SPException when one cancelled with an error.</summary>
+        internal static bool FireWebEvent(SPWeb web, SPEventReceiverType type)
         {
             List<ReceiverData> receivers = Registered(web.Data.Receivers, type);
             if (receivers.Count == 0)
-                return;
+                return true;
             var site = new SPSite(web.SiteHandle.Data, web.SiteHandle.User);
             var properties = new SPWebEventProperties(new SPWeb(site, web.Data)) { EventType = type };
             foreach (ReceiverData receiver in receivers)
@@ -66,8 +67,9 @@ namespace Microsoft.SharePoint
                         webReceiver.WebDeleted(properties);
                 });
                 if (!Proceed(type, properties))
-                    throw new SPException("The deletion of the web was cancelled by an event receiver.");
+                    return false;
             }
+            return true;
         }
 
         private static bool IsSynchronous(SPEventReceiverType type)
@@ -95,7 +97,7 @@ namespace Microsoft.SharePoint
                     Trace.TraceError("Event receiver {0} failed in {1}: {2}", receiver.Class, type, ex);
                     return;
                 }
-                throw new SPException(ex.Message, ex);
+                throw new EventCancelledException(ex.Message, ex);
             }
         }
 
@@ -105,7 +107,7 @@ namespace Microsoft.SharePoint
                 return true;
             if (properties.Status == SPEventReceiverStatus.CancelNoError)
                 return false;
-            throw new SPException(string.IsNullOrEmpty(properties.ErrorMessage) ? "An event receiver has cancelled the request." : properties.ErrorMessage);
+            throw new EventCancelledException(string.IsNullOrEmpty(properties.ErrorMessage) ? "An event receiver has cancelled the request." : properties.ErrorMessage, null);
         }
 
         private static Type ResolveClass(ReceiverData receiver)
@@ -127,6 +129,15 @@ namespace Microsoft.SharePoint
             if (assembly == null)
                 assembly = Assembly.Load(simpleName);
             return assembly.GetType(receiver.Class, true);
+        }
+    }
+
+    /// <summary>The SPException a caller gets when a receiver cancelled (or failed in) an "-ing" event.</summary>
+    internal class EventCancelledException : SPException
+    {
+        internal EventCancelledException(string message, Exception innerException)
+            : base(message, innerException)
+        {
         }
     }
 }
