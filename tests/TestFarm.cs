@@ -1,0 +1,77 @@
+using System;
+using System.Data.Common;
+using System.IO;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+
+namespace Tests
+{
+    /// <summary>
+    /// Plays SharePoint's part for the tests: a new site collection per test on the stand-in farm,
+    /// lists on it, a request context, and SQLite files as external data sources.
+    /// </summary>
+    internal static class TestFarm
+    {
+        public const string Provider = "Mono.Data.Sqlite";
+
+        public static SPSite NewSite()
+        {
+            SPSite site = SPWebApplication.Lookup(new Uri("http://localhost")).Sites.Add(
+                "/sites/t" + Guid.NewGuid().ToString("N"), "DOMAIN\\owner", "owner@example.com");
+            return new SPSite(site.ID);
+        }
+
+        public static SPList NewList(SPWeb web, string title)
+        {
+            return web.Lists[web.Lists.Add(title, string.Empty, SPListTemplateType.GenericList)];
+        }
+
+        /// <summary>Sets the request context for the web, as SharePoint does for a page request.</summary>
+        public static void Request(SPWeb web)
+        {
+            SPContext.Current = SPContext.GetContext(web);
+        }
+
+        /// <summary>Makes a SQLite file in a temp folder, runs the statements on it and returns its connection string.</summary>
+        public static string NewDatabase(params string[] statements)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "bdlc-" + Guid.NewGuid().ToString("N") + ".db");
+            string connectionString = "Data Source=" + path;
+            Execute(connectionString, statements);
+            return connectionString;
+        }
+
+        public static void Execute(string connectionString, params string[] statements)
+        {
+            DbProviderFactory factory = DbProviderFactories.GetFactory(Provider);
+            using (DbConnection connection = factory.CreateConnection())
+            {
+                connection.ConnectionString = connectionString;
+                connection.Open();
+                foreach (string statement in statements)
+                {
+                    using (DbCommand command = connection.CreateCommand())
+                    {
+                        command.CommandText = statement;
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }
+        }
+
+        public static object Scalar(string connectionString, string statement)
+        {
+            DbProviderFactory factory = DbProviderFactories.GetFactory(Provider);
+            using (DbConnection connection = factory.CreateConnection())
+            {
+                connection.ConnectionString = connectionString;
+                connection.Open();
+                using (DbCommand command = connection.CreateCommand())
+                {
+                    command.CommandText = statement;
+                    return command.ExecuteScalar();
+                }
+            }
+        }
+    }
+}
