@@ -28,8 +28,6 @@ namespace Microsoft.SharePoint
             _web = web;
         }
 
-        public int Count { get { return _web.Alerts.Count; } }
-
         public void Delete(Guid idAlert)
         {
             if (_web.Alerts.RemoveAll(a => a.Id == idAlert) == 0)

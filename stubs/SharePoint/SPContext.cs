@@ -27,7 +27,5 @@ namespace Microsoft.SharePoint
         }
 
         public SPWeb Web { get; private set; }
-
-        public SPSite Site { get { return Web.Site; } }
     }
 }

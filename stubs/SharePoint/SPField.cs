@@ -43,8 +43,6 @@ namespace Microsoft.SharePoint
         /// <summary>Null until a field made by CreateNewField is added to a list.</summary>
         public string InternalName { get { return Data.InternalName; } }
 
-        public string StaticName { get { return Data.InternalName; } }
-
         public string Title
         {
             get { return Data.Title; }
@@ -52,8 +50,6 @@ namespace Microsoft.SharePoint
         }
 
         public SPFieldType Type { get { return Data.Type; } }
-
-        public string TypeAsString { get { return Data.Type.ToString(); } }
 
         public string TypeDisplayName
         {
@@ -79,23 +75,11 @@ namespace Microsoft.SharePoint
             set { Data.Description = value ?? string.Empty; }
         }
 
-        public string Group
-        {
-            get { return Data.Group; }
-            set { Data.Group = value ?? string.Empty; }
-        }
+        public string Group { get { return Data.Group; } }
 
-        public bool Hidden
-        {
-            get { return Data.Hidden; }
-            set { Data.Hidden = value; }
-        }
+        public bool Hidden { get { return Data.Hidden; } }
 
-        public bool ReadOnlyField
-        {
-            get { return Data.ReadOnly; }
-            set { Data.ReadOnly = value; }
-        }
+        public bool ReadOnlyField { get { return Data.ReadOnly; } }
 
         public bool Required
         {
@@ -129,7 +113,7 @@ namespace Microsoft.SharePoint
 
         public BaseFieldControl FieldRenderingControl
         {
-            get { return new BaseFieldControl { FieldName = Data.InternalName }; }
+            get { return new BaseFieldControl(); }
         }
 
         public void Update()

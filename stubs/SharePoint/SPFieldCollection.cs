@@ -15,19 +15,6 @@ namespace Microsoft.SharePoint
             List = list;
         }
 
-        public int Count { get { return List.Data.Fields.Count; } }
-
-        public SPField this[int iIndex]
-        {
-            get { return Wrap(List.Data.Fields[iIndex]); }
-        }
-
-        /// <summary>By display name first, then by internal name.</summary>
-        public SPField this[string strDisplayName]
-        {
-            get { return GetField(strDisplayName); }
-        }
-
         public SPField this[Guid id]
         {
             get
@@ -37,15 +24,6 @@ namespace Microsoft.SharePoint
                     throw new ArgumentException("Value does not fall within the expected range. No field with the id " + id + ".");
                 return Wrap(field);
             }
-        }
-
-        /// <summary>By display name first, then by internal name.</summary>
-        public SPField GetField(string strName)
-        {
-            FieldData field = List.Data.FindByName(strName);
-            if (field == null)
-                throw new ArgumentException("Value does not fall within the expected range. No field named '" + strName + "'.");
-            return Wrap(field);
         }
 
         /// <summary>By internal name (case-sensitive).</summary>

@@ -11,11 +11,7 @@ namespace Microsoft.SharePoint
     {
         internal const string Separator = ";#";
 
-        public SPFieldLookupValue()
-        {
-        }
-
-        public SPFieldLookupValue(int lookupId, string lookupValue)
+        internal SPFieldLookupValue(int lookupId, string lookupValue)
         {
             LookupId = lookupId;
             LookupValue = lookupValue;
@@ -72,16 +68,11 @@ namespace Microsoft.SharePoint
         }
     }
 
+    /// <summary>Multi-value lookups; the stand-in's lists hold single lookup values as text, so none is made.</summary>
     public class SPFieldLookupValueCollection : List<SPFieldLookupValue>
     {
-        public SPFieldLookupValueCollection()
+        internal SPFieldLookupValueCollection()
         {
-        }
-
-        public SPFieldLookupValueCollection(string fieldValue)
-        {
-            foreach (KeyValuePair<int, string> pair in SPFieldLookupValue.Pairs(fieldValue))
-                Add(new SPFieldLookupValue(pair.Key, pair.Value));
         }
 
         public override string ToString()

@@ -14,7 +14,7 @@ namespace Microsoft.SharePoint
             _web = web;
         }
 
-        public SPFieldUserValue(SPWeb web, int lookupId, string lookupValue)
+        internal SPFieldUserValue(SPWeb web, int lookupId, string lookupValue)
             : base(lookupId, lookupValue)
         {
             _web = web;
@@ -33,10 +33,6 @@ namespace Microsoft.SharePoint
 
     public class SPFieldUserValueCollection : List<SPFieldUserValue>
     {
-        public SPFieldUserValueCollection()
-        {
-        }
-
         public SPFieldUserValueCollection(SPWeb web, string fieldValue)
         {
             foreach (KeyValuePair<int, string> pair in SPFieldLookupValue.Pairs(fieldValue))

@@ -1,5 +1,5 @@
 // Stand-in for SharePoint's SPFolder, as far as a list's root folder: its name, URLs and
-// property bag (stored by Update).
+// property bag.
 using System.Collections;
 
 namespace Microsoft.SharePoint
@@ -20,16 +20,7 @@ namespace Microsoft.SharePoint
         /// <summary>Web-relative URL, e.g. "Lists/Orders".</summary>
         public string Url { get { return _list.Data.Url; } }
 
-        public string ServerRelativeUrl { get { return _list.ParentWeb.ServerRelative(_list.Data.Url); } }
-
+        /// <summary>The folder's property bag (a copy; changes made to it are not stored).</summary>
         public Hashtable Properties { get { return _properties; } }
-
-        public void Update()
-        {
-            Hashtable store = _list.Data.RootFolderProperties;
-            store.Clear();
-            foreach (DictionaryEntry entry in _properties)
-                store[entry.Key] = entry.Value;
-        }
     }
 }

@@ -11,8 +11,6 @@ namespace Microsoft.SharePoint
         internal readonly SPListCollection Collection;
         internal readonly ListData Data;
         private SPFieldCollection _fields;
-        private string _title;
-        private string _description;
         private bool? _allowDeletion;
 
         internal SPList(SPListCollection collection, ListData data)
@@ -23,26 +21,14 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get { return Data.Id; } }
 
-        /// <summary>A new title is stored by Update.</summary>
-        public string Title
-        {
-            get { return _title ?? Data.Title; }
-            set { _title = value; }
-        }
+        public string Title { get { return Data.Title; } }
 
-        public string Description
-        {
-            get { return _description ?? Data.Description; }
-            set { _description = value; }
-        }
-
+        /// <summary>Stored by Update.</summary>
         public bool AllowDeletion
         {
             get { return _allowDeletion ?? Data.AllowDeletion; }
             set { _allowDeletion = value; }
         }
-
-        public SPListTemplateType BaseTemplate { get { return (SPListTemplateType)Data.BaseTemplate; } }
 
         public SPWeb ParentWeb { get { return Collection.Web; } }
 
@@ -103,23 +89,12 @@ namespace Microsoft.SharePoint
             return new SPListItemCollection(this, query.Apply(this, new List<ItemData>(Data.Items)));
         }
 
-        /// <summary>Stores the title, description and AllowDeletion set on this handle.</summary>
+        /// <summary>Stores AllowDeletion as set on this handle.</summary>
         public void Update()
         {
-            if (_title != null)
-                Data.Title = _title;
-            if (_description != null)
-                Data.Description = _description;
             if (_allowDeletion.HasValue)
                 Data.AllowDeletion = _allowDeletion.Value;
-            _title = null;
-            _description = null;
             _allowDeletion = null;
-        }
-
-        public void Delete()
-        {
-            ParentWeb.Lists.Delete(ID);
         }
     }
 

@@ -32,22 +32,9 @@ namespace Microsoft.SharePoint
 
         public SPWeb Web { get { return _web; } }
 
-        public int Count { get { return _web.Data.Lists.Count; } }
-
         public SPList this[Guid uniqueID]
         {
             get { return GetList(uniqueID, true); }
-        }
-
-        public SPList this[string strListName]
-        {
-            get
-            {
-                ListData list = _web.Data.Lists.Find(l => string.Equals(l.Title, strListName, StringComparison.OrdinalIgnoreCase));
-                if (list == null)
-                    throw new ArgumentException("List '" + strListName + "' does not exist at site with URL '" + _web.Url + "'.");
-                return Wrap(list);
-            }
         }
 
         public SPList GetList(Guid uniqueID, bool fetchMetadata)
@@ -78,7 +65,7 @@ namespace Microsoft.SharePoint
                     || string.Equals(existing.Url, url, StringComparison.OrdinalIgnoreCase))
                     throw new SPException("A list, survey, discussion board, or document library with the specified title or URL already exists in this Web site. Please choose another title.");
             }
-            ListData list = ListFactory.Create(_web.Data, title, description ?? string.Empty, url, templateType);
+            ListData list = ListFactory.Create(_web.Data, title, url, templateType);
             _web.Data.Lists.Add(list);
             return list.Id;
         }
@@ -120,16 +107,14 @@ namespace Microsoft.SharePoint
     /// <summary>Builds the records of a new list: built-in fields and the default view.</summary>
     internal static class ListFactory
     {
-        internal static ListData Create(WebData web, string title, string description, string url, int templateType)
+        internal static ListData Create(WebData web, string title, string url, int templateType)
         {
             bool library = templateType == (int)SPListTemplateType.DocumentLibrary;
             var list = new ListData
             {
                 Web = web,
                 Title = title,
-                Description = description,
                 Url = url,
-                BaseTemplate = templateType,
                 IsDocumentLibrary = library
             };
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.ContentTypeId, "ContentTypeId", "Content Type ID", SPFieldType.ContentTypeId, true, true));
@@ -144,7 +129,7 @@ namespace Microsoft.SharePoint
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Created, "Created", "Created", SPFieldType.DateTime, false, true));
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Author, "Author", "Created By", SPFieldType.User, false, true));
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Editor, "Editor", "Modified By", SPFieldType.User, false, true));
-            var view = new ViewData { Title = "All Items", DefaultView = true };
+            var view = new ViewData { DefaultView = true };
             if (library)
             {
                 list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkFilenameNoMenu, "LinkFilenameNoMenu", "Name", SPFieldType.Computed, false, true));

@@ -32,7 +32,7 @@ namespace Microsoft.SharePoint
         public SPFieldCollection Fields { get { return List.Fields; } }
 
         /// <summary>Web-relative URL of the item, e.g. "Lists/Orders/5_.000".</summary>
-        public string Url { get { return List.Data.Url + "/" + ID + "_.000"; } }
+        internal string Url { get { return List.Data.Url + "/" + ID + "_.000"; } }
 
         public SPWorkflowCollection Workflows
         {
@@ -49,7 +49,6 @@ namespace Microsoft.SharePoint
         public object this[Guid fieldId]
         {
             get { return GetValue(FindField(fieldId)); }
-            set { SetValue(FindField(fieldId), value); }
         }
 
         /// <summary>Stores a new or changed item, firing ItemAdding/ItemAdded or ItemUpdating/ItemUpdated.</summary>
@@ -65,10 +64,10 @@ namespace Microsoft.SharePoint
         public void Delete()
         {
             EnsureStored();
-            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemDeleting, Data, new SPItemEventDataCollection(), new SPItemEventDataCollection(), Url))
+            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemDeleting, Data, new SPItemEventDataCollection(), Url))
                 return;
             List.Data.Items.Remove(Data);
-            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemDeleted, Data, new SPItemEventDataCollection(), new SPItemEventDataCollection(), Url);
+            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemDeleted, Data, new SPItemEventDataCollection(), Url);
         }
 
         /// <summary>Moves the item to the recycle bin: to the list it is gone, as after Delete.</summary>
@@ -164,7 +163,7 @@ namespace Microsoft.SharePoint
         {
             SPItemEventDataCollection after = PendingAsEventData();
             SPItemEventDataCollection sent = after.Copy();
-            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemAdding, null, after, new SPItemEventDataCollection(), string.Empty))
+            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemAdding, null, after, string.Empty))
                 return;
             ApplyReceiverChanges(after, sent);
 
@@ -172,7 +171,7 @@ namespace Microsoft.SharePoint
             foreach (FieldData field in List.Data.Fields)
             {
                 if (field.DefaultValue != null && !_pending.ContainsKey(field.InternalName))
-                    data.Values[field.InternalName] = FieldValueConverter.ToStored(field, field.DefaultValue);
+                    data.Values[field.InternalName] = FieldValueConverter.DefaultValue(field);
             }
             foreach (KeyValuePair<string, object> entry in _pending)
                 data.Values[entry.Key] = entry.Value;
@@ -181,7 +180,7 @@ namespace Microsoft.SharePoint
             List.Data.Items.Add(data);
             Data = data;
             _pending.Clear();
-            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemAdded, Data, after, new SPItemEventDataCollection(), Url);
+            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemAdded, Data, after, Url);
         }
 
         private void Change()
@@ -189,14 +188,7 @@ namespace Microsoft.SharePoint
             EnsureStored();
             SPItemEventDataCollection after = PendingAsEventData();
             SPItemEventDataCollection sent = after.Copy();
-            var before = new SPItemEventDataCollection();
-            foreach (string key in _pending.Keys)
-            {
-                object stored;
-                Data.Values.TryGetValue(key, out stored);
-                before[key] = FieldValueConverter.ToEventString(stored);
-            }
-            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemUpdating, Data, after, before, Url))
+            if (!EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemUpdating, Data, after, Url))
                 return;
             ApplyReceiverChanges(after, sent);
 
@@ -204,7 +196,7 @@ namespace Microsoft.SharePoint
                 Data.Values[entry.Key] = entry.Value;
             Stamp(Data, false);
             _pending.Clear();
-            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemUpdated, Data, after, before, Url);
+            EventDispatcher.FireItemEvent(List, SPEventReceiverType.ItemUpdated, Data, after, Url);
         }
 
         private void Stamp(ItemData data, bool created)

@@ -41,10 +41,6 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get { return Data.Id; } }
 
-        public string Url { get { return Data.WebApplication.Url + (Data.ServerRelativeUrl == "/" ? string.Empty : Data.ServerRelativeUrl); } }
-
-        public string ServerRelativeUrl { get { return Data.ServerRelativeUrl; } }
-
         public SPWebApplication WebApplication { get { return Data.WebApplication; } }
 
         public bool CatchAccessDeniedException { get; set; }
@@ -57,16 +53,9 @@ namespace Microsoft.SharePoint
 
         public SPUser SystemAccount { get { return new SPUser(Data, Data.SystemAccount); } }
 
-        public SPUserToken UserToken { get { return new SPUserToken(User.Login); } }
-
         public SPWorkflowManager WorkflowManager
         {
             get { return _workflowManager ?? (_workflowManager = new SPWorkflowManager(this)); }
-        }
-
-        public SPWeb OpenWeb()
-        {
-            return new SPWeb(this, Data.GetWeb(Data.RootWebId));
         }
 
         public SPWeb OpenWeb(Guid gWebId)

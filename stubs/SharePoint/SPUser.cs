@@ -21,8 +21,6 @@ namespace Microsoft.SharePoint
 
         public string Name { get { return _data.Name; } }
 
-        public string Email { get { return _data.Email; } }
-
         public SPUserToken UserToken { get { return new SPUserToken(_data.Login); } }
     }
 

@@ -20,14 +20,6 @@ namespace Microsoft.SharePoint
             _viewFields = new SPViewFieldCollection(list, _data);
         }
 
-        public Guid ID { get { return _data.Id; } }
-
-        public string Title { get { return _data.Title; } }
-
-        public string Url { get { return _data.Url; } }
-
-        public bool DefaultView { get { return _data.DefaultView; } }
-
         public SPViewFieldCollection ViewFields { get { return _viewFields; } }
 
         public void Update()
@@ -36,7 +28,7 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPViewFieldCollection : IEnumerable
+    public class SPViewFieldCollection
     {
         private readonly SPList _list;
         private readonly ViewData _data;
@@ -46,8 +38,6 @@ namespace Microsoft.SharePoint
             _list = list;
             _data = data;
         }
-
-        public int Count { get { return _data.ViewFields.Count; } }
 
         public bool Exists(string strName)
         {
@@ -72,11 +62,6 @@ namespace Microsoft.SharePoint
         {
             if (!_data.ViewFields.Remove(strField))
                 throw new ArgumentException("Value does not fall within the expected range. The view has no field '" + strField + "'.");
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new System.Collections.Generic.List<string>(_data.ViewFields).GetEnumerator();
         }
     }
 }

@@ -15,7 +15,6 @@ namespace Microsoft.SharePoint
         private SPPropertyBag _properties;
         private Hashtable _allProperties;
         private Hashtable _allPropertiesLoaded;
-        private string _title;
 
         internal SPWeb(SPSite site, WebData data)
         {
@@ -25,12 +24,7 @@ namespace Microsoft.SharePoint
 
         public Guid ID { get { return Data.Id; } }
 
-        /// <summary>A new title is stored by Update.</summary>
-        public string Title
-        {
-            get { return _title ?? Data.Title; }
-            set { _title = value; }
-        }
+        public string Title { get { return Data.Title; } }
 
         public string ServerRelativeUrl { get { return Data.ServerRelativeUrl; } }
 
@@ -119,14 +113,9 @@ namespace Microsoft.SharePoint
             return BatchProcessor.Process(this, strBatchData);
         }
 
-        /// <summary>Stores the title and the changes made to AllProperties.</summary>
+        /// <summary>Stores the changes made to AllProperties.</summary>
         public void Update()
         {
-            if (_title != null)
-            {
-                Data.Title = _title;
-                _title = null;
-            }
             if (_allProperties != null)
             {
                 foreach (DictionaryEntry loaded in _allPropertiesLoaded)
@@ -156,10 +145,9 @@ namespace Microsoft.SharePoint
                 if (other.ParentId == Data.Id)
                     throw new SPException("The web <" + Url + "> cannot be deleted because it has sub webs.");
             }
-            if (!EventDispatcher.FireWebEvent(this, SPEventReceiverType.WebDeleting))
+            if (!EventDispatcher.FireWebDeleting(this))
                 return;
             Data.Site.Webs.Remove(Data.Id);
-            EventDispatcher.FireWebEvent(this, SPEventReceiverType.WebDeleted);
         }
 
         /// <summary>Handles are views on the farm's data, so there is nothing to release.</summary>
@@ -174,24 +162,13 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>Stand-in for SharePoint's SPWebCollection: the sub webs of a web.</summary>
-    public class SPWebCollection : IEnumerable
+    public class SPWebCollection
     {
         private readonly SPWeb _parent;
 
         internal SPWebCollection(SPWeb parent)
         {
             _parent = parent;
-        }
-
-        public int Count
-        {
-            get
-            {
-                int count = 0;
-                foreach (var web in this)
-                    count++;
-                return count;
-            }
         }
 
         /// <summary>Makes a sub web at the given URL below the parent web and opens it.</summary>
@@ -216,16 +193,6 @@ namespace Microsoft.SharePoint
             };
             _parent.Data.Site.Webs.Add(data.Id, data);
             return new SPWeb(_parent.Site, data);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            var webs = new System.Collections.Generic.List<WebData>(_parent.Data.Site.Webs.Values);
-            foreach (WebData web in webs)
-            {
-                if (web.ParentId == _parent.ID)
-                    yield return new SPWeb(_parent.Site, web);
-            }
         }
     }
 }

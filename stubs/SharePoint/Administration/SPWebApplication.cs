@@ -54,7 +54,8 @@ namespace Microsoft.SharePoint.Administration
 
         /// <summary>
         /// Makes a site collection at the given URL (absolute, or server-relative such as
-        /// "/sites/test") with an empty root web, and returns it opened as the owner.
+        /// "/sites/test") with an empty root web, and returns it opened as new SPSite(id) would
+        /// open it (as the system account outside a request).
         /// </summary>
         public SPSite Add(string siteUrl, string ownerLogin, string ownerEmail)
         {
@@ -70,8 +71,7 @@ namespace Microsoft.SharePoint.Administration
             site.RootWebId = web.Id;
             site.Webs.Add(web.Id, web);
             site.Users.Add(new UserData { Id = SiteData.SystemAccountId, Login = "SHAREPOINT\\system", Name = "System Account" });
-            UserData owner = site.EnsureUser(ownerLogin);
-            owner.Email = ownerEmail ?? string.Empty;
+            site.EnsureUser(ownerLogin);
 
             lock (Farm.Sync)
             {
@@ -82,7 +82,7 @@ namespace Microsoft.SharePoint.Administration
                 }
                 Farm.Sites.Add(site.Id, site);
             }
-            return new SPSite(site, owner);
+            return new SPSite(site.Id);
         }
     }
 }

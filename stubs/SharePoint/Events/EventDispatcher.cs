@@ -14,8 +14,7 @@ namespace Microsoft.SharePoint
     internal static class EventDispatcher
     {
         /// <summary>Returns false when a receiver cancelled without an error; throws SPException when one cancelled with an error.</summary>
-        internal static bool FireItemEvent(SPList list, SPEventReceiverType type, ItemData item,
-            SPItemEventDataCollection after, SPItemEventDataCollection before, string beforeUrl)
+        internal static bool FireItemEvent(SPList list, SPEventReceiverType type, ItemData item, SPItemEventDataCollection after, string beforeUrl)
         {
             List<ReceiverData> receivers = Registered(list.Data.Receivers, type);
             if (receivers.Count == 0)
@@ -24,8 +23,7 @@ namespace Microsoft.SharePoint
             SPSite site = new SPSite(list.ParentWeb.SiteHandle.Data, list.ParentWeb.SiteHandle.User);
             SPList eventList = site.OpenWeb(list.ParentWeb.ID).Lists.GetList(list.ID, true);
             bool noItem = item == null || type == SPEventReceiverType.ItemAdding || type == SPEventReceiverType.ItemDeleted;
-            var properties = new SPItemEventProperties(site, eventList, noItem ? null : new SPListItem(eventList, item),
-                item == null ? 0 : item.Id, after, before, beforeUrl) { EventType = type };
+            var properties = new SPItemEventProperties(site, eventList, noItem ? null : new SPListItem(eventList, item), after, beforeUrl);
 
             foreach (ReceiverData receiver in receivers)
             {
@@ -49,23 +47,17 @@ namespace Microsoft.SharePoint
         }
 
         /// <summary>Returns false when a receiver cancelled without an error; throws SPException when one cancelled with an error.</summary>
-        internal static bool FireWebEvent(SPWeb web, SPEventReceiverType type)
+        internal static bool FireWebDeleting(SPWeb web)
         {
+            const SPEventReceiverType type = SPEventReceiverType.WebDeleting;
             List<ReceiverData> receivers = Registered(web.Data.Receivers, type);
             if (receivers.Count == 0)
                 return true;
             var site = new SPSite(web.SiteHandle.Data, web.SiteHandle.User);
-            var properties = new SPWebEventProperties(new SPWeb(site, web.Data)) { EventType = type };
+            var properties = new SPWebEventProperties(new SPWeb(site, web.Data));
             foreach (ReceiverData receiver in receivers)
             {
-                Run(receiver, type, properties, instance =>
-                {
-                    var webReceiver = (SPWebEventReceiver)instance;
-                    if (type == SPEventReceiverType.WebDeleting)
-                        webReceiver.WebDeleting(properties);
-                    else
-                        webReceiver.WebDeleted(properties);
-                });
+                Run(receiver, type, properties, instance => ((SPWebEventReceiver)instance).WebDeleting(properties));
                 if (!Proceed(type, properties))
                     return false;
             }

@@ -16,8 +16,7 @@ namespace Microsoft.SharePoint
         WebDeleting = 201,
         ItemAdded = 10001,
         ItemUpdated = 10002,
-        ItemDeleted = 10003,
-        WebDeleted = 10201
+        ItemDeleted = 10003
     }
 
     public enum SPEventReceiverStatus
@@ -35,8 +34,6 @@ namespace Microsoft.SharePoint
         {
             _store = store;
         }
-
-        public int Count { get { return _store.Count; } }
 
         /// <summary>A new definition, registered when its Update is called.</summary>
         public SPEventReceiverDefinition Add()
@@ -64,8 +61,6 @@ namespace Microsoft.SharePoint
             _isNew = isNew;
         }
 
-        public Guid Id { get { return _data.Id; } }
-
         public string Name { get { return _data.Name; } set { _data.Name = value ?? string.Empty; } }
 
         /// <summary>Full name of the receiver class.</summary>
@@ -77,8 +72,6 @@ namespace Microsoft.SharePoint
         public SPEventReceiverType Type { get { return _data.Type; } set { _data.Type = value; } }
 
         public int SequenceNumber { get { return _data.SequenceNumber; } set { _data.SequenceNumber = value; } }
-
-        public string Data { get { return _data.Data; } set { _data.Data = value ?? string.Empty; } }
 
         public void Update()
         {

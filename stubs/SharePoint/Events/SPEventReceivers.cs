@@ -15,6 +15,5 @@ namespace Microsoft.SharePoint
     public class SPWebEventReceiver
     {
         public virtual void WebDeleting(SPWebEventProperties properties) { }
-        public virtual void WebDeleted(SPWebEventProperties properties) { }
     }
 }

@@ -9,8 +9,6 @@ namespace Microsoft.SharePoint
     {
         private SPEventReceiverStatus _status;
 
-        public SPEventReceiverType EventType { get; internal set; }
-
         /// <summary>Setting Cancel to true cancels with an error, as SharePoint does.</summary>
         public bool Cancel
         {
@@ -33,15 +31,12 @@ namespace Microsoft.SharePoint
         private readonly SPList _list;
         private readonly SPListItem _listItem;
 
-        internal SPItemEventProperties(SPSite site, SPList list, SPListItem listItem, int listItemId,
-            SPItemEventDataCollection after, SPItemEventDataCollection before, string beforeUrl)
+        internal SPItemEventProperties(SPSite site, SPList list, SPListItem listItem, SPItemEventDataCollection after, string beforeUrl)
         {
             _site = site;
             _list = list;
             _listItem = listItem;
-            ListItemId = listItemId;
             AfterProperties = after;
-            BeforeProperties = before;
             BeforeUrl = beforeUrl;
         }
 
@@ -54,11 +49,7 @@ namespace Microsoft.SharePoint
         /// <summary>Null while an item is being added and after it was deleted.</summary>
         public SPListItem ListItem { get { return _listItem; } }
 
-        public int ListItemId { get; private set; }
-
         public SPItemEventDataCollection AfterProperties { get; private set; }
-
-        public SPItemEventDataCollection BeforeProperties { get; private set; }
 
         /// <summary>Web-relative URL of the item before the change; empty while adding.</summary>
         public string BeforeUrl { get; private set; }
@@ -73,7 +64,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>Field values by internal name, in the text form SharePoint hands to receivers.</summary>
-    public class SPItemEventDataCollection : IEnumerable
+    public class SPItemEventDataCollection
     {
         private readonly Hashtable _values = new Hashtable();
         private readonly Hashtable _changed = new Hashtable();
@@ -96,11 +87,6 @@ namespace Microsoft.SharePoint
                 copy[(string)entry.Key] = entry.Value;
             return copy;
         }
-
-        public IEnumerator GetEnumerator()
-        {
-            return _values.GetEnumerator();
-        }
     }
 
     public class SPWebEventProperties : SPEventPropertiesBase
@@ -111,7 +97,5 @@ namespace Microsoft.SharePoint
         }
 
         public SPWeb Web { get; private set; }
-
-        public Guid WebId { get { return Web.ID; } }
     }
 }

@@ -79,7 +79,14 @@ namespace Microsoft.SharePoint
                 throw new BatchMethodException(InvalidArgument, "The method names no list (SetList).");
             string listName = setList.InnerText.Trim();
             Guid listId;
-            SPList list = Guid.TryParse(listName, out listId) ? web.Lists.GetList(listId, true) : web.Lists[listName];
+            if (!Guid.TryParse(listName, out listId))
+            {
+                ListData named = web.Data.Lists.Find(l => string.Equals(l.Title, listName, StringComparison.OrdinalIgnoreCase));
+                if (named == null)
+                    throw new BatchMethodException(InvalidArgument, "List '" + listName + "' does not exist at site with URL '" + web.Url + "'.");
+                listId = named.Id;
+            }
+            SPList list = web.Lists.GetList(listId, true);
             string id = (SetVar(method, "ID") ?? string.Empty).Trim();
 
             bool save = string.Equals(command, "Save", StringComparison.OrdinalIgnoreCase);

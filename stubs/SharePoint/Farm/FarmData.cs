@@ -69,7 +69,6 @@ namespace Microsoft.SharePoint
         internal int Id;
         internal string Login;
         internal string Name;
-        internal string Email = string.Empty;
     }
 
     internal class WebData
@@ -86,10 +85,16 @@ namespace Microsoft.SharePoint
         internal readonly List<AlertData> Alerts = new List<AlertData>();
     }
 
+    /// <summary>An alert of a web on one of its lists (the product only finds and deletes them).</summary>
     internal class AlertData
     {
-        internal Guid Id = Guid.NewGuid();
-        internal Guid ListId;
+        internal readonly Guid Id = Guid.NewGuid();
+        internal readonly Guid ListId;
+
+        internal AlertData(Guid listId)
+        {
+            ListId = listId;
+        }
     }
 
     internal class ReceiverData
@@ -100,7 +105,6 @@ namespace Microsoft.SharePoint
         internal string Assembly = string.Empty;
         internal SPEventReceiverType Type;
         internal int SequenceNumber = 10000;
-        internal string Data = string.Empty;
 
         internal ReceiverData Clone() { return (ReceiverData)MemberwiseClone(); }
     }
@@ -110,10 +114,8 @@ namespace Microsoft.SharePoint
         internal Guid Id = Guid.NewGuid();
         internal WebData Web;
         internal string Title;
-        internal string Description = string.Empty;
         /// <summary>Web-relative URL of the root folder, e.g. "Lists/Orders".</summary>
         internal string Url;
-        internal int BaseTemplate;
         internal bool IsDocumentLibrary;
         internal bool AllowDeletion = true;
         internal readonly List<FieldData> Fields = new List<FieldData>();
@@ -184,13 +186,10 @@ namespace Microsoft.SharePoint
 
     internal class ViewData
     {
-        internal Guid Id = Guid.NewGuid();
-        internal string Title;
         /// <summary>Web-relative URL of the view page.</summary>
         internal string Url;
         internal bool DefaultView;
         internal List<string> ViewFields = new List<string>();
-        internal string Query = string.Empty;
 
         internal ViewData Clone()
         {

@@ -40,8 +40,9 @@ namespace Microsoft.SharePoint
                 case SPFieldType.Text:
                     {
                         string text = Convert.ToString(value, Invariant);
-                        if (text.Length > field.MaxLength)
-                            throw new SPException(string.Format("The value of the field '{0}' is longer than the {1} characters this field allows.", field.Title, field.MaxLength));
+                        int maxLength = field.MaxLength > 0 && field.MaxLength < 255 ? field.MaxLength : 255;
+                        if (text.Length > maxLength)
+                            throw new SPException(string.Format("The value of the field '{0}' is longer than the {1} characters this field allows.", field.Title, maxLength));
                         return text;
                     }
                 case SPFieldType.Guid:
@@ -50,6 +51,21 @@ namespace Microsoft.SharePoint
                     // Note, Choice, URL, Lookup and User values are held in their text form, such
                     // as "url, description" or "id;#text".
                     return Convert.ToString(value, Invariant);
+            }
+        }
+
+        /// <summary>The stored form of a field's default value ("[today]" is today's date); null when the type cannot take it.</summary>
+        internal static object DefaultValue(FieldData field)
+        {
+            if (field.Type == SPFieldType.DateTime && string.Equals(field.DefaultValue, "[today]", StringComparison.OrdinalIgnoreCase))
+                return DateTime.Today;
+            try
+            {
+                return ToStored(field, field.DefaultValue);
+            }
+            catch (SPException)
+            {
+                return null;
             }
         }
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Xml;
 
 namespace Microsoft.SharePoint.Utilities
@@ -21,7 +20,6 @@ namespace Microsoft.SharePoint.Utilities
         /// language, falling back to the file without a culture; any other text, or a key no
         /// file has, is returned unchanged.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
         {
             if (source == null || !source.StartsWith(ResourcePrefix, StringComparison.Ordinal))
@@ -38,10 +36,16 @@ namespace Microsoft.SharePoint.Utilities
             if (string.IsNullOrEmpty(file))
                 return source;
 
+            // Beside the running assemblies: the application's folder first, then each loaded assembly's folder.
             var folders = new List<string> { AppDomain.CurrentDomain.BaseDirectory };
-            string callerFolder = Path.GetDirectoryName(Assembly.GetCallingAssembly().Location);
-            if (!string.IsNullOrEmpty(callerFolder))
-                folders.Add(callerFolder);
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic || string.IsNullOrEmpty(assembly.Location))
+                    continue;
+                string folder = Path.GetDirectoryName(assembly.Location);
+                if (!folders.Exists(f => string.Equals(f.TrimEnd(Path.DirectorySeparatorChar), folder, StringComparison.Ordinal)))
+                    folders.Add(folder);
+            }
 
             CultureInfo culture = null;
             try

@@ -6,6 +6,5 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class BaseFieldControl : Control
     {
-        public string FieldName { get; set; }
     }
 }

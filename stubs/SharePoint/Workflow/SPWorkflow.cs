@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint.Workflow
 
         public Guid Id { get; private set; }
 
-        public string Name { get; set; }
+        public string Name { get; private set; }
 
         public bool IsDeclarative { get; private set; }
 
@@ -33,7 +33,7 @@ namespace Microsoft.SharePoint.Workflow
 
         public string AssociationData { get; set; }
 
-        public Guid ParentListId { get; internal set; }
+        internal Guid ParentListId { get; set; }
     }
 
     public class SPWorkflowAssociationCollection : IEnumerable
@@ -44,8 +44,6 @@ namespace Microsoft.SharePoint.Workflow
         {
             _list = list;
         }
-
-        public int Count { get { return _list.Data.WorkflowAssociations.Count; } }
 
         /// <summary>The association with this id, or null.</summary>
         public SPWorkflowAssociation this[Guid associationId]
@@ -88,7 +86,7 @@ namespace Microsoft.SharePoint.Workflow
                 throw new SPException("A workflow can only be started on a stored item.");
             if (!item.List.Data.WorkflowAssociations.Contains(association))
                 throw new ArgumentException("The workflow association <" + association.Name + "> does not belong to the item's list.");
-            var workflow = new SPWorkflow(association, item.List.ID, item.ID);
+            var workflow = new SPWorkflow(association);
             item.Data.Workflows.Add(workflow);
             return workflow;
         }
@@ -96,26 +94,13 @@ namespace Microsoft.SharePoint.Workflow
 
     public class SPWorkflow
     {
-        internal SPWorkflow(SPWorkflowAssociation association, Guid listId, int itemId)
+        internal SPWorkflow(SPWorkflowAssociation association)
         {
-            InstanceId = Guid.NewGuid();
-            ParentAssociation = association;
-            ListId = listId;
-            ItemId = itemId;
-            Created = DateTime.Now;
+            AssociationId = association.Id;
         }
 
-        public Guid InstanceId { get; private set; }
-
-        public SPWorkflowAssociation ParentAssociation { get; private set; }
-
-        public Guid AssociationId { get { return ParentAssociation.Id; } }
-
-        public Guid ListId { get; private set; }
-
-        public int ItemId { get; private set; }
-
-        public DateTime Created { get; private set; }
+        /// <summary>The association the workflow was started from.</summary>
+        public Guid AssociationId { get; private set; }
     }
 
     public class SPWorkflowCollection : IEnumerable
