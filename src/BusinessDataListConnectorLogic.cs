@@ -1153,6 +1153,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                     var result = new TimerJobResult();
                     try
                     {
+                        // Locked for the run, so the write-back receivers leave the batch's changes alone.
+                        configurationListItem.LockLogAndSave();
                         updatedWeb = rootWeb.Site.OpenWeb(new Guid(configurationListItem.WebId));
                         var updatedList = updatedWeb.Lists.GetList(new Guid(configurationListItem.ListId), true);
 
@@ -1169,6 +1171,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         // Duration is stored in whole seconds, truncated; a run of 2.9 seconds is
                         // recorded as 2.
                         result = new TimerJobResult(resultMessage, (int)watch.Elapsed.TotalSeconds);
+                        // A finished run resets the error-mail counter, so the next failure can mail again.
+                        configurationListItem.ReleaseErrorMailCounter(false);
                     }
                     catch (Exception exc)
                     {
@@ -1183,7 +1187,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         // This block always runs, even on failure: it records the result,
                         // schedules the next run and unlocks, so a failed run leaves the item
                         // neither locked nor stuck without a next run.
-                        configurationListItem.Result = result.ResultMessage;
+                        configurationListItem.SetResultAndLastRun(result.ResultMessage);
                         configurationListItem.SetNextRun();
                         configurationListItem.Duration = result.Duration;
                         if (emailSent)

@@ -1,6 +1,8 @@
 // Stand-in for SharePoint's SPWebApplication and SPSiteCollection: a web application is the
 // farm's entry for one scheme://host:port, and its Sites.Add is how a host makes a site collection.
+// Its outgoing mail goes to a pickup folder that the host sets (none set: no outgoing mail).
 using System;
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Administration
@@ -24,6 +26,12 @@ namespace Microsoft.SharePoint.Administration
         public SPSiteCollection Sites { get { return _sites; } }
 
         /// <summary>
+        /// The folder SPUtility.SendEmail writes this application's mail to (as .eml files);
+        /// null, as when no outgoing mail server is set, makes SendEmail answer false.
+        /// </summary>
+        public string OutgoingMailPickupDirectory { get; set; }
+
+        /// <summary>
         /// Returns the web application serving the given URL. The stand-in farm serves every
         /// host, so a web application is made on the first look-up of its scheme, host and port.
         /// </summary>
@@ -43,7 +51,7 @@ namespace Microsoft.SharePoint.Administration
         }
     }
 
-    public class SPSiteCollection
+    public class SPSiteCollection : IEnumerable
     {
         private readonly SPWebApplication _application;
 
@@ -83,6 +91,22 @@ namespace Microsoft.SharePoint.Administration
                 Farm.Sites.Add(site.Id, site);
             }
             return new SPSite(site.Id);
+        }
+
+        /// <summary>Each site collection of the web application, opened as new SPSite(id) would open it; the caller disposes them.</summary>
+        public IEnumerator GetEnumerator()
+        {
+            var ids = new List<Guid>();
+            lock (Farm.Sync)
+            {
+                foreach (SiteData site in Farm.Sites.Values)
+                {
+                    if (site.WebApplication == _application)
+                        ids.Add(site.Id);
+                }
+            }
+            foreach (Guid id in ids)
+                yield return new SPSite(id);
         }
     }
 }

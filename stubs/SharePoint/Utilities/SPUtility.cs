@@ -1,9 +1,11 @@
 // Stand-in for SharePoint's SPUtility: localized resource strings (read from Resources/<file>.resx
-// beside the running assemblies), ISO 8601 dates and e-mail.
+// beside the running assemblies), ISO 8601 dates and e-mail (written through System.Net.Mail to
+// the web application's outgoing mail pickup folder).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net.Mail;
 using System.Reflection;
 using System.Xml;
 
@@ -82,10 +84,32 @@ namespace Microsoft.SharePoint.Utilities
             return dtValue.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
         }
 
-        /// <summary>Not part of this stand-in yet.</summary>
+        /// <summary>
+        /// Sends an HTML mail from the web's application: it is written as an .eml file into the
+        /// application's OutgoingMailPickupDirectory. False when none is set or the mail cannot
+        /// be sent (e.g. a malformed address), as SharePoint answers.
+        /// </summary>
         public static bool SendEmail(SPWeb web, bool fAppendHtmlTag, bool fHtmlEncode, string to, string subject, string htmlBody)
         {
-            throw new NotImplementedException("SPUtility.SendEmail is not part of the SharePoint stand-in yet.");
+            Administration.SPWebApplication application = web.Site.WebApplication;
+            if (string.IsNullOrEmpty(application.OutgoingMailPickupDirectory))
+                return false;
+            string body = fHtmlEncode ? System.Web.HttpUtility.HtmlEncode(htmlBody) : htmlBody;
+            if (fAppendHtmlTag)
+                body = "<html><body>" + body + "</body></html>";
+            try
+            {
+                using (var message = new MailMessage("SharePoint@" + new Uri(application.Url).Host, to, subject, body) { IsBodyHtml = true })
+                using (var client = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = application.OutgoingMailPickupDirectory })
+                {
+                    client.Send(message);
+                }
+                return true;
+            }
+            catch (Exception exception) when (exception is FormatException || exception is ArgumentException || exception is SmtpException)
+            {
+                return false;
+            }
         }
 
         private static Dictionary<string, string> Load(string path)

@@ -1,0 +1,44 @@
+using System;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+using Syrilix.SharePoint.UI.Administration.Lists.Logging;
+
+namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
+{
+    /// <summary>
+    /// The background update SharePoint's timer service runs for a web application: each of its
+    /// site collections gets its due configured lists updated.
+    /// </summary>
+    public class BdlcTimerJob : SPJobDefinition
+    {
+        /// <summary>
+        /// Needed by SharePoint to load the stored job.
+        /// </summary>
+        public BdlcTimerJob() { }
+
+        public BdlcTimerJob(string name, SPWebApplication webApplication)
+            : base(name, webApplication, null, SPJobLockType.Job) { }
+
+        /// <summary>
+        /// A failure on one site collection is logged and the next one is still updated.
+        /// </summary>
+        public override void Execute(Guid targetInstanceId)
+        {
+            foreach (SPSite site in WebApplication.Sites)
+            {
+                try
+                {
+                    new BusinessDataListConnectorLogic().UpdateAllLists(site);
+                }
+                catch (Exception exc)
+                {
+                    Logger.LogError(LogCategory.TimerJob, "Error during backgroundupdate on site <" + site.ID + ">", exc);
+                }
+                finally
+                {
+                    site.Dispose();
+                }
+            }
+        }
+    }
+}
