@@ -1,0 +1,93 @@
+using System;
+using Microsoft.SharePoint;
+using Syrilix.SharePoint.UI.Administration.Lists;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Job 14: the error mail of a failed background update.</summary>
+    public class MailTests
+    {
+        private static SPList FailingList(SPSite site, string email)
+        {
+            string cs;
+            SPList list = Background.Configure(site.RootWeb, "Customers", DateTime.Now.AddMinutes(-5), email, out cs);
+            TestFarm.Execute(cs, "DROP TABLE Customers");
+            return list;
+        }
+
+        [Fact]
+        public void TheMailIsTheItemsSubjectAndBodyPatternsWithListNameLinkAndErrorFilledIn()
+        {
+            string mails;
+            using (SPSite site = Background.NewSite(out mails))
+            {
+                SPList list = FailingList(site, "admin@example.com");
+                Background.EditConfigItem(list, "bdlcEmailSubject", "Update of {LISTNAME} failed");
+                Background.EditConfigItem(list, "bdlcEmailBody", "{LISTNAME} at {LISTLINK}: {ERROR_MESSAGE}");
+
+                new BusinessDataListConnectorLogic().UpdateAllLists(site);
+
+                string[] mail = Assert.Single(Background.Mails(mails));
+                Assert.Equal("Update of Customers failed", mail[1]);
+                Assert.StartsWith("<html><body>Customers at " + site.RootWeb.Url + "/Lists/Customers: An error occurred", mail[2]);
+                Assert.Contains("no such table: Customers", mail[2]);
+            }
+        }
+
+        [Fact]
+        public void NoMailGoesOutOnceTheCounterReachesTheMaximumPerError()
+        {
+            string mails;
+            using (SPSite site = Background.NewSite(out mails))
+            {
+                SPList list = FailingList(site, "admin@example.com");
+                Background.EditConfigItem(list, "bdlcMaxEmailsPerError", 2);
+                Background.EditConfigItem(list, "bdlcCounterEmailsPerError", 2);
+
+                new BusinessDataListConnectorLogic().UpdateAllLists(site);
+
+                Assert.Empty(Background.Mails(mails));
+                Assert.Equal(2, Background.ConfigItem(list).EmailsPerErrorCounter);
+                Assert.Contains("no such table", Background.ConfigItem(list).Result);
+            }
+        }
+
+        [Fact]
+        public void NoMailGoesOutWithoutAnAddress()
+        {
+            string mails;
+            using (SPSite site = Background.NewSite(out mails))
+            {
+                SPList list = FailingList(site, null);
+
+                new BusinessDataListConnectorLogic().UpdateAllLists(site);
+
+                Assert.Empty(Background.Mails(mails));
+                Assert.Equal(0, Background.ConfigItem(list).EmailsPerErrorCounter);
+            }
+        }
+
+        [Fact]
+        public void ASuccessfulRunResetsTheCounterSoTheNextErrorIsMailedAgain()
+        {
+            string mails, cs;
+            using (SPSite site = Background.NewSite(out mails))
+            {
+                SPList list = Background.Configure(site.RootWeb, "Customers", DateTime.Now.AddMinutes(-5), "admin@example.com", out cs);
+                Background.EditConfigItem(list, "bdlcMaxEmailsPerError", 2);
+                Background.EditConfigItem(list, "bdlcCounterEmailsPerError", 2);
+                var logic = new BusinessDataListConnectorLogic();
+                logic.UpdateAllLists(site);
+                Assert.Equal(0, Background.ConfigItem(list).EmailsPerErrorCounter);
+
+                TestFarm.Execute(cs, "DROP TABLE Customers");
+                Background.EditConfigItem(list, "bdlcNextRun", DateTime.Now.AddMinutes(-1));
+                logic.UpdateAllLists(site);
+
+                Assert.Single(Background.Mails(mails));
+                Assert.Equal(1, Background.ConfigItem(list).EmailsPerErrorCounter);
+            }
+        }
+    }
+}
