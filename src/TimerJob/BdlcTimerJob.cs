@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Syrilix.SharePoint.UI.Administration.Lists.Logging;
 
 namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
 {
@@ -19,24 +18,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
         public BdlcTimerJob(string name, SPWebApplication webApplication)
             : base(name, webApplication, null, SPJobLockType.Job) { }
 
-        /// <summary>
-        /// A failure on one site collection is logged and the next one is still updated.
-        /// </summary>
         public override void Execute(Guid targetInstanceId)
         {
             foreach (SPSite site in WebApplication.Sites)
             {
-                try
+                using (site)
                 {
                     new BusinessDataListConnectorLogic().UpdateAllLists(site);
-                }
-                catch (Exception exc)
-                {
-                    Logger.LogError(LogCategory.TimerJob, "Error during backgroundupdate on site <" + site.ID + ">", exc);
-                }
-                finally
-                {
-                    site.Dispose();
                 }
             }
         }
