@@ -331,10 +331,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 Logger.LogMessage(LogCategory.WriteBack, "Logic.Synchronize... retrieving primary key information. ItemID: " + id + ", List: " + listName, TraceSeverity.Verbose);
                 string[] primaryKeys = Helpers.GetPrimaryKeyFieldNamesAsArray(_listSettings.PrimaryKeys);
                 // Changing a primary key on an existing item would lose the link to its source
-                // row, so that is refused. New items may set keys freely.
+                // row, so that is refused. New items may set keys freely. A key column named like
+                // a SharePoint field (e.g. "Id") lives in the list under the prefixed name.
                 foreach (string primaryKey in primaryKeys)
                 {
-                    if (eventDataCollection.ChangedProperties.ContainsKey(primaryKey) && (synchronisationType != SynchronisationType.Add))
+                    if ((eventDataCollection.ChangedProperties.ContainsKey(primaryKey) || eventDataCollection.ChangedProperties.ContainsKey(Constants.FIELD_INTERNAL_NAME_PREFIX + primaryKey)) && (synchronisationType != SynchronisationType.Add))
                         throw new PrimaryKeyChangedException();
                 }
 
