@@ -144,9 +144,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
 
             foreach (SPEventReceiverDefinition def in eventList)
             {
-                // This matches any receiver of the synchronizing class, whatever its type. When
-                // unbinding, the ItemAdded, ItemUpdated and ItemDeleted bindings of the same class
-                // are removed too.
+                // This matches any receiver of the synchronizing class; only its write-back
+                // bindings are removed, the workflow-activation bindings stay.
                 if (def.Class.Equals(typeof(BdlcEnabledListItemSynchronizing).ToString()))
                 {
                     if (def.Type == SPEventReceiverType.ItemUpdating)
@@ -162,7 +161,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         delete = false;
                     }
 
-                    if (!addReceivers)
+                    if (!addReceivers && (def.Type == SPEventReceiverType.ItemAdding || def.Type == SPEventReceiverType.ItemUpdating || def.Type == SPEventReceiverType.ItemDeleting))
                     {
                         removeList.Add(def);
                     }
@@ -241,8 +240,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
 
             foreach (SPEventReceiverDefinition def in eventList)
             {
-                // Matching by class also catches the ItemAdding, ItemUpdating and ItemDeleting
-                // bindings, so unbinding here removes the write-back bindings as well.
+                // Matching by class also finds the write-back bindings; only the after-event
+                // bindings are removed here.
                 if (def.Class.Equals(typeof(BdlcEnabledListItemSynchronizing).ToString()))
                 {
                     if (def.Type == SPEventReceiverType.ItemUpdated)
@@ -258,7 +257,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         delete = false;
                     }
 
-                    if (!addReceivers)
+                    if (!addReceivers && (def.Type == SPEventReceiverType.ItemAdded || def.Type == SPEventReceiverType.ItemUpdated || def.Type == SPEventReceiverType.ItemDeleted))
                     {
                         removeList.Add(def);
                     }

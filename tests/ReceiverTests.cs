@@ -29,7 +29,7 @@ namespace Tests
         }
 
         [Fact]
-        public void EnablingWriteBackBindsTheThreeIngReceiversOnceAndDisablingRemovesThem()
+        public void EnablingWriteBackBindsTheThreeIngReceiversOnceAndDisablingRemovesOnlyThem()
         {
             using (SPSite site = TestFarm.NewSite())
             {
@@ -39,13 +39,14 @@ namespace Tests
                 logic.EnableOrDisableWriteBack(true);
                 Assert.Equal(WriteBack, Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
 
+                logic.EnableOrDisableWorkflowActivation(true);
                 logic.EnableOrDisableWriteBack(false);
-                Assert.Empty(Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
+                Assert.Equal(Activation, Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
             }
         }
 
         [Fact]
-        public void EnablingWorkflowActivationBindsTheThreeEdReceiversOnceAndDisablingRemovesThem()
+        public void EnablingWorkflowActivationBindsTheThreeEdReceiversOnceAndDisablingRemovesOnlyThem()
         {
             using (SPSite site = TestFarm.NewSite())
             {
@@ -55,8 +56,9 @@ namespace Tests
                 logic.EnableOrDisableWorkflowActivation(true);
                 Assert.Equal(Activation, Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
 
+                logic.EnableOrDisableWriteBack(true);
                 logic.EnableOrDisableWorkflowActivation(false);
-                Assert.Empty(Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
+                Assert.Equal(WriteBack, Bound(list.EventReceivers, typeof(BdlcEnabledListItemSynchronizing)));
             }
         }
 
