@@ -44,6 +44,7 @@ namespace Tests
             {
                 string cs;
                 SPList list = WriteBackFarm.ConfiguredList(web, true, out cs);
+                // The source column "Id" lives in the list as the prefixed field "bdlcId".
                 SPListItem item = list.Items[0];
                 item["Id"] = 9;
 
