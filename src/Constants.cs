@@ -202,10 +202,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// </summary>
         public static readonly string BATCH_SURROUNDING = "<BdlcResult>{0}</BdlcResult>";
         /// <summary>
-        /// OnError="Return" makes the batch continue after a failing method and report each error
-        /// in its result.
+        /// OnError="Continue" makes the batch continue after a failing method and report each error
+        /// in its result ("Return" would stop at the first failing method).
         /// </summary>
-        public static readonly string BATCH_FORMAT = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ows:Batch OnError=\"Return\">{0}</ows:Batch>";
+        public static readonly string BATCH_FORMAT = "<?xml version=\"1.0\" encoding=\"UTF-8\"?><ows:Batch OnError=\"Continue\">{0}</ows:Batch>";
         /// <summary>
         /// Format template: {0} method ID, {1} list id, {2} item ID (or "New"), {3} command, {4}
         /// extra SetVar field elements.
