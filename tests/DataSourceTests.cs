@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>A SQLite source of customers, the settings a settings page saves for it, and the logic on its list.</summary>
+    /// <summary>A SQLite source of customers, the settings a settings page saves for it and a data access on it.</summary>
     internal sealed class Source
     {
         public const string Select = "SELECT Id, Name, Balance, Since, Active FROM Customers";
@@ -40,29 +40,18 @@ namespace Tests
     }
 
     /// <summary>A page request as SharePoint serves it: the given controls run the page life cycle and render.</summary>
-    internal sealed class HostPage : Page
+    internal static class PageRequest
     {
-        private readonly Control[] _controls;
-
-        private HostPage(Control[] controls)
-        {
-            _controls = controls;
-        }
-
         public static string Render(params Control[] controls)
         {
             var output = new StringWriter();
             var context = new System.Web.HttpContext(new System.Web.HttpRequest("page.aspx", "http://localhost/page.aspx", string.Empty), new System.Web.HttpResponse(output));
-            ((System.Web.IHttpHandler)new HostPage(controls)).ProcessRequest(context);
+            var page = new Page();
+            foreach (Control control in controls)
+                page.Controls.Add(control);
+            ((System.Web.IHttpHandler)page).ProcessRequest(context);
             context.Response.Flush();
             return output.ToString();
-        }
-
-        protected override void FrameworkInitialize()
-        {
-            base.FrameworkInitialize();
-            foreach (Control control in _controls)
-                Controls.Add(control);
         }
     }
 
@@ -195,7 +184,7 @@ namespace Tests
                 Assert.Equal("Title", pairs["Title"]);
                 Assert.Equal(6, table.Rows.Count);
 
-                string html = HostPage.Render(new HtmlTableControl(table));
+                string html = PageRequest.Render(new HtmlTableControl(table));
                 Assert.Contains("<th>", html);
                 Assert.Contains(">bdlcId<", html);
             }

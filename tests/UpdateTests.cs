@@ -1,16 +1,11 @@
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
 using System.Linq;
 using System.Web.UI;
 using Microsoft.SharePoint;
 using Syrilix.SharePoint.UI.Administration.Lists;
 using Syrilix.SharePoint.UI.Administration.Lists.Configuration;
 using Syrilix.SharePoint.UI.Administration.Lists.Controls;
-using Syrilix.SharePoint.UI.Administration.Lists.DataLayer;
 using Syrilix.SharePoint.UI.Administration.Lists.Exceptions;
-using Syrilix.SharePoint.UI.Administration.Lists.FieldMapping;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using Xunit;
@@ -144,7 +139,7 @@ namespace Tests
             var control = new UpdateActionControl();
             var part = new ListViewWebPart { ListName = list.ID.ToString("B").ToUpperInvariant() };
             part.Controls.Add(control);
-            HostPage.Render(part);
+            PageRequest.Render(part);
             return control.Controls.OfType<MenuItemTemplate>().Single();
         }
 
