@@ -1,7 +1,9 @@
 // Host example: plays SharePoint's part for one list. It makes a stand-in site collection with an
 // empty custom list and then does what a user does on the product's list settings and update
 // pages: save the settings, check connection, statement and keys, create the list structure,
-// preview the field mapping, update the list. It prints what each step returned.
+// preview the field mapping, update the list; then the timer service runs the background update
+// once, and with column=value pairs write-back is turned on and an item with those values is added
+// to the list and deleted again. It prints what each step returned.
 // Usage: Example.exe <provider> <connection string> <select statement> <primary keys> [column=value ...]
 using System;
 using System.Data;
@@ -16,6 +18,7 @@ using Syrilix.SharePoint.UI.Administration.Lists;
 using Syrilix.SharePoint.UI.Administration.Lists.Controls;
 using Syrilix.SharePoint.UI.Administration.Lists.DataLayer;
 using Syrilix.SharePoint.UI.Administration.Lists.FieldMapping;
+using Syrilix.SharePoint.UI.Administration.Lists.TimerJob;
 
 namespace Example
 {
@@ -29,6 +32,7 @@ namespace Example
                 return 2;
             }
             string provider = args[0], connectionString = args[1], select = args[2], keys = args[3];
+            string[] pairs = args.Skip(4).ToArray();
             try
             {
                 // SharePoint's part: a site collection with an empty custom list, and a request on its web.
@@ -40,9 +44,10 @@ namespace Example
                     SPContext.Current = SPContext.GetContext(web);
                     Console.WriteLine("Site {0}, list '{1}' ({2} items)", web.Url, list.Title, list.ItemCount);
 
-                    // The list settings page: save, then the check buttons.
-                    var settings = new ListSettings(connectionString, provider, select, keys, web.ID, list.ID, false, false, false,
-                                                    Constants.TIMEOUT_DEFAULT.ToString(), string.Empty, DateTime.MinValue);
+                    // The list settings page: save (background update every 60 minutes, first run due now;
+                    // write-back when column=value pairs are given), then the check buttons.
+                    var settings = new ListSettings(connectionString, provider, select, keys, web.ID, list.ID, true, pairs.Length > 0, false,
+                                                    Constants.TIMEOUT_DEFAULT.ToString(), "60", DateTime.Now.AddMinutes(-1));
                     var logic = new BusinessDataListConnectorLogic();
                     logic.Init(web, list);
                     logic.SaveSettings(settings, false);
@@ -78,6 +83,25 @@ namespace Example
                     Console.WriteLine("Items of '{0}':", list.Title);
                     foreach (SPListItem item in list.Items)
                         Console.WriteLine("  " + item.ID + ": " + string.Join("; ", fields.Select(f => f.InternalName + "=" + item[f.Id])));
+
+                    // SharePoint's timer service runs the background update once.
+                    new BdlcTimerJob("bdlc-update", site.WebApplication).Execute(Guid.NewGuid());
+                    ListSettings background = logic.LoadSettings();
+                    Console.WriteLine("Timer job: result '{0}', duration {1} s, next run {2}", background.LastMessage, background.LastDuration, background.NextRun);
+
+                    if (pairs.Length > 0)
+                    {
+                        // Write-back: an item with the given values is added to the list, then deleted.
+                        logic.EnableOrDisableWriteBack(true);
+                        Console.WriteLine("Write-back on; source rows: " + access.GetData(NumberOfData.All).Rows.Count);
+                        SPListItem added = list.AddItem();
+                        foreach (string pair in pairs)
+                            added[pair.Substring(0, pair.IndexOf('='))] = pair.Substring(pair.IndexOf('=') + 1);
+                        added.Update();
+                        Console.WriteLine("Item {0} added; source rows: {1}", added.ID, access.GetData(NumberOfData.All).Rows.Count);
+                        list.GetItemById(added.ID).Delete();
+                        Console.WriteLine("Item {0} deleted; source rows: {1}", added.ID, access.GetData(NumberOfData.All).Rows.Count);
+                    }
                 }
                 return 0;
             }
