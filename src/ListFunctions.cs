@@ -52,8 +52,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 {
                     FieldSchema fieldSchema = kvp.Value;
 
+                    // A counter (the remote ID, the provider's key) becomes text as well: a list
+                    // counts only its own items, so a counter field would never hold the remote id.
                     if(fieldSchema.FieldType == SPFieldType.Lookup || fieldSchema.FieldType == SPFieldType.User
-                        || fieldSchema.FieldType == SPFieldType.Invalid)
+                        || fieldSchema.FieldType == SPFieldType.Invalid || fieldSchema.FieldType == SPFieldType.Counter)
                         fieldSchema.FieldType = SPFieldType.Text;
 
 

@@ -752,13 +752,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
             XmlNode myList = _service.GetList(ListName);
             XmlNodeList fieldList = myList.SelectNodes("/sp:Fields/sp:Field", nsmgr);
 
-            // Hidden fields are excluded, so columns for them are removed by SkipInternalFields.
+            // Hidden fields and computed fields (no value of their own, such as LinkTitle showing
+            // Title) are excluded, so columns for them are removed by SkipInternalFields.
             if (fieldList == null || fieldList.Count <= 0) return;
 
             foreach (XmlNode fieldNode in fieldList)
             {
                 var schema = new FieldSchema(fieldNode);
-                if (schema.Hidden)
+                if (schema.Hidden || schema.NetType == null)
                 {
                     continue;
                 }

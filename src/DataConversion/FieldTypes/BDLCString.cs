@@ -293,8 +293,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             if (fieldAsBoolean == null)
                 return false;
             bool boolValue = Convert.ToBoolean(rawValue);
-            bool dbBoolValue;
-            return bool.TryParse(DbValue, out dbBoolValue) && dbBoolValue.Equals(boolValue);
+            // The source text may be "1"/"0" (as the Lists web service sends yes/no values) or
+            // "True"/"False".
+            bool dbBoolValue = DbValue == "1";
+            return (dbBoolValue || DbValue == "0" || bool.TryParse(DbValue, out dbBoolValue)) && dbBoolValue.Equals(boolValue);
         }
 
         private bool CompareNumber(SPField field, object rawValue)
