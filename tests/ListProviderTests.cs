@@ -77,12 +77,16 @@ namespace Tests
         }
 
         [Fact]
-        public void RemoteListByViewUrlIsReadAcrossPagesOfTheViewsPageSize()
+        public void RemoteListByViewUrlIsValidatedAndReadAcrossPagesOfTheViewsPageSize()
         {
             using (SPSite site = TestFarm.NewSite())
             {
                 string viewUrl = _server.SiteUrl + "Lists/Products/AllItems.aspx?View=%7BA0D9E4C2-3B1F-4E6A-8C57-1F2E3D4C5B61%7D";
-                DataTable rows = Access(site.RootWeb, "Url=" + viewUrl).GetData(NumberOfData.All);
+                ImpersonatedDataAccess access = Access(site.RootWeb, "Url=" + viewUrl);
+                access.ValidateConnection();
+
+                // unlimited (licensed) reading follows the view's page size of 3; a shareware update asks for 25 rows at once
+                DataTable rows = access.GetData(NumberOfData.All);
 
                 Assert.Equal(new[] { "1", "2", "3", "4", "5", "7", "8" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
                 Assert.Equal(3, _server.Requests.Count(r => r == "GetListItems"));
