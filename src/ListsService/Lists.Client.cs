@@ -62,48 +62,30 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.ListsService {
     }
     
     /// <summary>
-    /// Event data of a completed asynchronous call returning <typeparamref name="T"/>, the base of
-    /// the ...CompletedEventArgs classes below.
+    /// Event data of the asynchronous calls that the delegates in Lists.cs name; this client makes
+    /// no asynchronous calls, so none is raised.
     /// </summary>
-    public abstract class ListsCompletedEventArgs<T> : AsyncCompletedEventArgs {
-        
-        private readonly object[] results;
-        
-        internal ListsCompletedEventArgs(object[] results, System.Exception exception, bool cancelled, object userState) : 
-                base(exception, cancelled, userState) {
-            this.results = results;
-        }
-        
-        /// <remarks/>
-        public T Result {
-            get {
-                this.RaiseExceptionIfNecessary();
-                return ((T)(this.results[0]));
-            }
-        }
-    }
-    
-    public class AddAttachmentCompletedEventArgs : ListsCompletedEventArgs<string> { internal AddAttachmentCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class AddDiscussionBoardItemCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal AddDiscussionBoardItemCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class AddListCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal AddListCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class AddListFromFeatureCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal AddListFromFeatureCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class AddWikiPageCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal AddWikiPageCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class ApplyContentTypeToListCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal ApplyContentTypeToListCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class CheckInFileCompletedEventArgs : ListsCompletedEventArgs<bool> { internal CheckInFileCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class CheckOutFileCompletedEventArgs : ListsCompletedEventArgs<bool> { internal CheckOutFileCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class CreateContentTypeCompletedEventArgs : ListsCompletedEventArgs<string> { internal CreateContentTypeCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class DeleteContentTypeCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal DeleteContentTypeCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class DeleteContentTypeXmlDocumentCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal DeleteContentTypeXmlDocumentCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetAttachmentCollectionCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetAttachmentCollectionCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListAndViewCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListAndViewCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListCollectionCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListCollectionCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListContentTypeCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListContentTypeCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListContentTypesAndPropertiesCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListContentTypesAndPropertiesCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListContentTypesCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListContentTypesCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListItemChangesCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListItemChangesCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListItemChangesSinceTokenCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListItemChangesSinceTokenCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListItemChangesWithKnowledgeCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListItemChangesWithKnowledgeCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetListItemsCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetListItemsCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
-    public class GetVersionCollectionCompletedEventArgs : ListsCompletedEventArgs<XmlNode> { internal GetVersionCollectionCompletedEventArgs(object[] r, System.Exception e, bool c, object s) : base(r, e, c, s) { } }
+    public class AddAttachmentCompletedEventArgs : AsyncCompletedEventArgs { internal AddAttachmentCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class AddDiscussionBoardItemCompletedEventArgs : AsyncCompletedEventArgs { internal AddDiscussionBoardItemCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class AddListCompletedEventArgs : AsyncCompletedEventArgs { internal AddListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class AddListFromFeatureCompletedEventArgs : AsyncCompletedEventArgs { internal AddListFromFeatureCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class AddWikiPageCompletedEventArgs : AsyncCompletedEventArgs { internal AddWikiPageCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class ApplyContentTypeToListCompletedEventArgs : AsyncCompletedEventArgs { internal ApplyContentTypeToListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class CheckInFileCompletedEventArgs : AsyncCompletedEventArgs { internal CheckInFileCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class CheckOutFileCompletedEventArgs : AsyncCompletedEventArgs { internal CheckOutFileCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class CreateContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal CreateContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class DeleteContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal DeleteContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class DeleteContentTypeXmlDocumentCompletedEventArgs : AsyncCompletedEventArgs { internal DeleteContentTypeXmlDocumentCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetAttachmentCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetAttachmentCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListAndViewCompletedEventArgs : AsyncCompletedEventArgs { internal GetListAndViewCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetListCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListCompletedEventArgs : AsyncCompletedEventArgs { internal GetListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListContentTypesAndPropertiesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypesAndPropertiesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListContentTypesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListItemChangesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListItemChangesSinceTokenCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesSinceTokenCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListItemChangesWithKnowledgeCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesWithKnowledgeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetListItemsCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemsCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    public class GetVersionCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetVersionCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
 }

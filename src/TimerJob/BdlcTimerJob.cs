@@ -10,11 +10,6 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
     /// </summary>
     public class BdlcTimerJob : SPJobDefinition
     {
-        /// <summary>
-        /// Needed by SharePoint to load the stored job.
-        /// </summary>
-        public BdlcTimerJob() { }
-
         public BdlcTimerJob(string name, SPWebApplication webApplication)
             : base(name, webApplication, null, SPJobLockType.Job) { }
 

@@ -7,8 +7,6 @@ namespace Microsoft.SharePoint
     [Serializable]
     public class SPException : Exception
     {
-        public SPException() { }
-
         public SPException(string message) : base(message) { }
 
         public SPException(string message, Exception innerException) : base(message, innerException) { }

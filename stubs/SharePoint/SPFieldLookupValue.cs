@@ -74,10 +74,5 @@ namespace Microsoft.SharePoint
         internal SPFieldLookupValueCollection()
         {
         }
-
-        public override string ToString()
-        {
-            return SPFieldLookupValue.Join(this);
-        }
     }
 }

@@ -57,8 +57,7 @@ namespace Microsoft.SharePoint
 
     public enum SPUrlFieldFormatType
     {
-        Hyperlink = 0,
-        Image = 1
+        Hyperlink = 0
     }
 
     public enum SPRichTextMode

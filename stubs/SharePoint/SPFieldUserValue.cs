@@ -26,7 +26,7 @@ namespace Microsoft.SharePoint
             get
             {
                 UserData user = _web.Data.Site.FindUser(LookupId);
-                return user == null ? null : new SPUser(_web.Data.Site, user);
+                return user == null ? null : new SPUser(user);
             }
         }
     }

@@ -8,17 +8,8 @@ namespace Microsoft.SharePoint
 {
     public enum SPListTemplateType
     {
-        InvalidType = -1,
         GenericList = 100,
-        DocumentLibrary = 101,
-        Survey = 102,
-        Links = 103,
-        Announcements = 104,
-        Contacts = 105,
-        Events = 106,
-        Tasks = 107,
-        DiscussionBoard = 108,
-        PictureLibrary = 109
+        DocumentLibrary = 101
     }
 
     public class SPListCollection : IEnumerable
@@ -65,7 +56,7 @@ namespace Microsoft.SharePoint
                     || string.Equals(existing.Url, url, StringComparison.OrdinalIgnoreCase))
                     throw new SPException("A list, survey, discussion board, or document library with the specified title or URL already exists in this Web site. Please choose another title.");
             }
-            ListData list = ListFactory.Create(_web.Data, title, url, templateType);
+            ListData list = ListFactory.Create(title, url, templateType);
             _web.Data.Lists.Add(list);
             return list.Id;
         }
@@ -107,12 +98,11 @@ namespace Microsoft.SharePoint
     /// <summary>Builds the records of a new list: built-in fields and the default view.</summary>
     internal static class ListFactory
     {
-        internal static ListData Create(WebData web, string title, string url, int templateType)
+        internal static ListData Create(string title, string url, int templateType)
         {
             bool library = templateType == (int)SPListTemplateType.DocumentLibrary;
             var list = new ListData
             {
-                Web = web,
                 Title = title,
                 Url = url,
                 IsDocumentLibrary = library

@@ -15,8 +15,6 @@ namespace Microsoft.SharePoint
             _items = items;
         }
 
-        public int Count { get { return _items.Count; } }
-
         public SPListItem this[int index]
         {
             get { return new SPListItem(_list, _items[index]); }

@@ -51,11 +51,11 @@ namespace Microsoft.SharePoint
             get { return _rootWeb ?? (_rootWeb = new SPWeb(this, Data.GetWeb(Data.RootWebId))); }
         }
 
-        public SPUser SystemAccount { get { return new SPUser(Data, Data.SystemAccount); } }
+        public SPUser SystemAccount { get { return new SPUser(Data.SystemAccount); } }
 
         public SPWorkflowManager WorkflowManager
         {
-            get { return _workflowManager ?? (_workflowManager = new SPWorkflowManager(this)); }
+            get { return _workflowManager ?? (_workflowManager = new SPWorkflowManager()); }
         }
 
         public SPWeb OpenWeb(Guid gWebId)

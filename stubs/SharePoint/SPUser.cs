@@ -6,12 +6,10 @@ namespace Microsoft.SharePoint
 {
     public class SPUser
     {
-        private readonly SiteData _site;
         private readonly UserData _data;
 
-        internal SPUser(SiteData site, UserData data)
+        internal SPUser(UserData data)
         {
-            _site = site;
             _data = data;
         }
 

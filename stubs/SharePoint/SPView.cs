@@ -7,14 +7,12 @@ namespace Microsoft.SharePoint
 {
     public class SPView
     {
-        private readonly SPList _list;
         private readonly ViewData _stored;
         private readonly ViewData _data;
         private readonly SPViewFieldCollection _viewFields;
 
         internal SPView(SPList list, ViewData stored)
         {
-            _list = list;
             _stored = stored;
             _data = stored.Clone();
             _viewFields = new SPViewFieldCollection(list, _data);

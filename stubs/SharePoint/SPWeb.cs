@@ -54,7 +54,7 @@ namespace Microsoft.SharePoint
 
         public SPAlertCollection Alerts { get { return new SPAlertCollection(Data); } }
 
-        public SPUser CurrentUser { get { return new SPUser(Data.Site, SiteHandle.User); } }
+        public SPUser CurrentUser { get { return new SPUser(SiteHandle.User); } }
 
         /// <summary>The web's property bag (keys in lower case); its Update stores it.</summary>
         public SPPropertyBag Properties
@@ -80,7 +80,7 @@ namespace Microsoft.SharePoint
         {
             if (string.IsNullOrEmpty(logonName))
                 throw new ArgumentNullException("logonName");
-            return new SPUser(Data.Site, Data.Site.EnsureUser(logonName));
+            return new SPUser(Data.Site.EnsureUser(logonName));
         }
 
         public SPUserToken GetUserToken(string userName)

@@ -6,8 +6,6 @@ namespace Microsoft.SharePoint.Administration
 {
     public enum SPJobLockType
     {
-        None = 0,
-        ContentDatabase = 1,
         Job = 2
     }
 
@@ -21,20 +19,12 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPJobDefinition
     {
-        /// <summary>The constructor SharePoint uses when it loads a stored job.</summary>
-        public SPJobDefinition()
-        {
-        }
-
         public SPJobDefinition(string name, SPWebApplication webApplication, SPServer server, SPJobLockType lockType)
         {
             if (string.IsNullOrEmpty(name))
                 throw new ArgumentNullException("name");
-            Name = name;
             WebApplication = webApplication;
         }
-
-        public string Name { get; private set; }
 
         public SPWebApplication WebApplication { get; private set; }
 

@@ -112,7 +112,6 @@ namespace Microsoft.SharePoint
     internal class ListData
     {
         internal Guid Id = Guid.NewGuid();
-        internal WebData Web;
         internal string Title;
         /// <summary>Web-relative URL of the root folder, e.g. "Lists/Orders".</summary>
         internal string Url;

@@ -16,8 +16,6 @@ namespace Microsoft.BusinessData.Infrastructure.SecureStore
     {
         UserName = 0,
         Password = 1,
-        Pin = 2,
-        Key = 3,
         Generic = 4,
         WindowsUserName = 5,
         WindowsPassword = 6
@@ -33,21 +31,16 @@ namespace Microsoft.BusinessData.Infrastructure.SecureStore
     public interface ISecureStoreCredential
     {
         SecureString Credential { get; }
-
-        SecureStoreCredentialType CredentialType { get; }
     }
 
     internal class SecureStoreCredential : ISecureStoreCredential
     {
-        internal SecureStoreCredential(SecureString credential, SecureStoreCredentialType credentialType)
+        internal SecureStoreCredential(SecureString credential)
         {
             Credential = credential;
-            CredentialType = credentialType;
         }
 
         public SecureString Credential { get; private set; }
-
-        public SecureStoreCredentialType CredentialType { get; private set; }
     }
 
     public class SecureStoreCredentialCollection : List<ISecureStoreCredential>, IDisposable
@@ -133,7 +126,7 @@ namespace Microsoft.Office.SecureStoreService.Server
                 foreach (char c in application.Credentials[i])
                     value.AppendChar(c);
                 value.MakeReadOnly();
-                credentials.Add(new SecureStoreCredential(value, application.Fields[i].CredentialType));
+                credentials.Add(new SecureStoreCredential(value));
             }
             return credentials;
         }

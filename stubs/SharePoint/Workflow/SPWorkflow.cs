@@ -68,11 +68,8 @@ namespace Microsoft.SharePoint.Workflow
 
     public class SPWorkflowManager
     {
-        private readonly SPSite _site;
-
-        internal SPWorkflowManager(SPSite site)
+        internal SPWorkflowManager()
         {
-            _site = site;
         }
 
         /// <summary>Starts a workflow of one of the item's list associations; the stand-in records the running instance on the item.</summary>
@@ -111,10 +108,6 @@ namespace Microsoft.SharePoint.Workflow
         {
             _workflows = new List<SPWorkflow>(workflows);
         }
-
-        public int Count { get { return _workflows.Count; } }
-
-        public SPWorkflow this[int index] { get { return _workflows[index]; } }
 
         public IEnumerator GetEnumerator()
         {
