@@ -331,11 +331,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 Logger.LogMessage(LogCategory.WriteBack, "Logic.Synchronize... retrieving primary key information. ItemID: " + id + ", List: " + listName, TraceSeverity.Verbose);
                 string[] primaryKeys = Helpers.GetPrimaryKeyFieldNamesAsArray(_listSettings.PrimaryKeys);
                 // Changing a primary key on an existing item would lose the link to its source
-                // row, so that is refused. New items may set keys freely. A key column named like
-                // a SharePoint field (e.g. "Id") lives in the list under the prefixed name.
+                // row, so that is refused. New items may set keys freely. The key's list field is
+                // found as the column mapping finds it (encoded, or prefixed like "bdlcId").
+                Dictionary<string, SPFieldType> fieldsTypes = Helpers.GetFieldNamesAndTypes(_list);
                 foreach (string primaryKey in primaryKeys)
                 {
-                    if ((eventDataCollection.ChangedProperties.ContainsKey(primaryKey) || eventDataCollection.ChangedProperties.ContainsKey(Constants.FIELD_INTERNAL_NAME_PREFIX + primaryKey)) && (synchronisationType != SynchronisationType.Add))
+                    string keyFieldName;
+                    Helpers.GetInternalFieldTypeByDbColumnName(_list, primaryKey, fieldsTypes, out keyFieldName, _listSettings.IsL2Provider);
+                    if ((eventDataCollection.ChangedProperties.ContainsKey(primaryKey) || eventDataCollection.ChangedProperties.ContainsKey(keyFieldName)) && (synchronisationType != SynchronisationType.Add))
                         throw new PrimaryKeyChangedException();
                 }
 
