@@ -26,11 +26,7 @@ namespace Tests
                 SPList list = TestFarm.NewList(web, "Orders");
                 var settings = new ListSettings(connectionString, TestFarm.Provider, "SELECT Id, Customer FROM Orders", "Id",
                                                 web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue);
-                var logic = new BusinessDataListConnectorLogic();
-                logic.Init(web, list);
-                logic.SaveSettings(settings, false);
-                logic.ExpandList(settings);
-                string result = logic.UpdateList();
+                string result = TestFarm.Configure(web, list, settings).UpdateList();
                 return new[] { result }.Concat(list.Items.Cast<SPListItem>().Select(i => (string)i["Customer"]).OrderBy(c => c)).ToArray();
             }
         }

@@ -170,9 +170,7 @@ namespace Tests
             {
                 SPWeb web = site.RootWeb;
                 SPList list = TestFarm.NewList(web, "Customers");
-                var logic = new BusinessDataListConnectorLogic();
-                logic.Init(web, list);
-                logic.ExpandList(source.Settings(web, list));
+                TestFarm.Configure(web, list, source.Settings(web, list));
 
                 bool failed;
                 DataTable table = Preview(web, list, source, out failed);

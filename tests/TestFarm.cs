@@ -3,6 +3,7 @@ using System.Data.Common;
 using System.IO;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Syrilix.SharePoint.UI.Administration.Lists;
 
 namespace Tests
 {
@@ -24,6 +25,20 @@ namespace Tests
         public static SPList NewList(SPWeb web, string title)
         {
             return web.Lists[web.Lists.Add(title, string.Empty, SPListTemplateType.GenericList)];
+        }
+
+        /// <summary>
+        /// Configures the list as the settings page does: the structure created from the source,
+        /// then the settings saved; returns the product's logic initialised on the list.
+        /// </summary>
+        public static BusinessDataListConnectorLogic Configure(SPWeb web, SPList list, ListSettings settings)
+        {
+            var logic = new BusinessDataListConnectorLogic();
+            logic.Init(web, list);
+            logic.ExpandList(settings);
+            logic.SaveSettings(settings, false);
+            logic.Init(web, list);
+            return logic;
         }
 
         /// <summary>Sets the request context for the web, as SharePoint does for a page request.</summary>

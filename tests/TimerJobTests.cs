@@ -40,10 +40,7 @@ namespace Tests
             SPList list = TestFarm.NewList(web, title);
             var settings = new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM Customers", "Id",
                                             web.ID, list.ID, true, false, false, "30", "60", nextRun) { EmailAddress = email };
-            var logic = new BusinessDataListConnectorLogic();
-            logic.Init(web, list);
-            logic.ExpandList(settings);
-            logic.SaveSettings(settings, false);
+            TestFarm.Configure(web, list, settings);
             return list;
         }
 

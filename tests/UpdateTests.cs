@@ -17,11 +17,7 @@ namespace Tests
     {
         private static BusinessDataListConnectorLogic Configured(SPWeb web, SPList list, Source source)
         {
-            var logic = new BusinessDataListConnectorLogic();
-            logic.Init(web, list);
-            logic.ExpandList(source.Settings(web, list));
-            logic.Init(web, list);
-            return logic;
+            return TestFarm.Configure(web, list, source.Settings(web, list));
         }
 
         private static string Names(SPList list)
@@ -118,12 +114,8 @@ namespace Tests
                 SPWeb web = site.RootWeb;
                 SPList list = TestFarm.NewList(web, "Stock");
                 list.Fields.Add("Qty", SPFieldType.Number, false);
-                var logic = new BusinessDataListConnectorLogic();
-                logic.Init(web, list);
-                logic.ExpandList(new ListSettings(connectionString, TestFarm.Provider, "SELECT Id, Qty FROM Stock", "Id", web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue));
-                logic.Init(web, list);
-
-                string result = logic.UpdateList();
+                string result = TestFarm.Configure(web, list, new ListSettings(connectionString, TestFarm.Provider, "SELECT Id, Qty FROM Stock", "Id",
+                                                                               web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue)).UpdateList();
                 Assert.StartsWith("Added: 2, deleted: 0, updated: 0, failed: 1. First error: ", result);
                 Assert.Contains("many", result);
                 Assert.Equal(new object[] { 5d, 7d }, list.Items.Cast<SPListItem>().Select(i => i["Qty"]));

@@ -137,11 +137,7 @@ namespace Tests
             SPList list = TestFarm.NewList(web, "Customers");
             var settings = new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM Customers", "Id",
                                             web.ID, list.ID, false, sync, false, "30", string.Empty, DateTime.MinValue);
-            var logic = new BusinessDataListConnectorLogic();
-            logic.Init(web, list);
-            logic.SaveSettings(settings, false);
-            logic.ExpandList(settings);
-            logic.Init(web, list);
+            BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, settings);
             logic.UpdateList();
             Assert.Equal(2, list.ItemCount);
             logic.EnableOrDisableWriteBack(true);
