@@ -177,6 +177,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                                                      : listSettings.NextRun;
                     }
                 }
+                configListItem.EmailSubject = listSettings.EmailSubject;
+                configListItem.EmailBody = listSettings.EmailBody;
                 if (!string.IsNullOrEmpty(_listSettings.EmailAddress))
                 {
                     configListItem.EnsureEmail();
@@ -185,6 +187,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 configListItem.ConnectionString = listSettings.ConnectionString;
                 configListItem.SelectStatement = listSettings.SelectStatement;
                 configListItem.Provider = listSettings.Provider;
+                configListItem.Timeout = Convert.ToInt32(listSettings.TimeOut);
                 configListItem.PrimaryKey = listSettings.PrimaryKeys;
                 configListItem.Sync = listSettings.Sync;
                 configListItem.Locked = listSettings.Locked;
@@ -231,7 +234,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                                                     configurationListItem.Timeout.ToString(),
                                                     configurationListItem.Sync,
                                                     configurationListItem.Locked,
-                                                    configurationListItem.RestrictManualUpdate,
+                                                    !configurationListItem.RestrictManualUpdate,
                                                     configurationListItem.Interval,
                                                     configurationListItem.NextRun,
                                                     configurationListItem.LastRun,
@@ -239,6 +242,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                                                     configurationListItem.Result);
                         settings.DelayUntilUnlock = configurationListItem.DelayUntilUnlock;
                         settings.EmailAddress = configurationListItem.EmailAddress;
+                        settings.EmailSubject = configurationListItem.EmailSubject;
+                        settings.EmailBody = configurationListItem.EmailBody;
                     }
                 }
                 catch (Exception e)

@@ -16,10 +16,16 @@ namespace Tests
             {
                 SPList list = TestFarm.NewList(web, "Customers");
                 var settings = new ListSettings("Data Source=/tmp/customers.db", TestFarm.Provider, "SELECT * FROM Customers", "Id",
-                                                web.ID, list.ID, false, true, false, "30", string.Empty, DateTime.MinValue);
+                                                web.ID, list.ID, false, true, false, "45", string.Empty, DateTime.MinValue);
+                settings.EmailSubject = "Failed: {LISTNAME}";
+                settings.EmailBody = "See {LINK}";
                 var logic = new BusinessDataListConnectorLogic();
                 logic.Init(web, list);
                 logic.SaveSettings(settings, false);
+                SPList configList = site.RootWeb.GetList(site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/BdlcConfigurationList");
+                SPListItem stored = configList.Items[0];
+                stored["bdlcRestrictManualUpdate"] = true;
+                stored.Update();
 
                 var again = new BusinessDataListConnectorLogic();
                 again.Init(web, list);
@@ -29,13 +35,15 @@ namespace Tests
                 Assert.Equal(TestFarm.Provider, loaded.Provider);
                 Assert.Equal("Id", loaded.PrimaryKeys);
                 Assert.True(loaded.Sync);
+                Assert.Equal("45", loaded.TimeOut);
+                Assert.Equal("Failed: {LISTNAME}", loaded.EmailSubject);
+                Assert.Equal("See {LINK}", loaded.EmailBody);
+                Assert.False(loaded.AllowManualUpdates);
                 Assert.False(again.ListToEditIsEqualToConfigList());
 
-                SPList configList = site.RootWeb.GetList(site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/BdlcConfigurationList");
                 Assert.True(configList.Fields.ContainsField("bdlcConnectionString"));
                 Assert.True(configList.Fields.ContainsField("bdlcSelectStatement"));
                 Assert.True(configList.Fields.ContainsField("bdlcListId"));
-                SPListItem stored = configList.Items[0];
                 Assert.Equal(list.ID.ToString(), stored["bdlcListId"].ToString(), StringComparer.OrdinalIgnoreCase);
                 Assert.DoesNotContain("customers.db", stored["bdlcConnectionString"].ToString());
                 Assert.DoesNotContain("SELECT", stored["bdlcSelectStatement"].ToString());

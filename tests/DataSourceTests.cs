@@ -183,7 +183,7 @@ namespace Tests
                 Assert.Equal(6, table.Rows.Count);
 
                 string html = PageRequest.Render(new HtmlTableControl(table));
-                Assert.Contains("<th>", html);
+                Assert.Contains("<th>Data Source<br />Field Name</th>", html);
                 Assert.Contains(">bdlcId<", html);
             }
         }

@@ -117,8 +117,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Controls
         {
             TableHeaderCell tHcell = new TableHeaderCell();
 
-            // Captions come from the source query, so they are encoded like cell values.
-            tHcell.Controls.Add(new System.Web.UI.LiteralControl(HttpUtility.HtmlEncode(Heading)));
+            // Captions come from the source query, so they are encoded like cell values; only the
+            // line break (PATTERN_LINEFEED) between the two parts of a caption stays markup.
+            tHcell.Controls.Add(new System.Web.UI.LiteralControl(HttpUtility.HtmlEncode(Heading).Replace(HttpUtility.HtmlEncode(Constants.PATTERN_LINEFEED), Constants.PATTERN_LINEFEED)));
 
             return tHcell;
         }
