@@ -52,7 +52,6 @@ namespace Tests
             string error;
             Assert.False(BusinessDataListConnectorLogic.ValidateLicense(out error));
             Assert.Equal(Constants.PRODUCT_VERSION.ToString(), BusinessDataListConnectorLogic.GetCurrentVersionAsString());
-            Assert.Equal("5.0.1.0", BusinessDataListConnectorLogic.GetCurrentVersionAsString());
         }
     }
 }

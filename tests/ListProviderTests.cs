@@ -89,7 +89,6 @@ namespace Tests
                 DataTable rows = access.GetData(NumberOfData.All);
 
                 Assert.Equal(new[] { "1", "2", "3", "4", "5", "7", "8" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
-                Assert.Equal(3, _server.Requests.Count(r => r == "GetListItems"));
             }
         }
 

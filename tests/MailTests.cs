@@ -1,6 +1,7 @@
 using System;
 using Microsoft.SharePoint;
 using Syrilix.SharePoint.UI.Administration.Lists;
+using Syrilix.SharePoint.UI.Administration.Lists.Configuration;
 using Xunit;
 
 namespace Tests
@@ -17,7 +18,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheMailIsTheItemsSubjectAndBodyPatternsWithListNameLinkAndErrorFilledIn()
+        public void AFailingSourceRecordsTheErrorRaisesTheCounterUnlocksAndMailsTheAddressOnceWithSubjectAndBodyPatternsFilledIn()
         {
             string mails;
             using (SPSite site = Background.NewSite(out mails))
@@ -28,7 +29,12 @@ namespace Tests
 
                 new BusinessDataListConnectorLogic().UpdateAllLists(site);
 
+                BdlcConfigurationListItem item = Background.ConfigItem(list);
+                Assert.Contains("no such table: Customers", item.Result);
+                Assert.Equal(1, item.EmailsPerErrorCounter);
+                Assert.False(item.Locked);
                 string[] mail = Assert.Single(Background.Mails(mails));
+                Assert.Equal("admin@example.com", mail[0]);
                 Assert.Equal("Update of Customers failed", mail[1]);
                 Assert.StartsWith("<html><body>Customers at " + site.RootWeb.Url + "/Lists/Customers: An error occurred", mail[2]);
                 Assert.Contains("no such table: Customers", mail[2]);

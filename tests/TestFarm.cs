@@ -58,18 +58,29 @@ namespace Tests
 
         public static void Execute(string connectionString, params string[] statements)
         {
+            foreach (string statement in statements)
+                Execute(connectionString, statement, new object[0]);
+        }
+
+        /// <summary>Runs the statement with the values as its parameters @p0, @p1, ...</summary>
+        public static void Execute(string connectionString, string statement, params object[] values)
+        {
             DbProviderFactory factory = DbProviderFactories.GetFactory(Provider);
             using (DbConnection connection = factory.CreateConnection())
             {
                 connection.ConnectionString = connectionString;
                 connection.Open();
-                foreach (string statement in statements)
+                using (DbCommand command = connection.CreateCommand())
                 {
-                    using (DbCommand command = connection.CreateCommand())
+                    command.CommandText = statement;
+                    for (int i = 0; i < values.Length; i++)
                     {
-                        command.CommandText = statement;
-                        command.ExecuteNonQuery();
+                        DbParameter parameter = command.CreateParameter();
+                        parameter.ParameterName = "@p" + i;
+                        parameter.Value = values[i];
+                        command.Parameters.Add(parameter);
                     }
+                    command.ExecuteNonQuery();
                 }
             }
         }

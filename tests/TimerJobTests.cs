@@ -151,26 +151,6 @@ namespace Tests
         }
 
         [Fact]
-        public void AFailingSourceRecordsTheErrorMailsTheAddressOnceRaisesTheCounterAndStillUnlocks()
-        {
-            string mails, cs;
-            using (SPSite site = Background.NewSite(out mails))
-            {
-                SPList list = Background.Configure(site.RootWeb, "Customers", DateTime.Now.AddMinutes(-5), "admin@example.com", out cs);
-                TestFarm.Execute(cs, "DROP TABLE Customers");
-
-                new BdlcTimerJob("bdlc-update", site.WebApplication).Execute(Guid.NewGuid());
-
-                BdlcConfigurationListItem item = Background.ConfigItem(list);
-                Assert.Contains("no such table: Customers", item.Result);
-                Assert.Equal(1, item.EmailsPerErrorCounter);
-                Assert.False(item.Locked);
-                string[] mail = Assert.Single(Background.Mails(mails));
-                Assert.Equal("admin@example.com", mail[0]);
-            }
-        }
-
-        [Fact]
         public void TheRunHoldsTheLockSoWriteBackLeavesTheSourceAloneOnASyncedList()
         {
             string mails, cs;

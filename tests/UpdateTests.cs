@@ -86,7 +86,8 @@ namespace Tests
         public void InSharewareModeOnly25RowsAreReadAndAListAbove25ItemsIsNotUpdated()
         {
             var source = new Source();
-            TestFarm.Execute(source.ConnectionString, Enumerable.Range(10, 27).Select(i => "INSERT INTO Customers (Id, Name) VALUES (" + i + ", 'N" + i + "')").ToArray());
+            foreach (int i in Enumerable.Range(10, 27))
+                TestFarm.Execute(source.ConnectionString, "INSERT INTO Customers (Id, Name) VALUES (@p0, @p1)", i, "N" + i);
             using (SPSite site = TestFarm.NewSite())
             {
                 SPList list = TestFarm.NewList(site.RootWeb, "Customers");

@@ -61,31 +61,213 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.ListsService {
         }
     }
     
-    /// <summary>
-    /// Event data of the asynchronous calls that the delegates in Lists.cs name; this client makes
-    /// no asynchronous calls, so none is raised.
-    /// </summary>
-    public class AddAttachmentCompletedEventArgs : AsyncCompletedEventArgs { internal AddAttachmentCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class AddDiscussionBoardItemCompletedEventArgs : AsyncCompletedEventArgs { internal AddDiscussionBoardItemCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class AddListCompletedEventArgs : AsyncCompletedEventArgs { internal AddListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class AddListFromFeatureCompletedEventArgs : AsyncCompletedEventArgs { internal AddListFromFeatureCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class AddWikiPageCompletedEventArgs : AsyncCompletedEventArgs { internal AddWikiPageCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class ApplyContentTypeToListCompletedEventArgs : AsyncCompletedEventArgs { internal ApplyContentTypeToListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class CheckInFileCompletedEventArgs : AsyncCompletedEventArgs { internal CheckInFileCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class CheckOutFileCompletedEventArgs : AsyncCompletedEventArgs { internal CheckOutFileCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class CreateContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal CreateContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class DeleteContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal DeleteContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class DeleteContentTypeXmlDocumentCompletedEventArgs : AsyncCompletedEventArgs { internal DeleteContentTypeXmlDocumentCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetAttachmentCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetAttachmentCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListAndViewCompletedEventArgs : AsyncCompletedEventArgs { internal GetListAndViewCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetListCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListCompletedEventArgs : AsyncCompletedEventArgs { internal GetListCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListContentTypeCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListContentTypesAndPropertiesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypesAndPropertiesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListContentTypesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListContentTypesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListItemChangesCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListItemChangesSinceTokenCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesSinceTokenCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListItemChangesWithKnowledgeCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemChangesWithKnowledgeCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetListItemsCompletedEventArgs : AsyncCompletedEventArgs { internal GetListItemsCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
-    public class GetVersionCollectionCompletedEventArgs : AsyncCompletedEventArgs { internal GetVersionCollectionCompletedEventArgs(System.Exception e, bool c, object s) : base(e, c, s) { } }
+    // Event data of the asynchronous calls that the delegates in Lists.cs name; this client makes
+    // no asynchronous calls, so none is raised.
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class AddAttachmentCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal AddAttachmentCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class AddDiscussionBoardItemCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal AddDiscussionBoardItemCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class AddListCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal AddListCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class AddListFromFeatureCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal AddListFromFeatureCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class AddWikiPageCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal AddWikiPageCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class ApplyContentTypeToListCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal ApplyContentTypeToListCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class CheckInFileCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal CheckInFileCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class CheckOutFileCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal CheckOutFileCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class CreateContentTypeCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal CreateContentTypeCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class DeleteContentTypeCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal DeleteContentTypeCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class DeleteContentTypeXmlDocumentCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal DeleteContentTypeXmlDocumentCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetAttachmentCollectionCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetAttachmentCollectionCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListAndViewCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListAndViewCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListCollectionCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListCollectionCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListContentTypeCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListContentTypeCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListContentTypesAndPropertiesCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListContentTypesAndPropertiesCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListContentTypesCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListContentTypesCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListItemChangesCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListItemChangesCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListItemChangesSinceTokenCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListItemChangesSinceTokenCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListItemChangesWithKnowledgeCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListItemChangesWithKnowledgeCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetListItemsCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetListItemsCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
+
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "4.0.30319.1")]
+    public class GetVersionCollectionCompletedEventArgs : AsyncCompletedEventArgs {
+        
+        internal GetVersionCollectionCompletedEventArgs(System.Exception exception, bool cancelled, object userState) : 
+                base(exception, cancelled, userState) {
+        }
+    }
 }

@@ -10,9 +10,15 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
     /// </summary>
     public class BdlcTimerJob : SPJobDefinition
     {
+        /// <summary>
+        /// A job of the given name for the web application, run on one server at a time.
+        /// </summary>
         public BdlcTimerJob(string name, SPWebApplication webApplication)
             : base(name, webApplication, null, SPJobLockType.Job) { }
 
+        /// <summary>
+        /// Updates the due configured lists of each site collection of the web application.
+        /// </summary>
         public override void Execute(Guid targetInstanceId)
         {
             foreach (SPSite site in WebApplication.Sites)

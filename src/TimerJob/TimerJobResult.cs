@@ -20,6 +20,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.TimerJob
         /// </summary>
         public TimerJobResult() : this(string.Empty, 0) { }
 
+        /// <summary>
+        /// A result with the given message and duration in whole seconds.
+        /// </summary>
         public TimerJobResult(string resultMessage, int duration)
         {
             ResultMessage = resultMessage;

@@ -16,8 +16,5 @@ namespace Microsoft.SharePoint
         public static readonly Guid Attachments = new Guid("67df98f4-9dec-48ff-a553-29bece9c5bf4");
         public static readonly Guid ContentType = new Guid("c042a256-787d-4a6f-8a8a-cf6ab767f12d");
         public static readonly Guid ContentTypeId = new Guid("03e45e84-1992-4d42-9116-26f756012634");
-        public static readonly Guid FileLeafRef = new Guid("8553196d-ec8d-4564-9861-3dbe931050c8");
-        public static readonly Guid LinkFilename = new Guid("5cc6dc79-3710-4374-b433-61cb4a686c12");
-        public static readonly Guid LinkFilenameNoMenu = new Guid("9d30f126-ba48-446b-b8f9-83745f322ebe");
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for SharePoint's SPException.
 using System;
-using System.Runtime.Serialization;
 
 namespace Microsoft.SharePoint
 {
@@ -10,7 +9,5 @@ namespace Microsoft.SharePoint
         public SPException(string message) : base(message) { }
 
         public SPException(string message, Exception innerException) : base(message, innerException) { }
-
-        protected SPException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

@@ -71,8 +71,7 @@ namespace Microsoft.SharePoint
 
         public string Description
         {
-            get { return Data.Description; }
-            set { Data.Description = value ?? string.Empty; }
+            set { }
         }
 
         public string Group { get { return Data.Group; } }
@@ -83,20 +82,17 @@ namespace Microsoft.SharePoint
 
         public bool Required
         {
-            get { return Data.Required; }
             set { Data.Required = value; }
         }
 
         public string DefaultValue
         {
-            get { return Data.DefaultValue; }
             set { Data.DefaultValue = value; }
         }
 
         public string DefaultFormula
         {
-            get { return Data.DefaultFormula; }
-            set { Data.DefaultFormula = value; }
+            set { }
         }
 
         public SPList ParentList { get { return Collection.List; } }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 
 namespace Microsoft.SharePoint
 {
@@ -54,25 +53,10 @@ namespace Microsoft.SharePoint
                 yield return new KeyValuePair<int, string>(id, parts[i + 1]);
             }
         }
-
-        internal static string Join<T>(IEnumerable<T> values) where T : SPFieldLookupValue
-        {
-            var text = new StringBuilder();
-            foreach (T value in values)
-            {
-                if (text.Length > 0)
-                    text.Append(Separator);
-                text.Append(value);
-            }
-            return text.ToString();
-        }
     }
 
     /// <summary>Multi-value lookups; the stand-in's lists hold single lookup values as text, so none is made.</summary>
     public class SPFieldLookupValueCollection : List<SPFieldLookupValue>
     {
-        internal SPFieldLookupValueCollection()
-        {
-        }
     }
 }

@@ -11,7 +11,6 @@ namespace Microsoft.SharePoint
 
         public int MaxLength
         {
-            get { return Data.MaxLength; }
             set { Data.MaxLength = value; }
         }
     }
@@ -22,14 +21,12 @@ namespace Microsoft.SharePoint
 
         public int NumberOfLines
         {
-            get { return Data.NumberOfLines; }
-            set { Data.NumberOfLines = value; }
+            set { }
         }
 
         public bool RichText
         {
-            get { return Data.RichText; }
-            set { Data.RichText = value; }
+            set { }
         }
 
         public SPRichTextMode RichTextMode
@@ -40,8 +37,7 @@ namespace Microsoft.SharePoint
 
         public bool IsolateStyles
         {
-            get { return Data.IsolateStyles; }
-            set { Data.IsolateStyles = value; }
+            set { }
         }
     }
 
@@ -57,20 +53,17 @@ namespace Microsoft.SharePoint
 
         public double MinimumValue
         {
-            get { return Data.MinimumValue; }
-            set { Data.MinimumValue = value; }
+            set { }
         }
 
         public double MaximumValue
         {
-            get { return Data.MaximumValue; }
-            set { Data.MaximumValue = value; }
+            set { }
         }
 
         public bool ShowAsPercentage
         {
-            get { return Data.ShowAsPercentage; }
-            set { Data.ShowAsPercentage = value; }
+            set { }
         }
     }
 
@@ -101,8 +94,7 @@ namespace Microsoft.SharePoint
 
         public SPUrlFieldFormatType DisplayFormat
         {
-            get { return (SPUrlFieldFormatType)Data.UrlFormat; }
-            set { Data.UrlFormat = (int)value; }
+            set { }
         }
     }
 

@@ -38,10 +38,5 @@ namespace Microsoft.SharePoint
             foreach (KeyValuePair<int, string> pair in SPFieldLookupValue.Pairs(fieldValue))
                 Add(new SPFieldUserValue(web, pair.Key, pair.Value));
         }
-
-        public override string ToString()
-        {
-            return SPFieldLookupValue.Join(this);
-        }
     }
 }

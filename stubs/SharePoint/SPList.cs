@@ -1,5 +1,6 @@
-// Stand-in for SharePoint's SPList and SPDocumentLibrary: a handle on a list of the in-memory farm
-// (fields, views, root folder, items, event receivers, workflow associations).
+// Stand-in for SharePoint's SPList and SPDocumentLibrary (which the product only casts to; none is
+// made): a handle on a list of the in-memory farm (fields, views, root folder, items, event
+// receivers, workflow associations).
 using System;
 using System.Collections.Generic;
 using Microsoft.SharePoint.Workflow;
@@ -26,7 +27,6 @@ namespace Microsoft.SharePoint
         /// <summary>Stored by Update.</summary>
         public bool AllowDeletion
         {
-            get { return _allowDeletion ?? Data.AllowDeletion; }
             set { _allowDeletion = value; }
         }
 
@@ -70,8 +70,6 @@ namespace Microsoft.SharePoint
         /// <summary>A new item, stored (and the item events fired) by its Update.</summary>
         public SPListItem AddItem()
         {
-            if (Data.IsDocumentLibrary)
-                throw new SPException("To add an item to a document library, use SPFileCollection.Add()");
             return new SPListItem(this, null);
         }
 

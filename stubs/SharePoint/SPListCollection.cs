@@ -1,5 +1,5 @@
 // Stand-in for SharePoint's SPListCollection and SPListTemplateType: the lists of a web, and how
-// a list is made (with the built-in fields and default view of a generic list or document library).
+// a list is made (with the built-in fields and default view of a generic list).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,8 +8,7 @@ namespace Microsoft.SharePoint
 {
     public enum SPListTemplateType
     {
-        GenericList = 100,
-        DocumentLibrary = 101
+        GenericList = 100
     }
 
     public class SPListCollection : IEnumerable
@@ -39,12 +38,10 @@ namespace Microsoft.SharePoint
         /// <summary>Makes a list from a template with a URL derived from the title; returns its id.</summary>
         public Guid Add(string title, string description, SPListTemplateType templateType)
         {
-            string name = StripUrlCharacters(title);
-            string url = templateType == SPListTemplateType.DocumentLibrary ? name : "Lists/" + name;
-            return Add(title, description, url, null, (int)templateType, null);
+            return Add(title, description, "Lists/" + StripUrlCharacters(title), null, (int)templateType, null);
         }
 
-        /// <summary>Makes a list at the given web-relative URL; a template other than 101 gives a generic list.</summary>
+        /// <summary>Makes a list at the given web-relative URL; every template gives a generic list.</summary>
         public Guid Add(string title, string description, string url, string featureId, int templateType, string docTemplateType)
         {
             if (string.IsNullOrEmpty(title))
@@ -56,7 +53,7 @@ namespace Microsoft.SharePoint
                     || string.Equals(existing.Url, url, StringComparison.OrdinalIgnoreCase))
                     throw new SPException("A list, survey, discussion board, or document library with the specified title or URL already exists in this Web site. Please choose another title.");
             }
-            ListData list = ListFactory.Create(title, url, templateType);
+            ListData list = ListFactory.Create(title, url);
             _web.Data.Lists.Add(list);
             return list.Id;
         }
@@ -80,7 +77,7 @@ namespace Microsoft.SharePoint
 
         internal SPList Wrap(ListData list)
         {
-            return list.IsDocumentLibrary ? new SPDocumentLibrary(this, list) : new SPList(this, list);
+            return new SPList(this, list);
         }
 
         private static string StripUrlCharacters(string title)
@@ -98,19 +95,15 @@ namespace Microsoft.SharePoint
     /// <summary>Builds the records of a new list: built-in fields and the default view.</summary>
     internal static class ListFactory
     {
-        internal static ListData Create(string title, string url, int templateType)
+        internal static ListData Create(string title, string url)
         {
-            bool library = templateType == (int)SPListTemplateType.DocumentLibrary;
             var list = new ListData
             {
                 Title = title,
-                Url = url,
-                IsDocumentLibrary = library
+                Url = url
             };
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.ContentTypeId, "ContentTypeId", "Content Type ID", SPFieldType.ContentTypeId, true, true));
-            if (library)
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.FileLeafRef, "FileLeafRef", "Name", SPFieldType.File, false, false, true));
-            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Title, "Title", "Title", SPFieldType.Text, false, false, !library));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Title, "Title", "Title", SPFieldType.Text, false, false, true));
             FieldData contentType = BuiltIn(SPBuiltInFieldId.ContentType, "ContentType", "Content Type", SPFieldType.Computed, false, false);
             contentType.Group = "_Hidden";
             list.Fields.Add(contentType);
@@ -119,22 +112,11 @@ namespace Microsoft.SharePoint
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Created, "Created", "Created", SPFieldType.DateTime, false, true));
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Author, "Author", "Created By", SPFieldType.User, false, true));
             list.Fields.Add(BuiltIn(SPBuiltInFieldId.Editor, "Editor", "Modified By", SPFieldType.User, false, true));
-            var view = new ViewData { DefaultView = true };
-            if (library)
-            {
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkFilenameNoMenu, "LinkFilenameNoMenu", "Name", SPFieldType.Computed, false, true));
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkFilename, "LinkFilename", "Name", SPFieldType.Computed, false, true));
-                view.Url = url + "/Forms/AllItems.aspx";
-                view.ViewFields.AddRange(new[] { "LinkFilename", "Modified", "Editor" });
-            }
-            else
-            {
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.Attachments, "Attachments", "Attachments", SPFieldType.Attachments, false, false));
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitleNoMenu, "LinkTitleNoMenu", "Title", SPFieldType.Computed, false, true));
-                list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitle, "LinkTitle", "Title", SPFieldType.Computed, false, true));
-                view.Url = url + "/AllItems.aspx";
-                view.ViewFields.AddRange(new[] { "Attachments", "LinkTitle" });
-            }
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.Attachments, "Attachments", "Attachments", SPFieldType.Attachments, false, false));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitleNoMenu, "LinkTitleNoMenu", "Title", SPFieldType.Computed, false, true));
+            list.Fields.Add(BuiltIn(SPBuiltInFieldId.LinkTitle, "LinkTitle", "Title", SPFieldType.Computed, false, true));
+            var view = new ViewData { DefaultView = true, Url = url + "/AllItems.aspx" };
+            view.ViewFields.AddRange(new[] { "Attachments", "LinkTitle" });
             list.Views.Add(view);
             return list;
         }

@@ -100,15 +100,12 @@ namespace Microsoft.SharePoint
                 case "LinkTitle":
                 case "LinkTitleNoMenu":
                     return GetValue(List.Data.FindByInternalName("Title"));
-                case "LinkFilename":
-                case "LinkFilenameNoMenu":
-                    return GetValue(List.Data.FindByInternalName("FileLeafRef"));
                 case "ID":
                     return Data == null ? (object)null : Data.Id;
                 case "ContentType":
-                    return List.Data.IsDocumentLibrary ? "Document" : "Item";
+                    return "Item";
                 case "ContentTypeId":
-                    return List.Data.IsDocumentLibrary ? "0x0101" : "0x01";
+                    return "0x01";
             }
             object value;
             if (_pending.TryGetValue(field.InternalName, out value))

@@ -1,5 +1,6 @@
-// Stand-in for SharePoint's SPQuery: a CAML query. The stand-in honours OrderBy (what the product
-// asks for); a query with any other clause is refused rather than answered wrongly.
+// Stand-in for SharePoint's SPQuery: a CAML query. The stand-in honours an OrderBy on one field,
+// ascending (what the product asks for); a query with any other clause is refused rather than
+// answered wrongly.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,20 +22,13 @@ namespace Microsoft.SharePoint
                 if (clause.Name.LocalName != "OrderBy")
                     throw new NotSupportedException("The SharePoint stand-in's SPQuery supports only OrderBy, not " + clause.Name.LocalName + ".");
             }
-            IOrderedEnumerable<ItemData> ordered = null;
-            foreach (XElement fieldRef in root.Elements("OrderBy").Elements("FieldRef"))
-            {
-                string name = (string)fieldRef.Attribute("Name");
-                if (list.Data.FindByInternalName(name) == null)
-                    throw new SPException("One or more field types are not installed properly. The query names the field '" + name + "' the list does not have.");
-                bool descending = string.Equals((string)fieldRef.Attribute("Ascending"), "FALSE", StringComparison.OrdinalIgnoreCase);
-                Func<ItemData, object> key = item => Value(item, name);
-                if (ordered == null)
-                    ordered = descending ? items.OrderByDescending(key, ValueComparer.Instance) : items.OrderBy(key, ValueComparer.Instance);
-                else
-                    ordered = descending ? ordered.ThenByDescending(key, ValueComparer.Instance) : ordered.ThenBy(key, ValueComparer.Instance);
-            }
-            return ordered == null ? items : ordered.ToList();
+            XElement fieldRef = root.Elements("OrderBy").Elements("FieldRef").FirstOrDefault();
+            if (fieldRef == null)
+                return items;
+            string name = (string)fieldRef.Attribute("Name");
+            if (list.Data.FindByInternalName(name) == null)
+                throw new SPException("One or more field types are not installed properly. The query names the field '" + name + "' the list does not have.");
+            return items.OrderBy(item => Value(item, name), ValueComparer.Instance).ToList();
         }
 
         private static object Value(ItemData item, string name)

@@ -1,11 +1,10 @@
 // Stand-in for SharePoint's event hosting: runs the receivers a list or web registered for an
 // event, creating each from the class and assembly its definition names (the assembly is found
-// by its simple name; version and public key token are ignored). "-ing" events run before the
-// change and may cancel it; "-ed" events run after it and cannot.
+// among the loaded ones by its simple name; version and public key token are ignored). "-ing"
+// events run before the change and may cancel it; "-ed" events run after it and cannot.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 
@@ -105,21 +104,7 @@ namespace Microsoft.SharePoint
         private static Type ResolveClass(ReceiverData receiver)
         {
             string simpleName = new AssemblyName(receiver.Assembly).Name;
-            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == simpleName);
-            if (assembly == null)
-            {
-                foreach (string folder in new[] { AppDomain.CurrentDomain.BaseDirectory, Path.GetDirectoryName(typeof(EventDispatcher).Assembly.Location) })
-                {
-                    string path = Path.Combine(folder ?? string.Empty, simpleName + ".dll");
-                    if (File.Exists(path))
-                    {
-                        assembly = Assembly.LoadFrom(path);
-                        break;
-                    }
-                }
-            }
-            if (assembly == null)
-                assembly = Assembly.Load(simpleName);
+            Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == simpleName);
             return assembly.GetType(receiver.Class, true);
         }
     }

@@ -67,11 +67,11 @@ namespace Microsoft.SharePoint
         public string Class { get { return _data.Class; } set { _data.Class = value ?? string.Empty; } }
 
         /// <summary>Name of the assembly holding the class (loaded by its simple name).</summary>
-        public string Assembly { get { return _data.Assembly; } set { _data.Assembly = value ?? string.Empty; } }
+        public string Assembly { set { _data.Assembly = value ?? string.Empty; } }
 
         public SPEventReceiverType Type { get { return _data.Type; } set { _data.Type = value; } }
 
-        public int SequenceNumber { get { return _data.SequenceNumber; } set { _data.SequenceNumber = value; } }
+        public int SequenceNumber { set { _data.SequenceNumber = value; } }
 
         public void Update()
         {

@@ -12,7 +12,6 @@ namespace Microsoft.SharePoint
         /// <summary>Setting Cancel to true cancels with an error, as SharePoint does.</summary>
         public bool Cancel
         {
-            get { return _status != SPEventReceiverStatus.Continue; }
             set { _status = value ? SPEventReceiverStatus.CancelWithError : SPEventReceiverStatus.Continue; }
         }
 

@@ -1,8 +1,8 @@
-// Stand-in for SharePoint's batch processing (SPWeb.ProcessBatchData): applies the New, Save and
-// Delete methods of a CAML batch to the web's lists through the item object model (so item
-// events fire) and answers one <Result ID="method id,command" Code="..."> per method, with an
-// <ErrorText> when the method failed. OnError="Continue" goes on after a failing method; the
-// default, OnError="Return", stops at the first failure as SharePoint does.
+// Stand-in for SharePoint's batch processing (SPWeb.ProcessBatchData): applies the Save and
+// Delete methods of a CAML batch to the web's lists (named by id) through the item object model
+// (so item events fire) and answers one <Result ID="method id,command" Code="..."> per method,
+// with an <ErrorText> when the method failed; a failing method does not stop the batch
+// (OnError="Continue", as the product sends it).
 using System;
 using System.IO;
 using System.Security;
@@ -27,7 +27,6 @@ namespace Microsoft.SharePoint
             XmlElement batch = document.DocumentElement;
             if (LocalName(batch) != "Batch")
                 throw new SPException("The batch data has no Batch element.");
-            bool stopOnError = !string.Equals(batch.GetAttribute("OnError"), "Continue", StringComparison.OrdinalIgnoreCase);
 
             var results = new StringBuilder("<Results>");
             foreach (XmlNode node in batch.ChildNodes)
@@ -66,8 +65,6 @@ namespace Microsoft.SharePoint
                 else if (itemId > 0)
                     results.Append("<ID>").Append(itemId).Append("</ID>");
                 results.Append("</Result>");
-                if (error != null && stopOnError)
-                    break;
             }
             return results.Append("</Results>").ToString();
         }
@@ -77,21 +74,11 @@ namespace Microsoft.SharePoint
             XmlNode setList = method.SelectSingleNode("SetList");
             if (setList == null)
                 throw new BatchMethodException(InvalidArgument, "The method names no list (SetList).");
-            string listName = setList.InnerText.Trim();
-            Guid listId;
-            if (!Guid.TryParse(listName, out listId))
-            {
-                ListData named = web.Data.Lists.Find(l => string.Equals(l.Title, listName, StringComparison.OrdinalIgnoreCase));
-                if (named == null)
-                    throw new BatchMethodException(InvalidArgument, "List '" + listName + "' does not exist at site with URL '" + web.Url + "'.");
-                listId = named.Id;
-            }
-            SPList list = web.Lists.GetList(listId, true);
+            SPList list = web.Lists.GetList(new Guid(setList.InnerText.Trim()), true);
             string id = (SetVar(method, "ID") ?? string.Empty).Trim();
 
             bool save = string.Equals(command, "Save", StringComparison.OrdinalIgnoreCase);
-            if ((save || string.Equals(command, "New", StringComparison.OrdinalIgnoreCase))
-                && string.Equals(id, "New", StringComparison.OrdinalIgnoreCase))
+            if (save && string.Equals(id, "New", StringComparison.OrdinalIgnoreCase))
             {
                 SPListItem added = list.AddItem();
                 SetFields(list, added, method);

@@ -115,7 +115,6 @@ namespace Microsoft.SharePoint
         internal string Title;
         /// <summary>Web-relative URL of the root folder, e.g. "Lists/Orders".</summary>
         internal string Url;
-        internal bool IsDocumentLibrary;
         internal bool AllowDeletion = true;
         internal readonly List<FieldData> Fields = new List<FieldData>();
         internal readonly List<ViewData> Views = new List<ViewData>();
@@ -145,25 +144,16 @@ namespace Microsoft.SharePoint
         internal string InternalName;
         internal string Title;
         internal SPFieldType Type;
-        internal string Description = string.Empty;
         internal string Group = string.Empty;
         internal bool Hidden;
         internal bool ReadOnly;
         internal bool Required;
         internal string DefaultValue;
-        internal string DefaultFormula;
         // type-specific settings
         internal int NumberFormat = -1;
-        internal double MinimumValue = double.MinValue;
-        internal double MaximumValue = double.MaxValue;
-        internal bool ShowAsPercentage;
         internal int DateTimeFormat = 1;
-        internal int UrlFormat;
         internal int MaxLength = 255;
-        internal int NumberOfLines = 6;
-        internal bool RichText;
         internal int RichTextMode;
-        internal bool IsolateStyles;
         internal System.Collections.Specialized.StringCollection Choices = new System.Collections.Specialized.StringCollection();
 
         internal FieldData Clone()

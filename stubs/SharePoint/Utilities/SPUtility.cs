@@ -18,25 +18,15 @@ namespace Microsoft.SharePoint.Utilities
             new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// Resolves "$Resources:file,key" (or "$Resources:key" in the default file) for the
-        /// language, falling back to the file without a culture; any other text, or a key no
-        /// file has, is returned unchanged.
+        /// Resolves "$Resources:key" from the default file's neutral .resx (the only one there is,
+        /// so the language makes no difference); any other text, or a key the file lacks, is
+        /// returned unchanged.
         /// </summary>
         public static string GetLocalizedString(string source, string defaultResourceFile, uint language)
         {
             if (source == null || !source.StartsWith(ResourcePrefix, StringComparison.Ordinal))
                 return source;
-            string expression = source.Substring(ResourcePrefix.Length);
-            string file = defaultResourceFile;
-            string key = expression;
-            int comma = expression.IndexOf(',');
-            if (comma >= 0)
-            {
-                file = expression.Substring(0, comma).Trim();
-                key = expression.Substring(comma + 1).Trim();
-            }
-            if (string.IsNullOrEmpty(file))
-                return source;
+            string key = source.Substring(ResourcePrefix.Length);
 
             // Beside the running assemblies: the application's folder first, then each loaded assembly's folder.
             var folders = new List<string> { AppDomain.CurrentDomain.BaseDirectory };
@@ -48,32 +38,12 @@ namespace Microsoft.SharePoint.Utilities
                 if (!folders.Exists(f => string.Equals(f.TrimEnd(Path.DirectorySeparatorChar), folder, StringComparison.Ordinal)))
                     folders.Add(folder);
             }
-
-            CultureInfo culture = null;
-            try
+            foreach (string folder in folders)
             {
-                culture = new CultureInfo((int)language);
-            }
-            catch (ArgumentException)
-            {
-            }
-            var names = new List<string>();
-            if (culture != null)
-            {
-                names.Add(file + "." + culture.Name + ".resx");
-                names.Add(file + "." + culture.TwoLetterISOLanguageName + ".resx");
-            }
-            names.Add(file + ".resx");
-
-            foreach (string name in names)
-            {
-                foreach (string folder in folders)
-                {
-                    Dictionary<string, string> entries = Load(Path.Combine(folder, "Resources", name));
-                    string value;
-                    if (entries != null && entries.TryGetValue(key, out value))
-                        return value;
-                }
+                Dictionary<string, string> entries = Load(Path.Combine(folder, "Resources", defaultResourceFile + ".resx"));
+                string value;
+                if (entries != null && entries.TryGetValue(key, out value))
+                    return value;
             }
             return source;
         }

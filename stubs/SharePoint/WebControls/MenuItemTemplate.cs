@@ -6,11 +6,11 @@ namespace Microsoft.SharePoint.WebControls
 {
     public class MenuItemTemplate : Control
     {
-        public string Text { get; set; }
+        public string Text { set { } }
 
-        public string Description { get; set; }
+        public string Description { set { } }
 
-        public string ImageUrl { get; set; }
+        public string ImageUrl { set { } }
 
         /// <summary>The URL the menu entry navigates to when clicked.</summary>
         public string ClientOnClickNavigateUrl { get; set; }
