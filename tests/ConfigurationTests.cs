@@ -22,10 +22,7 @@ namespace Tests
                 var logic = new BusinessDataListConnectorLogic();
                 logic.Init(web, list);
                 logic.SaveSettings(settings, false);
-                SPList configList = site.RootWeb.GetList(site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/BdlcConfigurationList");
-                SPListItem stored = configList.Items[0];
-                stored["bdlcRestrictManualUpdate"] = true;
-                stored.Update();
+                Background.EditConfigItem(list, "bdlcRestrictManualUpdate", true);
 
                 var again = new BusinessDataListConnectorLogic();
                 again.Init(web, list);
@@ -41,9 +38,11 @@ namespace Tests
                 Assert.False(loaded.AllowManualUpdates);
                 Assert.False(again.ListToEditIsEqualToConfigList());
 
+                SPList configList = site.RootWeb.GetList(site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/Lists/BdlcConfigurationList");
                 Assert.True(configList.Fields.ContainsField("bdlcConnectionString"));
                 Assert.True(configList.Fields.ContainsField("bdlcSelectStatement"));
                 Assert.True(configList.Fields.ContainsField("bdlcListId"));
+                SPListItem stored = configList.Items[0];
                 Assert.Equal(list.ID.ToString(), stored["bdlcListId"].ToString(), StringComparer.OrdinalIgnoreCase);
                 Assert.DoesNotContain("customers.db", stored["bdlcConnectionString"].ToString());
                 Assert.DoesNotContain("SELECT", stored["bdlcSelectStatement"].ToString());
