@@ -557,7 +557,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                             // Both comma and dot are turned into the web's decimal separator
                             // before parsing. A value with a thousands separator, such as
                             // "1,234.5", therefore becomes "1.234.5" under a dot locale and fails
-                            // to convert; the column is then skipped.
+                            // to convert; the write-back then fails with that error.
                             string dec = item.Web.Locale.NumberFormat.NumberDecimalSeparator;
                             val = val.ToString().Replace(",", dec);
                             val = val.ToString().Replace(".", dec);
@@ -593,9 +593,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                                 var lookup = new SPFieldLookupValue(val.ToString());
                                 val = lookup.LookupId;
                             }
-                            // Int64 columns are also converted with ToInt32, so lookup ids or
-                            // numbers above Int32.MaxValue throw and the column is skipped.
-                            val = Convert.ToInt32(val);
+                            // Converted with ToInt64, so numbers above Int32.MaxValue reach an
+                            // Int64 column; the data table narrows the value for smaller columns.
+                            val = Convert.ToInt64(val);
                         }
                     }
 
@@ -612,6 +612,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 catch (Exception e)
                 {
                     Logger.LogError(LogCategory.WriteBack, "Error in Logic.MapDataToDataRow " + ExceptionMessage.GetUserFriendly(e), e);
+                    throw;
                 }
             }
         }
@@ -1185,9 +1186,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                     }
                     catch (Exception exc)
                     {
-                        // LinkToList is dereferenced without a null check here, unlike the unlock
-                        // paths that fall back to ListId.
-                        Logger.LogError(LogCategory.TimerJob, "Error during backgroundupdate on list <" + configurationListItem.LinkToList.Description + ">", TraceSeverity.Unexpected, exc);
+                        // An item without LinkToList is named by its ListId, as the unlock paths do.
+                        Logger.LogError(LogCategory.TimerJob, "Error during backgroundupdate on list <" + (configurationListItem.LinkToList != null ? configurationListItem.LinkToList.Description : configurationListItem.ListId) + ">", TraceSeverity.Unexpected, exc);
                         result = new TimerJobResult(ExceptionMessage.GetUserFriendly(exc), 0);
                         emailSent = Helpers.SendEmail(rootWeb, configurationListItem, ExceptionMessage.GetUserFriendly(exc));
                     }

@@ -22,7 +22,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
 			{
 				var info = value.GetType().GetField(tokens[i].Trim());
 
-				var attributes = (DescriptionAttribute[])info.GetCustomAttributes(typeof(DescriptionAttribute), false);
+				var attributes = info == null ? new DescriptionAttribute[0] : (DescriptionAttribute[])info.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
 				results[i] = attributes.Length > 0 ? attributes[0].Description : tokens[i].Trim();
 			}

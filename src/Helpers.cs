@@ -799,8 +799,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             var pattern = !string.IsNullOrEmpty(item.EmailBody) ? item.EmailBody : GetResource(Constants.PATTERN_ERROR_EMAILBODY);
             // The placeholders are replaced in order: list name, link, then error. If the list
             // name contains the link or error placeholder, that text is replaced as well.
-            var returnvalue = pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList.Description);
-            returnvalue = returnvalue.Replace(Constants.PLACEHOLDER_ERROR_LISTLINK, item.LinkToList.Url);
+            var returnvalue = pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList != null ? item.LinkToList.Description : item.ListId);
+            returnvalue = returnvalue.Replace(Constants.PLACEHOLDER_ERROR_LISTLINK, item.LinkToList != null ? item.LinkToList.Url : string.Empty);
             returnvalue = returnvalue.Replace(Constants.PLACEHOLDER_ERROR_MESSAGE, error);
             return returnvalue;
         }
@@ -808,7 +808,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         internal static string BuildEmailSubject(BdlcConfigurationListItem item)
         {
             var pattern = !string.IsNullOrEmpty(item.EmailSubject) ? item.EmailSubject : GetResource(Constants.PATTERN_ERROR_EMAILSUBJECT);
-            var returnvalue = pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList.Description);
+            var returnvalue = pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList != null ? item.LinkToList.Description : item.ListId);
             return returnvalue;
         }
 
@@ -987,13 +987,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
 
             MatchCollection matches = r.Matches(value);
 
-            // Go through matches and strip
+            // Go through matches and lower them
             foreach (Match match in matches)
             {
-                // Lower and omit blank spaces
                 value = value.Replace(match.Value, match.Value.ToLower());
-                value = value.Replace(" ", string.Empty);
             }
+            // Omit blank spaces once every tag is lowered
+            if (matches.Count > 0)
+                value = value.Replace(" ", string.Empty);
             return value;
         }
 

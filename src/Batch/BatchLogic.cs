@@ -218,8 +218,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                             dataField.EnforceTypeChange();
                         setVarCmds.Append(dataField.GetBatchSetVarNode(column.InternalName));
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Logger.LogError(LogCategory.UnknownError, String.Format("BatchLogic.cs ProcessBatchAddItemsOptimized() Error with Column {0}", column.InternalName), ex);
                         continue;
                     }
                 }
@@ -493,6 +494,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                         if (dataField.IsEqualTo(column.SharePointField, splistitem))
                             continue;
 
+                        if (column.FieldType == SPFieldType.Boolean)
+                            dataField.EnforceTypeChange();
                         batchXmlForSingleItem.Append(dataField.GetBatchSetVarNode(column.InternalName));
                         counter++;
                     }

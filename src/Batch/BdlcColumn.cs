@@ -68,9 +68,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
         /// <returns></returns>
         public static bool Compare(string nameToCompare, string name)
         {
-            // ToLower uses the current culture, so the result can depend on the server's locale.
-            string strippedNameToCompare = nameToCompare.Trim().ToLower();
-            string strippedName = name.Trim().ToLower();
+            // ToLowerInvariant keeps the result the same whatever the server's locale.
+            string strippedNameToCompare = nameToCompare.Trim().ToLowerInvariant();
+            string strippedName = name.Trim().ToLowerInvariant();
 
             if (strippedNameToCompare.StartsWith(Constants.FIELD_INTERNAL_NAME_PREFIX))
                 strippedNameToCompare = strippedNameToCompare.Remove(0, Constants.FIELD_INTERNAL_NAME_PREFIX.Length);

@@ -330,7 +330,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
 
         private static bool HasSelectStatementInvalidCommands(string selectStatement)
         {
-            selectStatement = selectStatement.ToLower().Trim();
+            selectStatement = selectStatement.ToLowerInvariant().Trim();
 
             return selectStatement.StartsWith("drop ")
                 || selectStatement.StartsWith("update ")

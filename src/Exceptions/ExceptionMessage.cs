@@ -84,7 +84,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Exceptions
             Add("Could not load file or assembly 'Syrilix.License.Interfaces, Version=1.12.1.0, Culture=neutral, PublicKeyToken=5aa2b7e0fd8b40f5' or one of its dependencies. The system cannot find the file specified.", "ufm_001");
             Add("The request failed with HTTP status 404: Not Found.", "ufm_002");
             Add("Index and count must refer to a location within the string. Parameter name: count", "ufm_003");
-            Add("Object reference not set to an instance of an object", "ufm_004");
+            Add("Object reference not set to an instance of an object.", "ufm_004");
             Add("The security database on the server does not have a computer account for this workstation trust relationship", "ufm_005");
             Add("These columns don't currently have unique values.", "ufm_006"); // comes if the primary column is sorted but the data is not
             // or if twice the same primary key is returned from the BDC

@@ -63,7 +63,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		public bool EndsWithDigitsAndStartsWithOneToThreeLetters()
 		{
 			int firstDigit = default(int);
-			int lastLetter = default(int);
+			int lastLetter = -1;
 
 			for (int i = 0; i < AllChars.Count; i++)
 			{

@@ -42,10 +42,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
             if (value != DBNull.Value)
             {
-                // NumberFormat is edited in place, so this assumes the culture passed in is not
-                // read-only; a read-only culture such as CultureInfo.InvariantCulture would throw
-                // InvalidOperationException on the next line.
-                NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+                // A copy of the culture's NumberFormat is edited, so the culture passed in stays
+                // as it is and may be read-only.
+                NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
                 nfi.NumberGroupSeparator = string.Empty;
                 double parsedValue;
@@ -58,14 +57,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                     return;
                 }
 
-                // With the comma separator, "1,5" parses to 1.5. If both attempts fail, _value
-                // stays 0 and the instance is not null, so unparsable text becomes zero.
+                // With the comma separator, "1,5" parses to 1.5. If both attempts fail, a
+                // FormatException is thrown, so unparsable text is not taken for zero.
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
 
-                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
-                {
-                    _value = parsedValue;
-                }
+                _value = double.Parse(stringValue, NumberStyles.Number, nfi);
             }
             else
             {
@@ -82,7 +78,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
             if (value != DBNull.Value)
             {
-                NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+                NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
                 nfi.NumberGroupSeparator = string.Empty;
                 double parsedValue;
@@ -95,10 +91,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
 
-                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
-                {
-                    _value = parsedValue;
-                }
+                _value = double.Parse(stringValue, NumberStyles.Number, nfi);
             }
             else
             {
@@ -120,14 +113,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             }
             // Formatting always uses a point and no grouping, so the batch text is the same
             // whatever the culture.
-            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
             nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
             nfi.NumberGroupSeparator = string.Empty;
 
             string strValue = Value.Value.ToString(nfi);
-            // Exponent notation such as "1.5E+20" is passed unchanged, because cutting it would
-            // drop the exponent.
-            if (!strValue.ToLower().Contains("e+"))
+            // Exponent notation such as "1.5E+20" or "1.5E-20" is passed unchanged, because
+            // cutting it would drop the exponent.
+            if (!strValue.ToLower().Contains("e"))
             {
                 // Only long decimal strings are shortened, to MAXIMUM_DIGITS_FLOAT characters.
                 // Long integers without a separator are kept whole.
@@ -214,7 +207,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
         private bool CompareText(object rawValue)
         {
-            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
             nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
             nfi.NumberGroupSeparator = string.Empty;
 
@@ -240,7 +233,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             // The local value is shortened the same way as in GetBatchSetVarNode, so a stored item
             // written by this class compares equal to a fresh value that has the same digits.
             string decStrNoNullVal = Value.Value.ToString(_cultureInfo.NumberFormat);
-            if (!decStrNoNullVal.ToLower().Contains("e+"))
+            if (!decStrNoNullVal.ToLower().Contains("e"))
             {
                 if (decStrNoNullVal.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
                 {
@@ -251,8 +244,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 }
             }
 
-            // This parses with the culture's number format, which was changed earlier to use a
-            // point and no grouping, so it reads back what ToString produced.
+            // This parses with the same number format that ToString used, so it reads back what
+            // ToString produced.
             double formattedDoubleValue = double.Parse(decStrNoNullVal, _cultureInfo.NumberFormat);
             
             // well this is not perfect, since rounding happens, but it will be the best we've got

@@ -193,7 +193,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 			if (Value == null) return String.Format(SET_VAR_FORMAT, internalFieldName, String.Empty);
 
 			// The value is formatted with "." as the decimal separator and with no grouping.
-			NumberFormatInfo numberFormat = _cultureInfo.NumberFormat;
+			NumberFormatInfo numberFormat = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
 			numberFormat.NumberDecimalSeparator = ".";
 			numberFormat.NumberGroupSeparator = String.Empty;
 
@@ -263,7 +263,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 		}
 		private bool CompareText(Object rawValue)
 		{
-			NumberFormatInfo numberFormat = _cultureInfo.NumberFormat;
+			NumberFormatInfo numberFormat = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
 			numberFormat.NumberDecimalSeparator = ".";
 			numberFormat.NumberGroupSeparator = String.Empty;
 
@@ -599,7 +599,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 		{
 			if (Value == null) return String.Format(SET_VAR_FORMAT, internalFieldName, String.Empty);
 
-			NumberFormatInfo numberFormat = _cultureInfo.NumberFormat;
+			NumberFormatInfo numberFormat = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
 			numberFormat.NumberDecimalSeparator = ".";
 			numberFormat.NumberGroupSeparator = String.Empty;
 
@@ -643,7 +643,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 		}
 		private bool CompareText(object rawValue)
 		{
-			NumberFormatInfo numberFormat = _cultureInfo.NumberFormat;
+			NumberFormatInfo numberFormat = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
 			numberFormat.NumberDecimalSeparator = ".";
 			numberFormat.NumberGroupSeparator = String.Empty;
 

@@ -91,7 +91,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 return string.Format(SET_VAR_FORMAT, internalFieldName, string.Empty);
             }
 
-            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
             nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
             nfi.NumberGroupSeparator = string.Empty;
 
@@ -186,7 +186,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         /// <param name="value">The _value.</param>
         private void GetValueCultureInvariant(object value)
         {
-            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
             nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
             nfi.NumberGroupSeparator = string.Empty;
 
@@ -226,7 +226,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
         private bool CompareText(object rawValue)
         {
-            NumberFormatInfo nfi = _cultureInfo.NumberFormat;
+            NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
             nfi.NumberDecimalSeparator = Constants.NumberSeparatorPoint;
             nfi.NumberGroupSeparator = string.Empty;
 
@@ -252,7 +252,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             decimal decimalValue = Convert.ToDecimal(rawValue);
             // The stored value is truncated, not rounded, so 5.9 matches 5. Note that this differs
             // from the rounding used on input.
-            return (Value.Value.Equals(Convert.ToInt32(Decimal.Truncate(decimalValue)))); // trunkate decimals
+            return (Value.Value == Decimal.Truncate(decimalValue)); // trunkate decimals
         }
 
         private bool CompareNumber(SPField field, object rawValue)
@@ -265,7 +265,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 return false;
 
             decimal decimalValue = Convert.ToDecimal(rawValue);
-            return (Value.Value.Equals(Convert.ToInt32(Decimal.Truncate(decimalValue)))); // trunkate decimals
+            return (Value.Value == Decimal.Truncate(decimalValue)); // trunkate decimals
         }
 
         private bool CompareBoolean(SPField field, object rawValue)

@@ -83,8 +83,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             // We use this hack for this instead (The whitespace is rendered using HtmlEncode).
             if (strValue.Trim() == string.Empty)
             {
-                // This takes DbValue before any cut to MAX_LENGTH.
-                strValue = DbValue.Replace(" ", "&#32;");
+                strValue = strValue.Replace(" ", "&#32;");
             }
 
             return string.Format(SET_VAR_FORMAT, internalFieldName, strValue);
@@ -372,9 +371,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 return backdoorString.Equals(currentString);
             }
             
-            // Mind the types here: DbValue is a string, so this ToString call returns the raw
-            // source text, while the item side is reformatted.
-            string compDbValue = DbValue.ToString(DateTimeFormatInfo.CurrentInfo);
+            // Both sides are formatted the same way, so the same date in another text form
+            // compares equal.
+            string compDbValue = dbDateTime.ToString(DateTimeFormatInfo.CurrentInfo);
             string compString = compareDateTime.ToString(DateTimeFormatInfo.CurrentInfo);
             return compDbValue.Equals(compString);
         }
