@@ -890,8 +890,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                     }
 
                     // Only values that differ from the current item value are added, keyed by
-                    // internal name as strings. Errors in one column are logged and that column is
-                    // skipped, while the other columns are still processed.
+                    // internal name as strings. An error in one column is logged and fails the whole
+                    // write-back, so no partial row reaches the source.
                     if (newValue.IsEqualTo(spField, item))
                     {
                         Logger.LogMessage(LogCategory.WriteBack, string.Format("Helpers.GetChangedProperties: Value is EQUAL for column {0}: Old value is <{1}>, new value is <{2}>", column.InternalName,
@@ -910,10 +910,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 catch (FieldMappingException e)
                 {
                     Logger.LogError(LogCategory.WriteBack, "Error in Helpers.GetChangedProperties FieldMappingException:" + Syrilix.SharePoint.UI.Administration.Lists.Exceptions.ExceptionMessage.GetUserFriendly(e), e);
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     Logger.LogError(LogCategory.WriteBack, "Error in Helpers.GetChangedProperties " + ExceptionMessage.GetUserFriendly(ex), ex);
+                    throw;
                 }
             }
             return newProperties;

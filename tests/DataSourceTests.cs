@@ -235,5 +235,22 @@ namespace Tests
                 Assert.Equal("Cy", bySchema.Rows[2]["Name"].ToString());
             }
         }
+
+        [Fact]
+        public void ConvertLeavesAReadOnlyCultureAloneAndGivesNoValueForTextThatIsNoNumber()
+        {
+            var table = new DataTable();
+            table.Columns.Add("Id", typeof(string));
+            table.Columns.Add("Price", typeof(string));
+            table.Rows.Add("7", "2.5");
+            table.Rows.Add("8", "n/a");
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<Fields><Field Name='Id' Type='Integer' /><Field Name='Price' Type='Number' /></Fields>");
+            var schemata = doc.DocumentElement.ChildNodes.Cast<System.Xml.XmlNode>().Select(n => new Syrilix.SharePoint.UI.Administration.Lists.WebServices.FieldSchema(n)).ToDictionary(f => f.InternalName);
+
+            DataTable typed = new DataConverter(System.Globalization.CultureInfo.GetCultureInfo("de-DE")).Convert(table, new[] { "Id" }, schemata);
+            Assert.Equal("2,5", typed.Rows[0]["Price"].ToString());
+            Assert.Equal(DBNull.Value, typed.Rows[1]["Price"]);
+        }
     }
 }

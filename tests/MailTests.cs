@@ -42,6 +42,25 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailingListWithoutLinkIsMailedUnderItsIdAndTheNextListIsStillUpdated()
+        {
+            string mails, cs;
+            using (SPSite site = Background.NewSite(out mails))
+            {
+                SPList failing = FailingList(site, "admin@example.com");
+                Background.EditConfigItem(failing, "bdlcLink", null);
+                SPList next = Background.Configure(site.RootWeb, "Orders", DateTime.Now.AddMinutes(-5), null, out cs);
+
+                new BusinessDataListConnectorLogic().UpdateAllLists(site);
+
+                Assert.Equal(2, next.ItemCount);
+                string[] mail = Assert.Single(Background.Mails(mails));
+                Assert.Contains(failing.ID.ToString(), mail[1], StringComparison.OrdinalIgnoreCase);
+                Assert.Contains("no such table: Customers", mail[2]);
+            }
+        }
+
+        [Fact]
         public void NoMailGoesOutOnceTheCounterReachesTheMaximumPerError()
         {
             string mails;

@@ -122,6 +122,26 @@ namespace Tests
                 Assert.Equal(new object[] { 5d, 7d }, list.Items.Cast<SPListItem>().Select(i => i["Qty"]));
             }
         }
+
+        [Fact]
+        public void ATinyNumberKeepsItsExponentAndADateGivenAsTextIsNotUpdatedAgain()
+        {
+            string connectionString = TestFarm.NewDatabase(
+                "CREATE TABLE Readings (Id INTEGER PRIMARY KEY, Tiny DOUBLE, Taken TEXT)",
+                "INSERT INTO Readings VALUES (1, 0.000012345678901234567, '2024-01-15 10:30:00')");
+            using (SPSite site = TestFarm.NewSite())
+            {
+                SPWeb web = site.RootWeb;
+                SPList list = TestFarm.NewList(web, "Readings");
+                list.Fields.Add("Taken", SPFieldType.DateTime, false);
+                ((SPFieldDateTime)list.Fields.GetFieldByInternalName("Taken")).DisplayFormat = SPDateTimeFieldFormatType.DateTime;
+                BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM Readings", "Id",
+                                                                                                      web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue));
+                Assert.Equal("Added: 1, deleted: 0, updated: 0, failed: 0.", logic.UpdateList());
+                Assert.Equal(0.000012345678901234567, (double)list.Items[0]["Tiny"], 15);
+                Assert.Equal("Added: 0, deleted: 0, updated: 0, failed: 0.", logic.UpdateList());
+            }
+        }
     }
 
     /// <summary>Job 15: the update menu action on a list view web part.</summary>

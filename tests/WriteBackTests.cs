@@ -76,6 +76,32 @@ namespace Tests
         }
 
         [Fact]
+        public void ANumberAboveTheIntRangeIsWrittenBackToABigintColumnAndRefusedWithItsMessageByAnIntColumn()
+        {
+            using (SPSite site = TestFarm.NewSite())
+            using (SPWeb web = site.RootWeb.Webs.Add("sub"))
+            {
+                string cs = TestFarm.NewDatabase("CREATE TABLE Stock (Id INTEGER PRIMARY KEY, Total BIGINT, Small INT)", "INSERT INTO Stock VALUES (1, 5, 6)");
+                SPList list = TestFarm.NewList(web, "Stock");
+                BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, new ListSettings(cs, TestFarm.Provider, "SELECT * FROM Stock", "Id",
+                                                                                                      web.ID, list.ID, false, true, false, "30", string.Empty, DateTime.MinValue));
+                logic.UpdateList();
+                logic.EnableOrDisableWriteBack(true);
+
+                SPListItem item = list.Items[0];
+                item["Total"] = 3000000000d;
+                item.Update();
+                Assert.Equal(3000000000L, TestFarm.Scalar(cs, "SELECT Total FROM Stock"));
+
+                item = list.Items[0];
+                item["Small"] = 3000000000d;
+                SPException refused = Assert.ThrowsAny<SPException>(() => item.Update());
+                Assert.Contains("Int32", refused.Message);
+                Assert.Equal(6, TestFarm.Scalar(cs, "SELECT Small FROM Stock"));
+            }
+        }
+
+        [Fact]
         public void OnAListMarkedAsNotSynchronisedTheEditIsKeptAndTheSourceUntouched()
         {
             using (SPSite site = TestFarm.NewSite())

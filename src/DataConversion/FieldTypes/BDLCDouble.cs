@@ -51,7 +51,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 string stringValue = value.ToString();
                 // The point separator is tried first, then the comma. Group separators are cleared
                 // so "1,5" is not read as fifteen. Under the point separator, "1.5" parses to 1.5.
-                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                if (double.TryParse(stringValue, NumberStyles.Number | NumberStyles.AllowExponent, nfi, out parsedValue))
                 {
                     _value = parsedValue;
                     return;
@@ -61,7 +61,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 // FormatException is thrown, so unparsable text is not taken for zero.
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
 
-                _value = double.Parse(stringValue, NumberStyles.Number, nfi);
+                _value = double.Parse(stringValue, NumberStyles.Number | NumberStyles.AllowExponent, nfi);
             }
             else
             {
@@ -83,7 +83,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 nfi.NumberGroupSeparator = string.Empty;
                 double parsedValue;
                 string stringValue = value.ToString();
-                if (double.TryParse(stringValue, NumberStyles.Number, nfi, out parsedValue))
+                if (double.TryParse(stringValue, NumberStyles.Number | NumberStyles.AllowExponent, nfi, out parsedValue))
                 {
                     _value = parsedValue;
                     return;
@@ -91,7 +91,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
                 nfi.NumberDecimalSeparator = Constants.NumberSeparatorComma;
 
-                _value = double.Parse(stringValue, NumberStyles.Number, nfi);
+                _value = double.Parse(stringValue, NumberStyles.Number | NumberStyles.AllowExponent, nfi);
             }
             else
             {
