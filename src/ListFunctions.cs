@@ -70,8 +70,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                     field.Required = fieldSchema.Required;
 
                     // special configurations for Choice/Multichoice fields
-                    if (field.Type == SPFieldType.Choice)
-                        ((SPFieldMultiChoice)(SPFieldChoice)field).Choices.AddRange(fieldSchema.Choices.ToArray());
+                    if (field.Type == SPFieldType.Choice || field.Type == SPFieldType.MultiChoice)
+                        ((SPFieldMultiChoice)field).Choices.AddRange(fieldSchema.Choices.ToArray());
 
                     // special configurations for Text fields
                     if (field.Type == SPFieldType.Text)
@@ -228,7 +228,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 if (defaultView.ViewFields.Exists(Constants.FIELD_TITLE))
                     defaultView.ViewFields.Delete(Constants.FIELD_TITLE);
 
-                if (!list.Fields.ContainsField(SPBuiltInFieldId.LinkTitleNoMenu.ToString()))
+                if (list.Fields.ContainsField(Constants.FIELD_LINKTITLENOMENU))
                 {
                     SPField linkTitleNoMenuField = list.Fields[SPBuiltInFieldId.LinkTitleNoMenu];
 

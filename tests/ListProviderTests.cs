@@ -60,6 +60,7 @@ namespace Tests
                 Assert.Equal(SPFieldType.Text, list.Fields.GetFieldByInternalName("Buyer").Type);
                 Assert.Equal(SPFieldType.Number, list.Fields.GetFieldByInternalName("Price").Type);
                 Assert.Equal(SPFieldType.Choice, list.Fields.GetFieldByInternalName("Category").Type);
+                Assert.Equal(new[] { "Oiled", "Lacquered", "Painted" }, ((SPFieldMultiChoice)list.Fields.GetFieldByInternalName("Finish")).Choices.Cast<string>());
                 Assert.Equal("Product Code", list.Fields.GetFieldByInternalName("Product_x0020_Code").Title);
                 Assert.False(list.Fields.ContainsField("Supplier_x0020_Memo"));   // hidden remotely
 
@@ -89,6 +90,8 @@ namespace Tests
                 DataTable rows = access.GetData(NumberOfData.All);
 
                 Assert.Equal(new[] { "1", "2", "3", "4", "5", "7", "8" }, rows.Rows.Cast<DataRow>().Select(r => (string)r["ID"]));
+                // every page asks for UTC dates, so row 4 (second page) reads as row 1 (first page) does
+                Assert.Equal(new[] { "2024-03-01T00:00:00Z", "2024-04-15T00:00:00Z" }, rows.Rows.Cast<DataRow>().Where(r => !r.IsNull("Delivery")).Select(r => r["Delivery"].ToString()));
             }
         }
 

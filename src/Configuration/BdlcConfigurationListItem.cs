@@ -394,11 +394,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Configuration
         internal void SetNextRun()
         {
             DateTime nextRun = NextRun;
-            // Each pass adds Interval minutes until the time reaches now. If Interval is zero or
-            // negative the loop never ends. If Interval is int.MinValue (an empty field) the time
-            // moves backwards until AddMinutes throws. Example: NextRun 10:00, Interval 15, now
-            // 10:40 gives 10:45.
-            while (nextRun.CompareTo(DateTime.Now) == -1)
+            // Each pass adds Interval minutes until the time reaches now. An empty, zero or
+            // negative Interval (scheduling off, see IsUpdateNecessary) leaves NextRun as it is.
+            // Example: NextRun 10:00, Interval 15, now 10:40 gives 10:45.
+            while (Interval > 0 && nextRun.CompareTo(DateTime.Now) == -1)
             {
                 nextRun = nextRun.AddMinutes(Interval);
             }

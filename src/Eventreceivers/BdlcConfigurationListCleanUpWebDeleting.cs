@@ -34,34 +34,31 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
 
                 return;
             }
-            using (SPSite parentsite = web.Site)
+            // web.Site and its RootWeb belong to the event's web, so they are not disposed here.
+            SPSite parentsite = web.Site;
+            SPWeb root = parentsite.RootWeb;
+            using (BdlcConfigurationList configlist = new BdlcConfigurationList(root))
             {
-                using (SPWeb root = parentsite.RootWeb)
+                // The list is initialized before any read so that GetAllItems works on a
+                // usable list.
+                configlist.IsInitialized();
+                List<BdlcConfigurationListItem> allitems = configlist.GetAllItems();
+                // Matches are collected first and deleted in a second pass, so no delete
+                // happens while allitems is being enumerated.
+                List<BdlcConfigurationListItem> deletelist = new List<BdlcConfigurationListItem>();
+                foreach (BdlcConfigurationListItem item in allitems)
                 {
-                    using (BdlcConfigurationList configlist = new BdlcConfigurationList(root))
+                    // WebId is compared as the Guid string from web.ID.ToString(). Stored
+                    // ids must use the same format to match.
+                    if (item.WebId.Equals(webid))
                     {
-                        // The list is initialized before any read so that GetAllItems works on a
-                        // usable list.
-                        configlist.IsInitialized();
-                        List<BdlcConfigurationListItem> allitems = configlist.GetAllItems();
-                        // Matches are collected first and deleted in a second pass, so no delete
-                        // happens while allitems is being enumerated.
-                        List<BdlcConfigurationListItem> deletelist = new List<BdlcConfigurationListItem>();
-                        foreach (BdlcConfigurationListItem item in allitems)
-                        {
-                            // WebId is compared as the Guid string from web.ID.ToString(). Stored
-                            // ids must use the same format to match.
-                            if (item.WebId.Equals(webid))
-                            {
-                                deletelist.Add(item);
-                            }
-                        }
-
-                        foreach (BdlcConfigurationListItem item in deletelist)
-                        {
-                            configlist.DeleteItem(item);
-                        }
+                        deletelist.Add(item);
                     }
+                }
+
+                foreach (BdlcConfigurationListItem item in deletelist)
+                {
+                    configlist.DeleteItem(item);
                 }
             }
             properties.Status = SPEventReceiverStatus.Continue;

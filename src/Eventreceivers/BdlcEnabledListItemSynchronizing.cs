@@ -16,9 +16,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
 
         private HttpContext currentContext;
         /// <summary>
-        /// This is shared by all instances. Each synchronous handler copies its own captured
-        /// context here before synchronizing, and StartSynchronization passes it on.
+        /// One per thread, so concurrent events on other threads cannot overwrite it. Each
+        /// synchronous handler copies its own captured context here before synchronizing, and
+        /// StartSynchronization passes it on.
         /// </summary>
+        [ThreadStatic]
         private static HttpContext _stCurrentContext;
 
         #endregion Fields
@@ -281,11 +283,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                     }
                 }
 
-                using (SPWeb web = properties.Web)
-                {
-                    SPListItem item = properties.ListItem;
-                    WorkflowActivation.StartDeclarativeWorkflows(web, item, synchronisationType);
-                }
+                // properties.Web belongs to the event, so it is not disposed here.
+                SPWeb web = properties.Web;
+                SPListItem item = properties.ListItem;
+                WorkflowActivation.StartDeclarativeWorkflows(web, item, synchronisationType);
             }
             catch (Exception exception)
             {

@@ -23,10 +23,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Security
 
         public static SPWeb GetElevatedWeb(SPWeb web)
         {
-            using (SPSite site = GetElevatedSite(web.Site))
-            {
-                return site.OpenWeb(web.ID);
-            }
+            // The site stays open for the returned web; the caller disposes the web and its Site.
+            SPSite site = GetElevatedSite(web.Site);
+            return site.OpenWeb(web.ID);
         }
 
         public static SPUserToken GetSystemToken(SPSite site)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Syrilix.SharePoint.UI.Administration.Lists.ListsService;
 using Syrilix.SharePoint.UI.Administration.Lists.Logging;
@@ -426,8 +427,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
 
             // The QueryOptions element is a list of various option parameters that can be used to modify how the query is processed.
             XmlElement queryOptions = xmlDoc.CreateElement("QueryOptions", "");
-            // Item dates are requested in UTC. Paging later overwrites this InnerXml, so the
-            // options after the first page carry only the Paging element.
+            // Item dates are requested in UTC. Paging adds its element to these options for each
+            // later page.
             queryOptions.InnerXml = "<IncludeMandatoryColumns>FALSE</IncludeMandatoryColumns><DateInUtc>TRUE</DateInUtc>";
 
             return ExecuteGetListItemsAsDataTable(ListName, viewName, query, viewFields, rowLimit, queryOptions, webId);
@@ -452,6 +453,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                 XmlNode responseNode = null;
                 XmlNamespaceManager nsMgr = null;
                 XmlDocument xmlDoc = null;
+                string options = queryOptions.InnerXml;
                 while (true)
                 {
                     XmlNode tmpNode = ExecuteGetListItemsPaged(listName, viewName, xmlQuery, viewFields, rowLimit, queryOptions, webId);
@@ -482,8 +484,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                     }
                     if (pagingInfo == null) break;
                     // This mutates the caller's queryOptions element, so a reused element keeps
-                    // its last paging position.
-                    queryOptions.InnerXml = "<Paging ListItemCollectionPositionNext='" + pagingInfo.InnerXml + "' />";
+                    // its last paging position; the first page's options stay.
+                    queryOptions.InnerXml = options + "<Paging ListItemCollectionPositionNext='" + pagingInfo.InnerXml + "' />";
                 }
                 return responseNode;
             }
@@ -517,14 +519,15 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
             {
                 DataTable responseTable = null;
                 XmlNode pagingInfo;
+                // Each later page keeps the first page's options (UTC dates, no mandatory columns).
+                string options = queryOptions.InnerXml;
                 while (true)
                 {
                     XmlNode tmpNode = ExecuteGetListItemsPaged(listName, viewName, xmlQuery, viewFields, rowLimit, queryOptions, webId);
                     pagingInfo = tmpNode.SelectSingleNode("//@ListItemCollectionPositionNext");
                     var tmpTable = NodeToDataTable(tmpNode);
-                    // A page with no rows makes the whole result an empty table, and rows from
-                    // earlier pages are discarded.
-                    if (tmpTable == null) return new DataTable();
+                    // A page with no rows ends the result; rows from earlier pages are kept.
+                    if (tmpTable == null) return responseTable ?? new DataTable();
                     tmpTable = ChangeColumnNames(tmpTable);
                     tmpTable = SkipInternalFields(tmpTable);
                     tmpTable = SkipNonViewFields(tmpTable);
@@ -541,7 +544,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                     // The row limit is checked against the accumulated total, so the result can
                     // exceed it by up to one page.
                     if (pagingInfo == null || (!string.IsNullOrEmpty(rowLimit) && int.Parse(rowLimit) <= responseTable.Rows.Count)) break;
-                    queryOptions.InnerXml = "<Paging ListItemCollectionPositionNext='" + pagingInfo.InnerXml + "' />";
+                    queryOptions.InnerXml = options + "<Paging ListItemCollectionPositionNext='" + pagingInfo.InnerXml + "' />";
                 }
                 return responseTable;
             }
@@ -671,9 +674,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
         /// <returns></returns>
         private static DataTable NodeToDataTable(XmlNode node)
         {
-            // "_x0" is renamed to "__x__" so that DataSet.ReadXml does not decode escaped names.
-            // ChangeColumnNames then reverses this change.
-            string tmpString = node.InnerXml.Replace("\t", "").Replace("\r", "").Replace("\n", "").Replace("z:row", "row").Replace("rs:data", "table").Replace("_x0", "__x__");
+            // "_x0" in the attribute names (not in the values) is renamed to "__x__" so that
+            // DataSet.ReadXml does not decode escaped names. ChangeColumnNames then reverses this change.
+            string tmpString = node.InnerXml.Replace("\t", "").Replace("\r", "").Replace("\n", "").Replace("z:row", "row").Replace("rs:data", "table");
+            tmpString = Regex.Replace(tmpString, @"\sows_\w+=", name => name.Value.Replace("_x0", "__x__"));
             Byte[] byteArray = Encoding.UTF8.GetBytes(tmpString);
             var memoryStream = new MemoryStream(byteArray);
             XmlReader reader = XmlReader.Create(memoryStream);
