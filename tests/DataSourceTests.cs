@@ -212,6 +212,14 @@ namespace Tests
     /// <summary>Job 17: typed copy of a source table.</summary>
     public class DataConverterTests
     {
+        /// <summary>Field schemata by internal name, as the list provider reads them from a Fields element.</summary>
+        private static Dictionary<string, Syrilix.SharePoint.UI.Administration.Lists.WebServices.FieldSchema> Schemata(string fields)
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<Fields>" + fields + "</Fields>");
+            return doc.DocumentElement.ChildNodes.Cast<System.Xml.XmlNode>().Select(n => new Syrilix.SharePoint.UI.Administration.Lists.WebServices.FieldSchema(n)).ToDictionary(f => f.InternalName);
+        }
+
         [Fact]
         public void ConvertGivesATableOfFieldObjectsWithThePrimaryKeySet()
         {
@@ -226,10 +234,8 @@ namespace Tests
                 Assert.Equal("Bob", bob["Name"].ToString());
                 Assert.Equal(SPFieldType.Number.ToString(), typed.Columns["Balance"].ExtendedProperties[Constants.NAME_SPTYPE]);
 
-                var doc = new System.Xml.XmlDocument();
-                doc.LoadXml("<Fields><Field Name='Id' Type='Integer' /><Field Name='Name' Type='Text' /></Fields>");
-                var schemata = doc.DocumentElement.ChildNodes.Cast<System.Xml.XmlNode>().Select(n => new Syrilix.SharePoint.UI.Administration.Lists.WebServices.FieldSchema(n)).ToDictionary(f => f.InternalName);
-                DataTable bySchema = converter.Convert(source.Access(site.RootWeb).GetData(NumberOfData.All), new[] { "Id" }, schemata);
+                DataTable bySchema = converter.Convert(source.Access(site.RootWeb).GetData(NumberOfData.All), new[] { "Id" },
+                                                       Schemata("<Field Name='Id' Type='Integer' /><Field Name='Name' Type='Text' />"));
                 Assert.Equal(new[] { "Id", "Name" }, bySchema.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                 Assert.Equal("Id", bySchema.PrimaryKey.Single().ColumnName);
                 Assert.Equal("Cy", bySchema.Rows[2]["Name"].ToString());
@@ -244,11 +250,9 @@ namespace Tests
             table.Columns.Add("Price", typeof(string));
             table.Rows.Add("7", "2.5");
             table.Rows.Add("8", "n/a");
-            var doc = new System.Xml.XmlDocument();
-            doc.LoadXml("<Fields><Field Name='Id' Type='Integer' /><Field Name='Price' Type='Number' /></Fields>");
-            var schemata = doc.DocumentElement.ChildNodes.Cast<System.Xml.XmlNode>().Select(n => new Syrilix.SharePoint.UI.Administration.Lists.WebServices.FieldSchema(n)).ToDictionary(f => f.InternalName);
 
-            DataTable typed = new DataConverter(System.Globalization.CultureInfo.GetCultureInfo("de-DE")).Convert(table, new[] { "Id" }, schemata);
+            DataTable typed = new DataConverter(System.Globalization.CultureInfo.GetCultureInfo("de-DE")).Convert(table, new[] { "Id" },
+                                                                                                                 Schemata("<Field Name='Id' Type='Integer' /><Field Name='Price' Type='Number' />"));
             Assert.Equal("2,5", typed.Rows[0]["Price"].ToString());
             Assert.Equal(DBNull.Value, typed.Rows[1]["Price"]);
         }

@@ -20,6 +20,12 @@ namespace Tests
             return TestFarm.Configure(web, list, source.Settings(web, list));
         }
 
+        private static BusinessDataListConnectorLogic Configured(SPWeb web, SPList list, string connectionString, string select)
+        {
+            return TestFarm.Configure(web, list, new ListSettings(connectionString, TestFarm.Provider, select, "Id",
+                                                                  web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue));
+        }
+
         private static string Names(SPList list)
         {
             return string.Join(",", list.Items.Cast<SPListItem>().Select(i => i["Title"] + ":" + i["Name"]));
@@ -115,8 +121,7 @@ namespace Tests
                 SPWeb web = site.RootWeb;
                 SPList list = TestFarm.NewList(web, "Stock");
                 list.Fields.Add("Qty", SPFieldType.Number, false);
-                string result = TestFarm.Configure(web, list, new ListSettings(connectionString, TestFarm.Provider, "SELECT Id, Qty FROM Stock", "Id",
-                                                                               web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue)).UpdateList();
+                string result = Configured(web, list, connectionString, "SELECT Id, Qty FROM Stock").UpdateList();
                 Assert.StartsWith("Added: 2, deleted: 0, updated: 0, failed: 1. First error: ", result);
                 Assert.Contains("many", result);
                 Assert.Equal(new object[] { 5d, 7d }, list.Items.Cast<SPListItem>().Select(i => i["Qty"]));
@@ -135,8 +140,7 @@ namespace Tests
                 SPList list = TestFarm.NewList(web, "Readings");
                 list.Fields.Add("Taken", SPFieldType.DateTime, false);
                 ((SPFieldDateTime)list.Fields.GetFieldByInternalName("Taken")).DisplayFormat = SPDateTimeFieldFormatType.DateTime;
-                BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM Readings", "Id",
-                                                                                                      web.ID, list.ID, false, false, false, "30", string.Empty, DateTime.MinValue));
+                BusinessDataListConnectorLogic logic = Configured(web, list, connectionString, "SELECT * FROM Readings");
                 Assert.Equal("Added: 1, deleted: 0, updated: 0, failed: 0.", logic.UpdateList());
                 Assert.Equal(0.000012345678901234567, (double)list.Items[0]["Tiny"], 15);
                 Assert.Equal("Added: 0, deleted: 0, updated: 0, failed: 0.", logic.UpdateList());

@@ -82,11 +82,7 @@ namespace Tests
             using (SPWeb web = site.RootWeb.Webs.Add("sub"))
             {
                 string cs = TestFarm.NewDatabase("CREATE TABLE Stock (Id INTEGER PRIMARY KEY, Total BIGINT, Small INT)", "INSERT INTO Stock VALUES (1, 5, 6)");
-                SPList list = TestFarm.NewList(web, "Stock");
-                BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, new ListSettings(cs, TestFarm.Provider, "SELECT * FROM Stock", "Id",
-                                                                                                      web.ID, list.ID, false, true, false, "30", string.Empty, DateTime.MinValue));
-                logic.UpdateList();
-                logic.EnableOrDisableWriteBack(true);
+                SPList list = WriteBackFarm.ConfiguredList(web, "Stock", true, cs);
 
                 SPListItem item = list.Items[0];
                 item["Total"] = 3000000000d;
@@ -160,12 +156,19 @@ namespace Tests
                 "CREATE TABLE Customers (Id INTEGER PRIMARY KEY, Name TEXT)",
                 "INSERT INTO Customers VALUES (1, 'Alice')",
                 "INSERT INTO Customers VALUES (2, 'Bob')");
-            SPList list = TestFarm.NewList(web, "Customers");
-            var settings = new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM Customers", "Id",
+            SPList list = ConfiguredList(web, "Customers", sync, connectionString);
+            Assert.Equal(2, list.ItemCount);
+            return list;
+        }
+
+        /// <summary>A list named after the source table, filled from all its rows keyed by Id, with write-back on.</summary>
+        public static SPList ConfiguredList(SPWeb web, string table, bool sync, string connectionString)
+        {
+            SPList list = TestFarm.NewList(web, table);
+            var settings = new ListSettings(connectionString, TestFarm.Provider, "SELECT * FROM " + table, "Id",
                                             web.ID, list.ID, false, sync, false, "30", string.Empty, DateTime.MinValue);
             BusinessDataListConnectorLogic logic = TestFarm.Configure(web, list, settings);
             logic.UpdateList();
-            Assert.Equal(2, list.ItemCount);
             logic.EnableOrDisableWriteBack(true);
             return list;
         }
