@@ -5,6 +5,10 @@ using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Syrilix.SharePoint.UI.Administration.Lists;
 
+// One test at a time: under Mono, two threads that first touch System.Web together (HttpRequest and
+// HttpRuntime's type initializers) can wait on each other for good, and the run hangs.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
