@@ -69,6 +69,16 @@ namespace Tests
         /// <summary>Runs the statement with the values as its parameters @p0, @p1, ...</summary>
         public static void Execute(string connectionString, string statement, params object[] values)
         {
+            Run(connectionString, statement, values, command => command.ExecuteNonQuery());
+        }
+
+        public static object Scalar(string connectionString, string statement)
+        {
+            return Run(connectionString, statement, new object[0], command => command.ExecuteScalar());
+        }
+
+        private static object Run(string connectionString, string statement, object[] values, Func<DbCommand, object> run)
+        {
             DbProviderFactory factory = DbProviderFactories.GetFactory(Provider);
             using (DbConnection connection = factory.CreateConnection())
             {
@@ -84,22 +94,7 @@ namespace Tests
                         parameter.Value = values[i];
                         command.Parameters.Add(parameter);
                     }
-                    command.ExecuteNonQuery();
-                }
-            }
-        }
-
-        public static object Scalar(string connectionString, string statement)
-        {
-            DbProviderFactory factory = DbProviderFactories.GetFactory(Provider);
-            using (DbConnection connection = factory.CreateConnection())
-            {
-                connection.ConnectionString = connectionString;
-                connection.Open();
-                using (DbCommand command = connection.CreateCommand())
-                {
-                    command.CommandText = statement;
-                    return command.ExecuteScalar();
+                    return run(command);
                 }
             }
         }
