@@ -134,10 +134,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             // Row limit is divided by column count so each batch carries roughly the same number
             // of SetVar nodes, e.g. a limit of 1000 with 10 columns gives 100 items per batch.
             // Zero columns would throw DivideByZeroException.
-            int maxViewItems = Constants.ROW_LIMIT_INDEX_BATCH_FILL / dbData.Columns.Count; // batch submission
+            int maxItemsPerBatch = Constants.ROW_LIMIT_INDEX_BATCH_FILL / dbData.Columns.Count; // batch submission
 
             int count = 0;
-            int SetVarCount = 0;
+            int newItemIndex = 0;
 
             Guid id = list.ID;
             foreach (DataRow row in dbData.Rows)
@@ -167,7 +167,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                 }
 
                 string newItem = String.Format(Constants.METHOD_FORMAT,
-                                               Constants.METHOD_NEW_SETVAR_ID + SetVarCount++,
+                                               Constants.METHOD_NEW_SETVAR_ID + newItemIndex++,
                                                id, Constants.METHOD_NEW_SETVAR_ID,
                                                Constants.METHOD_NEW_SETVAR_CMD,
                                                setVarCmds);
@@ -175,7 +175,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                 batchXml.Append(newItem);
                 count++;
 
-                if (count >= maxViewItems)
+                if (count >= maxItemsPerBatch)
                 {
                     count = 0;
                     string methodEntry = String.Format(Constants.BATCH_FORMAT, batchXml);
@@ -199,10 +199,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             Dictionary<string, SPFieldType> fieldDictionary = Helpers.GetFieldNamesAndTypes(list);
             List<BdlcColumn> columns = Helpers.GetColumns(list, dbData.Columns, fieldDictionary, _isLayer2Provider);
 
-            int maxViewItems = Constants.ROW_LIMIT_INDEX_BATCH_FILL / dbData.Columns.Count; // batch submission
+            int maxItemsPerBatch = Constants.ROW_LIMIT_INDEX_BATCH_FILL / dbData.Columns.Count; // batch submission
 
             int count = 0;
-            int SetVarCount = 0;
+            int newItemIndex = 0;
 
             Guid id = list.ID;
             foreach (DataRow row in dbData.Rows)
@@ -225,7 +225,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                     }
                 }
                 string newItem = String.Format(Constants.METHOD_FORMAT,
-                                               Constants.METHOD_NEW_SETVAR_ID + SetVarCount++,
+                                               Constants.METHOD_NEW_SETVAR_ID + newItemIndex++,
                                                id, Constants.METHOD_NEW_SETVAR_ID,
                                                Constants.METHOD_NEW_SETVAR_CMD,
                                                setVarCmds);
@@ -233,7 +233,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                 batchXml.Append(newItem);
                 count++;
 
-                if (count >= maxViewItems)
+                if (count >= maxItemsPerBatch)
                 {
                     count = 0;
                     string methodEntry = String.Format(Constants.BATCH_FORMAT, batchXml);
@@ -263,8 +263,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             }
             else
             {
-                DataTable dt = this._dataAccess.GetData(numberOfData);
-                this.UpdateListByBatchUpdateOptimized(dt, this._list, this._dataAccess.PrimaryKeys, this._web, this._isLayer2Provider); 
+                this.UpdateListByBatchUpdateOptimized(this._dataAccess.GetData(numberOfData), this._list, this._dataAccess.PrimaryKeys, this._web, this._isLayer2Provider); 
             }
            
         }
@@ -299,22 +298,22 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             Dictionary<string, SPField> fieldLookup = new Dictionary<string, SPField>();
             foreach (BdlcColumn column in columns)
             {
-                SPField _field = Helpers.GetSpFieldCaseInsensitive(list, column.InternalName);
-                fieldLookup.Add(column.InternalName, _field);
+                SPField field = Helpers.GetSpFieldCaseInsensitive(list, column.InternalName);
+                fieldLookup.Add(column.InternalName, field);
             }
 
             Logger.LogMessage(LogCategory.Debug, "Starting update mechanism for List " + list.Title);
 
             // Check All SP List items and update if not aleady up 2 date
 
-            foreach (SPListItem row in list.Items)
+            foreach (SPListItem listItem in list.Items)
             {
-                object[] dbValue;
+                object[] keyValues;
                 DataRow dbRow;
 
                 try
                 {
-                    dbValue = Helpers.GetPrimaryKeyValueFromSpListItem(row, primaryKeys, web.Language);
+                    keyValues = Helpers.GetPrimaryKeyValueFromSpListItem(listItem, primaryKeys, web.Language);
                 }
                 catch (Exception ex)
                 {
@@ -322,20 +321,20 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
 
                     // An item whose key cannot be read cannot be matched to any source row, so it
                     // is deleted rather than left stale.
-                    itemsToDelete.Add(row.ID);
+                    itemsToDelete.Add(listItem.ID);
                     continue;
                 }
 
                 // Find is skipped on an empty table; with no source rows left, every remaining
                 // list item is scheduled for deletion.
-                if (dbValue == null || dbDataTable.Rows.Count == 0)
+                if (keyValues == null || dbDataTable.Rows.Count == 0)
                     dbRow = null;
                 else
-                    dbRow = dbDataTable.Rows.Find(dbValue);
+                    dbRow = dbDataTable.Rows.Find(keyValues);
 
                 if (dbRow == null)
                 {
-                    itemsToDelete.Add(row.ID);
+                    itemsToDelete.Add(listItem.ID);
                     continue;
                 }
 
@@ -345,11 +344,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                     {
                         BDLCField dataField = (BDLCField)dbRow[column.SourceDataColumn];
 
-                        SPField _field;
-                        if (!fieldLookup.TryGetValue(column.InternalName, out _field))
+                        SPField field;
+                        if (!fieldLookup.TryGetValue(column.InternalName, out field))
                             continue;
 
-                        if (dataField.IsEqualTo(_field, row))
+                        if (dataField.IsEqualTo(field, listItem))
                             continue;
 
                         if (column.FieldType == SPFieldType.Boolean)
@@ -366,7 +365,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                 {
                     methodEntry = String.Format(Constants.METHOD_FORMAT,
                                                 Constants.METHOD_UPDATE_ID, listId,
-                                                row.ID, Constants.METHOD_UPDATE_SETVAR_CMD,
+                                                listItem.ID, Constants.METHOD_UPDATE_SETVAR_CMD,
                                                     batchXmlForSingleItem);
 
                     batchXml.Append(methodEntry);
@@ -452,12 +451,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
 
             foreach (SPListItem splistitem in spListItemCollection)
             {
-                object[] dbValue;
+                object[] keyValues;
                 DataRow dbRow;
 
                 try
                 {
-                    dbValue = Helpers.GetPrimaryKeyValuesFromSharePoint(splistitem, columns, primaryKeys);
+                    keyValues = Helpers.GetPrimaryKeyValuesFromSharePoint(splistitem, columns, primaryKeys);
                 }
                 catch (Exception ex)
                 {
@@ -467,10 +466,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
                     continue;
                 }
 
-                if (dbValue == null || dbDataTable.Rows.Count == 0)
+                if (keyValues == null || dbDataTable.Rows.Count == 0)
                     dbRow = null;
                 else
-                    dbRow = dbDataTable.Rows.Find(dbValue);
+                    dbRow = dbDataTable.Rows.Find(keyValues);
 
                 if (dbRow == null)
                 {
@@ -589,8 +588,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             result = Execute();
 
             BatchResultParser parser = new BatchResultParser(result);
-            String resultString = parser.GetBatchResultInformations(_web.Language);
-            return resultString;
+            return parser.GetBatchResultInformations(_web.Language);
         }
     }
 }

@@ -40,11 +40,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
 
         private void ExecuteSingle(string batchXml)
         {
-            string result = _web.ProcessBatchData(batchXml);
-            LogResult(result);
+            AppendResult(_web.ProcessBatchData(batchXml));
         }
 
-        private void LogResult(string batchResult)
+        private void AppendResult(string batchResult)
         {
             _batchResult += batchResult;
         }

@@ -45,11 +45,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Batch
             if (_resultXml == null)
                 return;
 
-            var resultNode = _resultXml.SelectNodes("//Result");
-            if (resultNode == null)
+            var resultNodes = _resultXml.SelectNodes("//Result");
+            if (resultNodes == null)
                 return;
 
-            foreach (XmlNode resultLine in resultNode)
+            foreach (XmlNode resultLine in resultNodes)
             {
                 // Any non-zero code counts as an error, whatever the method type. Only the first
                 // error text is kept.

@@ -484,9 +484,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
 
         private DataTable GetDataFromNetProvider(NumberOfData maxItems)
         {
-            DataTable rawtable = GetRawTable(maxItems);
-            
-            return rawtable;
+            return GetRawTable(maxItems);
         }
         #endregion
           

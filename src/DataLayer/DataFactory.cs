@@ -31,9 +31,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
         {
             get
             {
-                DbDataAdapter adapter = _factory.CreateDataAdapter();
-
-                return adapter;
+                return _factory.CreateDataAdapter();
             }
         }
 
@@ -44,9 +42,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
         {
             get
             {
-                DbCommandBuilder builder = _factory.CreateCommandBuilder();
-
-                return builder;
+                return _factory.CreateCommandBuilder();
             }
         }
     }

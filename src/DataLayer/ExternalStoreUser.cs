@@ -108,13 +108,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
             const char separator = '\\';
 
             // A login without a backslash, such as "jdoe", throws for Windows users.
-            var login = LoginName.Split(separator);
+            var loginParts = LoginName.Split(separator);
 
-            if (login.Length < 2)
+            if (loginParts.Length < 2)
                 throw new ArgumentException("Unable to retrieve domain from username. Please make sure you are providing the full loginname (e.g. domain\\username) when using WindowsUser! (L2)");
 
-            Name = login[1];
-            Domain = login[0];
+            Name = loginParts[1];
+            Domain = loginParts[0];
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
         /// </summary>
         public ImpersonatedDataAccess(string connectionString, string provider, string statement, string[] primaryKeys, CultureInfo culture, int timeout)          
         {
-            ConfirmConnectionStringAndUser(connectionString);
+            ResolveConnectionStringAndUser(connectionString);
 
             _provider = provider;
             _statement = statement;
@@ -52,7 +52,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
             // Set before resolving so the given web is used instead of the current context.
             _web = web;
 
-            ConfirmConnectionStringAndUser(connectionString);
+            ResolveConnectionStringAndUser(connectionString);
 
             _provider = provider;
             _statement = statement;
@@ -201,7 +201,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
         /// <summary>
         /// Resolves the connection string (given, web config or secure store) and the optional store user.
         /// </summary>
-        private void ConfirmConnectionStringAndUser(string connectionString)
+        private void ResolveConnectionStringAndUser(string connectionString)
         {
             // Throws a null reference when neither a web is given nor a SharePoint context exists.
             var web = _web ?? SPContext.Current.Web;

@@ -18,10 +18,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
         private const string StoreApplicationIdPattern = "applicationid";
 
         //Strings for name of vars in Secure Store
-        private const string UserIdPattern2 = "user";
-        private const string PasswordIdPattern2 = "password";
-        private const string ConnectionIdPattern2 = "connection";
-        private const string StoreApplicationIdPattern2 = "id";
+        private const string SecureStoreUserIdPattern = "user";
+        private const string SecureStorePasswordIdPattern = "password";
+        private const string SecureStoreConnectionIdPattern = "connection";
+        private const string SecureStoreApplicationIdPattern = "id";
 
         //Strings for name of vars in External Store
         private const string WebApplicationIdPattern = ":";
@@ -83,20 +83,20 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
 
             // The string must begin with the Secure Store prefix. Its length is cut off without
             // checking, so a shorter string throws.
-            string temp = _givenString.Remove(0, Constants.PATTERN_DATA_CONNECTIONSTRING_SECURESTORE.Length);
+            string valueWithoutPrefix = _givenString.Remove(0, Constants.PATTERN_DATA_CONNECTIONSTRING_SECURESTORE.Length);
 
             // If there are no ; neither =, we have to assume the value is the plain application id
-            bool hasSeparator = temp.Contains(_separator);
-            bool hasValueSeperator = temp.Contains(_valueSeparator);
+            bool hasSeparator = valueWithoutPrefix.Contains(_separator);
+            bool hasValueSeperator = valueWithoutPrefix.Contains(_valueSeparator);
             // A string with neither ';' nor '=' is taken as a bare application id, such as "App1"
             // after the prefix.
             if (!hasSeparator && !hasValueSeperator)
             {
-                ApplicationId = temp;
+                ApplicationId = valueWithoutPrefix;
                 return;
             }
 
-            IEnumerable<string> connectionStringElements = temp.Split(_separator);
+            IEnumerable<string> connectionStringElements = valueWithoutPrefix.Split(_separator);
             foreach (string connectionStringElement in connectionStringElements)
             {
                 elements = connectionStringElement.Split(_valueSeparator);
@@ -117,19 +117,19 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
                 switch (variablename)
                 {
                     case UserIdPattern:
-                    case UserIdPattern2:
+                    case SecureStoreUserIdPattern:
                         UserId = variablevalue;
                         break;
                     case PasswordIdPattern:
-                    case PasswordIdPattern2:
+                    case SecureStorePasswordIdPattern:
                         PasswordId = variablevalue;
                         break;
                     case ConnectionIdPattern:
-                    case ConnectionIdPattern2:
+                    case SecureStoreConnectionIdPattern:
                         ConnectionId = variablevalue;
                         break;
                     case StoreApplicationIdPattern:
-                    case StoreApplicationIdPattern2:
+                    case SecureStoreApplicationIdPattern:
                         ApplicationId = variablevalue;
                         break;
                 }
