@@ -16,9 +16,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
         public BdlcLookupValue(string value)
         {
             // Empty entries are dropped, so "" or ";#" gives no parts and the id becomes -1.
-            string[] strs = value.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = value.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries);
 
-            if (strs.Length == 0)
+            if (parts.Length == 0)
             {
                 LookupId = -1;
                 LookupValue = string.Empty;
@@ -27,12 +27,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
 
             // A non-numeric first part leaves the id at -1; the text is still taken from the
             // second part if there is one.
-            if (!int.TryParse(strs[0], out LookupId)) 
+            if (!int.TryParse(parts[0], out LookupId)) 
                 LookupId = -1;
 
             // With only one part, LookupValue stays null, not empty.
-            if (strs.Length > 1)
-                LookupValue = strs[1];
+            if (parts.Length > 1)
+                LookupValue = parts[1];
 
         }
 

@@ -160,10 +160,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
 			out DataColumn[] primaryKeyColumns)
 		{
 			DataTable resultTable = new DataTable();
-			DataColumn[] pKC = null;
+			DataColumn[] keyColumns = null;
 
 			// With no key names, primaryKeyColumns stays null.
-			if (primaryKeys != null) pKC = new DataColumn[primaryKeys.Length];
+			if (primaryKeys != null) keyColumns = new DataColumn[primaryKeys.Length];
 
 			BDLCTypeMapping mappedTypes;
 			DataColumn resultColumn;
@@ -179,12 +179,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
 
 				// Names match case-insensitively, and a slot keeps the key's position in
 				// primaryKeys. A key name with no matching column leaves its slot null.
-				if (pKC != null)
+				if (keyColumns != null)
 					for (int i = 0; i < primaryKeys.Length; i++)
-						if (resultColumn.ColumnName.ToLower().Equals(primaryKeys[i].ToLower())) pKC[i] = resultColumn;
+						if (resultColumn.ColumnName.ToLower().Equals(primaryKeys[i].ToLower())) keyColumns[i] = resultColumn;
 			}
 
-			primaryKeyColumns = pKC;
+			primaryKeyColumns = keyColumns;
 
 			return resultTable;
 		}
@@ -197,9 +197,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
 		out DataColumn[] primaryKeyColumns, Dictionary<string, FieldSchema> fieldSchemata)
 		{
 			DataTable resultTable = new DataTable();
-			DataColumn[] pKC = null;
+			DataColumn[] keyColumns = null;
 
-			if (primaryKeys != null) pKC = new DataColumn[primaryKeys.Length];
+			if (primaryKeys != null) keyColumns = new DataColumn[primaryKeys.Length];
 
 			FieldSchema fieldSchema;
 			BDLCTypeMapping mappedTypes;
@@ -218,10 +218,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion
 				resultColumn.ExtendedProperties[Constants.NAME_MAPPEDNAME] =
 					Helpers.GetEncodedInternalNameByColumnName(sourceColumn.ColumnName, true, true);
 
-				if (pKC != null) for (int i = 0; i < primaryKeys.Length; i++) if (resultColumn.ColumnName.ToLower().Equals(primaryKeys[i].ToLower())) pKC[i] = resultColumn;
+				if (keyColumns != null) for (int i = 0; i < primaryKeys.Length; i++) if (resultColumn.ColumnName.ToLower().Equals(primaryKeys[i].ToLower())) keyColumns[i] = resultColumn;
 			}
 
-			primaryKeyColumns = pKC;
+			primaryKeyColumns = keyColumns;
 
 			return resultTable;
 		}

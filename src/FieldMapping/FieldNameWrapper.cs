@@ -62,7 +62,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		/// </summary>
 		public bool EndsWithDigitsAndStartsWithOneToThreeLetters()
 		{
-			int firstDigit = default(int);
+			int firstDigit = 0;
 			int lastLetter = -1;
 
 			for (int i = 0; i < AllChars.Count; i++)

@@ -12,7 +12,6 @@ using Syrilix.SharePoint.UI.Administration.Lists.DataLayer;
 using Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes;
 using Syrilix.SharePoint.UI.Administration.Lists.WebServices;
 using Syrilix.SharePoint.UI.Administration.Lists.Exceptions;
-using Classes = Syrilix.SharePoint.UI.Administration.Lists;
 
 namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 {
@@ -28,16 +27,16 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		/// </summary>
 		internal static DataTable MergeTablesForMappingView(DataTable firstTable, DataTable secondTable)
 		{
-			var firstRowsToDelete = new List<DataRow>();
+			var secondRowsToDelete = new List<DataRow>();
 
 			foreach (DataRow firstRow in firstTable.Rows)
 			{
-				CompareRowsForMappingPreview(firstRow, secondTable, firstRowsToDelete);
+				CompareRowsForMappingPreview(firstRow, secondTable, secondRowsToDelete);
 			}
 
 			// A row may be listed twice or already gone; failures on removal are ignored on
 			// purpose.
-			foreach (var row in firstRowsToDelete)
+			foreach (var row in secondRowsToDelete)
 			{
 				try
 				{
@@ -55,22 +54,22 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		/// Copies the target columns (internal name, display name, type) from the matching list
 		/// row, or blanks them when nothing matches.
 		/// </summary>
-		private static void CompareRowsForMappingPreview(DataRow firstRow, DataTable secondTable, ICollection<DataRow> firstRowsToDelete)
+		private static void CompareRowsForMappingPreview(DataRow firstRow, DataTable secondTable, ICollection<DataRow> secondRowsToDelete)
 		{
 			var containsRow = false;
-			var targetName = Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME);
-			var firstInternalName = Classes.Helpers.StripFieldNameForCompare(firstRow[targetName]);
+			var targetName = Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME);
+			var firstInternalName = Helpers.StripFieldNameForCompare(firstRow[targetName]);
 
 			foreach (DataRow secondRow in secondTable.Rows)
 			{
-				var secondInternalName = Classes.Helpers.StripFieldNameForCompare(secondRow[targetName]);
+				var secondInternalName = Helpers.StripFieldNameForCompare(secondRow[targetName]);
 				// Names are compared after StripFieldNameForCompare, so different encodings of one
 				// field still pair up.
 				if (firstInternalName == secondInternalName)
 				{
-					if (!firstRowsToDelete.Contains(secondRow))
+					if (!secondRowsToDelete.Contains(secondRow))
 					{
-						firstRowsToDelete.Add(secondRow);
+						secondRowsToDelete.Add(secondRow);
 					}
 					// Column indexes follow the order set in CreateMappingTable: 0 and 1 source, 2
 					// to 4 target.
@@ -88,11 +87,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 				var internalName = secondRow[targetName].ToString().Trim().ToLower();
 				if (internalName.Equals(Constants.FIELDNAME_ATTACHMENTS))
 				{
-					if (firstRowsToDelete.Contains(secondRow))
+					if (secondRowsToDelete.Contains(secondRow))
 					{
 						break;
 					}
-					firstRowsToDelete.Add(secondRow);
+					secondRowsToDelete.Add(secondRow);
 					break;
 				}
 			}
@@ -155,10 +154,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		/// Fills Title with the primary key when it has no source column, then replaces each empty
 		/// cell with "?".
 		/// </summary>
-		private static bool ModifyTable(DataTable tableToReturn, string primaryKey)
+		private static bool ModifyTable(DataTable mergedTable, string primaryKey)
 		{
 			var failedMapping = false;
-			foreach (DataRow row in tableToReturn.Rows)
+			foreach (DataRow row in mergedTable.Rows)
 			{
 				var targetInternalName = row[2].ToString().Trim().ToLower();
 				var dataSourceFieldName = row[0].ToString().Trim().ToLower();
@@ -195,11 +194,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 
 			var dataRow = mappingTable.NewRow();
 
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME)] = dataSourceFieldName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME)] = dataSourceTypeName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME)] = targetInternalName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME)] = targetDisplayName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME)] = targetTypeName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME)] = dataSourceFieldName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME)] = dataSourceTypeName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME)] = targetInternalName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME)] = targetDisplayName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME)] = targetTypeName;
 
 			mappingTable.Rows.Add(dataRow);
 		}
@@ -209,7 +208,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		{
 			// The target type shown is the SharePoint type derived from the .NET column type, not
 			// the list field's current type.
-			var bdlcField = BDLCField.GetCorrespondingType(column.DataType);
+			var typeMapping = BDLCField.GetCorrespondingType(column.DataType);
 			var dataSourceFieldName = column.ColumnName;
 			var dataSourceTypeName = column.DataType.Name;
 
@@ -225,13 +224,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 
 			var dataRow = mappingTable.NewRow();
 
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME)] = column.ColumnName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME)] = dataSourceTypeName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME)] = column.ColumnName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME)] = dataSourceTypeName;
 			// Uses a stored mapping from the list if present, otherwise an encoded name derived
 			// from the column name.
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME)] = PreviewMappingTable.GetMappedValue(list, dataSourceFieldName, true);
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME)] = column.ColumnName;
-			dataRow[Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME)] = bdlcField.SPFieldType;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME)] = PreviewMappingTable.GetMappedValue(list, dataSourceFieldName, true);
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME)] = column.ColumnName;
+			dataRow[Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME)] = typeMapping.SPFieldType;
 
 			mappingTable.Rows.Add(dataRow);
 		}
@@ -239,17 +238,17 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		private static DataTable CreateMappingTable()
 		{
 			var dataTable = new DataTable();
-			dataTable.Columns.Add(Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME));
-			dataTable.Columns.Add(Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME));
-			dataTable.Columns.Add(Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME));
-			dataTable.Columns.Add(Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME));
-			dataTable.Columns.Add(Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME));
+			dataTable.Columns.Add(Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME));
+			dataTable.Columns.Add(Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME));
+			dataTable.Columns.Add(Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME));
+			dataTable.Columns.Add(Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME));
+			dataTable.Columns.Add(Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME));
 
-			dataTable.Columns[0].Caption = Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE) + Constants.PATTERN_LINEFEED + Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME);
-			dataTable.Columns[1].Caption = Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE) + Constants.PATTERN_LINEFEED + Classes.Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME);
-			dataTable.Columns[2].Caption = Classes.Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME);
-			dataTable.Columns[3].Caption = Classes.Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME);
-			dataTable.Columns[4].Caption = Classes.Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Classes.Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME);
+			dataTable.Columns[0].Caption = Helpers.GetResource(Constants.RESOURCE_DATASOURCE) + Constants.PATTERN_LINEFEED + Helpers.GetResource(Constants.RESOURCE_DATASOURCE_FIELDNAME);
+			dataTable.Columns[1].Caption = Helpers.GetResource(Constants.RESOURCE_DATASOURCE) + Constants.PATTERN_LINEFEED + Helpers.GetResource(Constants.RESOURCE_DATASOURCE_TYPENAME);
+			dataTable.Columns[2].Caption = Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Helpers.GetResource(Constants.RESOURCE_TARGET_INTERNALNAME);
+			dataTable.Columns[3].Caption = Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Helpers.GetResource(Constants.RESOURCE_TARGET_DISPLAYNAME);
+			dataTable.Columns[4].Caption = Helpers.GetResource(Constants.RESOURCE_SHAREPOINTLIST) + Constants.PATTERN_LINEFEED + Helpers.GetResource(Constants.RESOURCE_TARGET_TYPENAME);
 
 			return dataTable;
 		}
@@ -304,9 +303,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 				AddRowToMappingTable(field, existingMappingTableFromSharePoint);
 			}
 
-			var tableToReturn = MergeTablesForMappingView(mappingTable, existingMappingTableFromSharePoint);
+			var mergedTable = MergeTablesForMappingView(mappingTable, existingMappingTableFromSharePoint);
 
-			var numberOfInvalidMappings = GetNumberOfInvalidMappings(tableToReturn, primaryKey);
+			var numberOfInvalidMappings = GetNumberOfInvalidMappings(mergedTable, primaryKey);
 			if (numberOfInvalidMappings != 0)
 			{
 				throw new FieldMappingException(numberOfInvalidMappings.ToString());
@@ -316,10 +315,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 		/// <summary>
 		/// Counts rows, not cells: a row with several empty cells counts once.
 		/// </summary>
-		private static int GetNumberOfInvalidMappings(DataTable tableToReturn, string primaryKey)
+		private static int GetNumberOfInvalidMappings(DataTable mergedTable, string primaryKey)
 		{
 			var numberOfInvalidMappings = 0;
-			foreach (DataRow row in tableToReturn.Rows)
+			foreach (DataRow row in mergedTable.Rows)
 			{
 				var targetInternalName = row[2].ToString().Trim().ToLower();
 				// Unlike ModifyTable, Title always takes the primary key here, even when it

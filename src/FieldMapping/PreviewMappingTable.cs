@@ -1,7 +1,6 @@
 using System.Web.Services.Description;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Classes = Syrilix.SharePoint.UI.Administration.Lists;
 
 namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 {
@@ -25,7 +24,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 				}
 				return value;
 			}
-			return Classes.Helpers.GetEncodedInternalNameByColumnName(key, true);
+			return Helpers.GetEncodedInternalNameByColumnName(key, true);
 		}
 
 		public static string GetMappedValue(SPList list, string key, bool appendSuffix)
@@ -40,7 +39,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.FieldMapping
 				}
 				return value;
 			}
-			return Classes.Helpers.GetEncodedInternalNameByColumnName(key, true, appendSuffix);
+			return Helpers.GetEncodedInternalNameByColumnName(key, true, appendSuffix);
 		}
 
 		/// <summary>

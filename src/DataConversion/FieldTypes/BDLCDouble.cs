@@ -23,7 +23,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         private readonly bool _isNull;
 
         /// <summary>
-        /// Holds the _value that this instance represents
+        /// Holds the value that this instance represents
         /// </summary>
         private readonly double _value;
 
@@ -34,7 +34,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         /// <summary>
         /// Initializes a new instance of the <see cref="BDLCDouble"/> class.
         /// </summary>
-        /// <param name="value">The _value.</param>
+        /// <param name="value">The value.</param>
         /// <param name="cultureInfo">The culture information.</param>
         public BDLCDouble(object value, CultureInfo cultureInfo)
         {
@@ -151,10 +151,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         }
 
         /// <summary>
-        /// Gets the _value that this instance represents
+        /// Gets the value that this instance represents
         /// </summary>
         /// <value>
-        /// The _value that this instance represents
+        /// The value that this instance represents
         /// </value>
         public double? Value
         {
@@ -188,7 +188,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 case SPFieldType.Number:
                     return CompareNumber(field, rawValue);
                 case SPFieldType.Currency:
-                    return CompareCurreny(field, rawValue);
+                    return CompareCurrency(field, rawValue);
                 default: // on any other field types, try to compare text
                     return CompareText(rawValue);
             }
@@ -232,27 +232,27 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             double doubleValue = Convert.ToDouble(rawValue);
             // The local value is shortened the same way as in GetBatchSetVarNode, so a stored item
             // written by this class compares equal to a fresh value that has the same digits.
-            string decStrNoNullVal = Value.Value.ToString(_cultureInfo.NumberFormat);
-            if (!decStrNoNullVal.ToLower().Contains("e"))
+            string valueText = Value.Value.ToString(_cultureInfo.NumberFormat);
+            if (!valueText.ToLower().Contains("e"))
             {
-                if (decStrNoNullVal.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
+                if (valueText.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
                 {
-                    if (decStrNoNullVal.Contains(Constants.NumberSeparatorPoint) || decStrNoNullVal.Contains(Constants.NumberSeparatorComma))
+                    if (valueText.Contains(Constants.NumberSeparatorPoint) || valueText.Contains(Constants.NumberSeparatorComma))
                     {
-                        decStrNoNullVal = decStrNoNullVal.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
+                        valueText = valueText.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
                     }
                 }
             }
 
             // This parses with the same number format that ToString used, so it reads back what
             // ToString produced.
-            double formattedDoubleValue = double.Parse(decStrNoNullVal, _cultureInfo.NumberFormat);
+            double formattedDoubleValue = double.Parse(valueText, _cultureInfo.NumberFormat);
             
             // well this is not perfect, since rounding happens, but it will be the best we've got
             return (formattedDoubleValue.Equals(doubleValue));
         }
 
-        private bool CompareCurreny(SPField field, object rawValue)
+        private bool CompareCurrency(SPField field, object rawValue)
         {
             // convert and check value
             SPFieldCurrency fieldAsCurrency = field as SPFieldCurrency;

@@ -240,7 +240,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 				case SPFieldType.Boolean: return CompareBoolean(field, rawValue);
 				// A fractional list value is truncated before comparing, so 12.9 counts as equal
 				// to 12.
-				case SPFieldType.Currency: return CompareCurreny(field, rawValue);
+				case SPFieldType.Currency: return CompareCurrency(field, rawValue);
 				case SPFieldType.Lookup: return CompareLookup(rawValue);
 				default: return CompareText(rawValue);
 			}
@@ -259,7 +259,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 		{
 			SPFieldLookupValue lookupValue = new SPFieldLookupValue(rawValue.ToString());
 			// Compares only the lookup id, not the display text.
-			return ((long)lookupValue.LookupId).Equals((object)Value);
+			return ((long)lookupValue.LookupId).Equals(Value);
 		}
 		private bool CompareText(Object rawValue)
 		{
@@ -277,7 +277,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
 			return (rawValue.ToString() == Value.ToString());
 		}
-		private bool CompareCurreny(SPField field, Object rawValue)
+		private bool CompareCurrency(SPField field, Object rawValue)
 		{
 			SPFieldCurrency numberField = field as SPFieldCurrency;
 
@@ -327,8 +327,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 				XmlDocument doc = new XmlDocument();
 				doc.LoadXml(field.SchemaXml);
 				String sourceListId = doc.FirstChild.Attributes["LookupList"].Value;
-				String keyFieldName = doc.FirstChild.Attributes["LookupKeyField"].Value;
-				String keyDispName = doc.FirstChild.Attributes["LookupDispField"].Value;
+				String keyFieldId = doc.FirstChild.Attributes["LookupKeyField"].Value;
+				String displayFieldId = doc.FirstChild.Attributes["LookupDispField"].Value;
 
 				SPList lookupList = srcWeb.Lists[new Guid(sourceListId)];
 				String innerValue = String.Empty;
@@ -336,13 +336,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
 				foreach (SPListItem lookupItem in lookupItems)
 				{
-					String itemKeyField = lookupItem[new Guid(keyFieldName)] != null
-						? lookupItem[new Guid(keyFieldName)].ToString()
+					String itemKeyField = lookupItem[new Guid(keyFieldId)] != null
+						? lookupItem[new Guid(keyFieldId)].ToString()
 						: String.Empty;
 
 					if (itemKeyField.Equals(Value.ToString()))
 					{
-						innerValue = lookupItem[new Guid(keyDispName)] as String;
+						innerValue = lookupItem[new Guid(displayFieldId)] as String;
 						break;
 					}
 				}
@@ -557,17 +557,17 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 			// is ignored.
 			if (dateTimeField.DisplayFormat == SPDateTimeFieldFormatType.DateOnly)
 			{
-				var rawString = Value.Value.ToShortDateString();
-				var valueString = rawValueAsDateTime.ToShortDateString();
-				return rawString.Equals(valueString);
+				var valueString = Value.Value.ToShortDateString();
+				var rawString = rawValueAsDateTime.ToShortDateString();
+				return valueString.Equals(rawString);
 			}
 
 			// Otherwise both sides are compared as text in the current culture, so any difference
 			// that this format does not show is ignored.
-			var rawValueFormatted = Value.Value.ToString(DateTimeFormatInfo.CurrentInfo);
-			var valueFormatted = rawValueAsDateTime.ToString(DateTimeFormatInfo.CurrentInfo);
+			var valueFormatted = Value.Value.ToString(DateTimeFormatInfo.CurrentInfo);
+			var rawValueFormatted = rawValueAsDateTime.ToString(DateTimeFormatInfo.CurrentInfo);
 
-			return rawValueFormatted.Equals(valueFormatted);
+			return valueFormatted.Equals(rawValueFormatted);
 		}
 	}
 
@@ -637,7 +637,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 				case SPFieldType.Text:
 				case SPFieldType.Note: return CompareText(rawValue);
 				case SPFieldType.Number: return CompareNumber(field, rawValue);
-				case SPFieldType.Currency: return CompareCurreny(field, rawValue);
+				case SPFieldType.Currency: return CompareCurrency(field, rawValue);
 				default: return CompareText(rawValue);
 			}
 		}
@@ -665,7 +665,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 		{
 			return Value.Equals(rawValue);
 		}
-		private bool CompareCurreny(SPField field, Object rawValue)
+		private bool CompareCurrency(SPField field, Object rawValue)
 		{
 			SPFieldCurrency numberField = field as SPFieldCurrency;
 			if (numberField == null) return false;
@@ -676,7 +676,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 			// A display format other than -1 gives the number of decimals shown. The local value
 			// is rounded to that many places using round-half-to-even before comparing, so 12.345
 			// with 2 decimals becomes 12.34.
-			if (displayFormat != -1)
+			if (displayFormat != (int)SPNumberFormatTypes.Automatic)
 			{
 				return rawValueAsDecimal.Equals(decimal.Round(Value.Value, displayFormat));
 			}
@@ -691,7 +691,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 			decimal rawValueAsDecimal = Convert.ToDecimal(rawValue);
 			var displayFormat = (int)numberField.DisplayFormat;
 
-			if (displayFormat != -1)
+			if (displayFormat != (int)SPNumberFormatTypes.Automatic)
 			{
 				return rawValueAsDecimal.Equals(decimal.Round(Value.Value, displayFormat));
 			}

@@ -27,7 +27,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         private readonly bool _isNull;
 
         /// <summary>
-        /// Holds the _value that this instance represents
+        /// Holds the value that this instance represents
         /// </summary>
         private int _value;
         private SPFieldType _fieldType;
@@ -43,8 +43,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             if (value != DBNull.Value)
             {
                 bool boolValue;
-                // the below will ensure that the _value for a yes/no field is ensured.
-                // and does not contain a wrong _value indicating a page load between boolean and int
+                // the below will ensure that the value for a yes/no field is ensured.
+                // and does not contain a wrong value indicating a page load between boolean and int
                 if (!_fieldType.Equals(SPFieldType.Number)
                     && !_fieldType.Equals(SPFieldType.Integer)
                     && !_fieldType.Equals(SPFieldType.Currency)
@@ -97,22 +97,22 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
             // An int never has a decimal separator, so the shortening below does not take effect
             // for this type.
-            string valueToBeParsed = Value.Value.ToString(nfi);
+            string formattedValue = Value.Value.ToString(nfi);
             
             // no ".ToString(\"F\", nfi)", use '.ToString(nfi)' for parsing locale double values.
 
-            if (!valueToBeParsed.ToLower().Contains("e+"))
+            if (!formattedValue.ToLower().Contains("e+"))
             {
-                if (valueToBeParsed.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
+                if (formattedValue.Length >= Constants.MAXIMUM_DIGITS_FLOAT)
                 {
-                    if (valueToBeParsed.Contains(Constants.NumberSeparatorPoint) || valueToBeParsed.Contains(Constants.NumberSeparatorComma))
+                    if (formattedValue.Contains(Constants.NumberSeparatorPoint) || formattedValue.Contains(Constants.NumberSeparatorComma))
                     {
-                        valueToBeParsed = valueToBeParsed.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
+                        formattedValue = formattedValue.Substring(0, Constants.MAXIMUM_DIGITS_FLOAT);
                     }
                 }
             }
 
-            return string.Format(SET_VAR_FORMAT, internalFieldName, valueToBeParsed);
+            return string.Format(SET_VAR_FORMAT, internalFieldName, formattedValue);
         }
 
         /// <summary>
@@ -130,10 +130,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         }
 
         /// <summary>
-        /// Gets the _value that this instance represents
+        /// Gets the value that this instance represents
         /// </summary>
         /// <value>
-        /// The _value that this instance represents
+        /// The value that this instance represents
         /// </value>
         public int? Value
         {
@@ -172,7 +172,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 case SPFieldType.Boolean:
                     return CompareBoolean(field, rawValue);
                 case SPFieldType.Currency:
-                    return CompareCurreny(field, rawValue);
+                    return CompareCurrency(field, rawValue);
                 case SPFieldType.Lookup:
                     return CompareLookup(rawValue);
                 default: // on any other field types, try to compare text
@@ -181,9 +181,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         }
 
         /// <summary>
-        /// Gets the culture invariant _value.
+        /// Gets the culture invariant value.
         /// </summary>
-        /// <param name="value">The _value.</param>
+        /// <param name="value">The value.</param>
         private void GetValueCultureInvariant(object value)
         {
             NumberFormatInfo nfi = (NumberFormatInfo)_cultureInfo.NumberFormat.Clone();
@@ -240,7 +240,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             return (rawValue.ToString() == Value.ToString());
         }
 
-        private bool CompareCurreny(SPField field, object rawValue)
+        private bool CompareCurrency(SPField field, object rawValue)
         {
             // convert and check value
             SPFieldCurrency fieldAsCurrency = field as SPFieldCurrency;
@@ -278,8 +278,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 return false;
 
             // Any non-zero value counts as true.
-            bool valueToCompareWithTo = Convert.ToBoolean(Value.Value);
-            return Convert.ToBoolean(rawValue).Equals(valueToCompareWithTo);
+            bool valueAsBool = Convert.ToBoolean(Value.Value);
+            return Convert.ToBoolean(rawValue).Equals(valueAsBool);
         }
 
         private bool CompareKeyLookupValue(SPField field, SPListItem item)
@@ -303,12 +303,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 SPList lookupTable = web.Lists[new Guid(sLookupListGuid)];
                 string sValue = string.Empty;
                 SPListItemCollection spListItemCollection = lookupTable.Items;
-                // Iterate through the _Items of the lookup table
+                // Iterate through the items of the lookup table
                 foreach (SPListItem li in spListItemCollection)
                 {
-                    // Temporaly _value for checken
+                    // Temporaly value for checken
                     string tmpStrCheck = li[new Guid(sLookupKeyGuid)] != null ? li[new Guid(sLookupKeyGuid)].ToString() : string.Empty;
-                    // check if it's the same as the copared _value
+                    // check if it's the same as the copared value
                     if (tmpStrCheck.Equals(Value.ToString()))
                     {
                         sValue = (li[new Guid(sLookupDispGuid)] as string);

@@ -10,7 +10,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
     {
         public override string GetBatchSetVarNode(string internalFieldName)
         {
-            return string.Format(SET_VAR_FORMAT, internalFieldName, string.Empty);;
+            return string.Format(SET_VAR_FORMAT, internalFieldName, string.Empty);
         }
 
         public override void EnforceTypeChange()

@@ -18,10 +18,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
         #region Properties
 
         /// <summary>
-        /// Gets the Db _value that this instance represents
+        /// Gets the Db value that this instance represents
         /// </summary>
         /// <value>
-        /// The Db _value that this instance represents
+        /// The Db value that this instance represents
         /// </value>
         public string DbValue
         {
@@ -42,7 +42,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
 
         #region Members
         /// <summary>
-        /// Holds the _value that this instance represents
+        /// Holds the value that this instance represents
         /// </summary>
         private readonly string _value = string.Empty;
         private SPFieldType _fieldType = SPFieldType.Text;
@@ -147,7 +147,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                     return CompareURL(rawValue);
                 case SPFieldType.User: 
                     return CompareUser(field, item, rawValue);
-                default: // on any other field types, we should still be able to compare the _value as text
+                default: // on any other field types, we should still be able to compare the value as text
                     return (rawValue.ToString() == DbValue);
             }
         }
@@ -277,10 +277,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             }
 
             var spLookupFieldValue = new SPFieldLookupValue(rawValue.ToString());
-            string stringVal = spLookupFieldValue.LookupValue;
-            string intVal = spLookupFieldValue.LookupId.ToString();
+            string lookupText = spLookupFieldValue.LookupValue;
+            string lookupIdText = spLookupFieldValue.LookupId.ToString();
             // Single lookups accept the display text, the id, or the full "id;#text" form.
-            return (stringVal.Equals(DbValue) || intVal.Equals(DbValue) || rawValue.ToString().Equals(DbValue));
+            return (lookupText.Equals(DbValue) || lookupIdText.Equals(DbValue) || rawValue.ToString().Equals(DbValue));
         }
 
         private bool CompareBoolean(SPField field, object rawValue)
@@ -366,9 +366,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
             if (fieldAsDateTime.DisplayFormat == SPDateTimeFieldFormatType.DateOnly)
             {
                 // Datetime is DATE
-                string backdoorString = dbDateTime.ToShortDateString();
+                string dbDateString = dbDateTime.ToShortDateString();
                 string currentString = compareDateTime.ToShortDateString();
-                return backdoorString.Equals(currentString);
+                return dbDateString.Equals(currentString);
             }
             
             // Both sides are formatted the same way, so the same date in another text form
@@ -439,12 +439,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataConversion.FieldTypes
                 SPList lookupTable = web.Lists[new Guid(sLookupListGuid)];
                 string sValue = string.Empty;
                 SPListItemCollection spListItemCollection = lookupTable.Items;
-                // Iterate through the _Items of the lookup table
+                // Iterate through the items of the lookup table
                 foreach (SPListItem li in spListItemCollection)
                 {
-                    // Temporaly _value for checken
+                    // Temporaly value for checken
                     string tmpStrCheck = li[new Guid(sLookupKeyGuid)] != null ? li[new Guid(sLookupKeyGuid)].ToString() : string.Empty;
-                    // check if it's the same as the copared _value
+                    // check if it's the same as the copared value
                     if (tmpStrCheck.Equals(DbValue.ToString()))
                     {
                         sValue = (li[new Guid(sLookupDispGuid)] as string);
