@@ -413,12 +413,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         private void PerformAddSync(DataTable sourceTable, SPItemEventDataCollection eventDataCollection, SPListItem item, IEnumerable<string> primaryKeys)
         {
             Logger.LogMessage(LogCategory.WriteBack, "Logic.PerformAddSync...");
-            DataRow nRow = sourceTable.NewRow();
+            DataRow newRow = sourceTable.NewRow();
             List<string> primaryKeysCaseSensitive = GetPrimaryKeysCaseSensitive(item, primaryKeys);
             ProvideAutomaticPrimaryKey(eventDataCollection, primaryKeysCaseSensitive);
             // set values
-            MapDataToDataRow(nRow, eventDataCollection, item, sourceTable);
-            sourceTable.Rows.Add(nRow);
+            MapDataToDataRow(newRow, eventDataCollection, item, sourceTable);
+            sourceTable.Rows.Add(newRow);
         }
 
         /// <summary>
@@ -942,7 +942,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         {
                             var list = web.Lists.GetList(new Guid(item.ListId), true);
                             EventBinding.DeleteSyncEventReceivers(web, list);
-                            EventBinding.DeleteWorkflowActicationEventReceivers(web, list);
+                            EventBinding.DeleteWorkflowActivationEventReceivers(web, list);
 
                             // A short pause between removing and re-adding the receivers on each
                             // list.
@@ -1222,7 +1222,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         public static void CleanUpFailedConfigLists(SPWeb web)
         {
 
-            var posibleBrokenLists = new List<Guid>();
+            var possibleBrokenLists = new List<Guid>();
 
             // Collects ids first and deletes afterwards, because deleting while enumerating
             // web.Lists would break the loop.
@@ -1234,16 +1234,16 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 // which are not the real configuration list.
                 if (!bdlcConfig && list.DefaultViewUrl.Contains(Constants.BDLC_CONFIGURATION_LIST_INTERNALNAME))
                 {
-                    posibleBrokenLists.Add(list.ID);
+                    possibleBrokenLists.Add(list.ID);
                     // prevents any doubts that deletion is not authorized
                     list.AllowDeletion = true;
                     list.Update();
                 }
             }
 
-            foreach (var posibleBrokenListId in posibleBrokenLists)
+            foreach (var possibleBrokenListId in possibleBrokenLists)
             {
-                web.Lists.Delete(posibleBrokenListId);
+                web.Lists.Delete(possibleBrokenListId);
             }
         }
 

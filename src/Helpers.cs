@@ -193,7 +193,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         {
             // Splits a stored key string into trimmed column names. Null, empty or whitespace
             // input returns an empty array instead of throwing.
-            Syrilix.SharePoint.UI.Administration.Lists.Logging.Logger.LogMessage(Syrilix.SharePoint.UI.Administration.Lists.Logging.LogCategory.WriteBack, "Helpers.GetPrimaryKeys...", TraceSeverity.Verbose);
+            Logger.LogMessage(LogCategory.WriteBack, "Helpers.GetPrimaryKeys...", TraceSeverity.Verbose);
 
             if (string.IsNullOrEmpty(primaryKey) || primaryKey.Trim().Equals(string.Empty))
             {
@@ -374,19 +374,19 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// </summary>
         internal static SPField GetSpFieldCaseInsensitive(SPListItem item, string internalFieldNameToCompare)
         {
-            string lowerRightString = internalFieldNameToCompare.Trim().ToLower();
+            string loweredFieldName = internalFieldNameToCompare.Trim().ToLower();
 
             Dictionary<string, string> fieldsAsLoweredStrings = new Dictionary<string, string>();
-            foreach (SPField leftField in item.Fields)
+            foreach (SPField field in item.Fields)
             {
-                fieldsAsLoweredStrings.Add(leftField.InternalName.Trim().ToLower(), leftField.InternalName);
+                fieldsAsLoweredStrings.Add(field.InternalName.Trim().ToLower(), field.InternalName);
             }
 
-            if (!fieldsAsLoweredStrings.ContainsKey(lowerRightString))
+            if (!fieldsAsLoweredStrings.ContainsKey(loweredFieldName))
             {
                 throw new FieldMappingException("FieldNotFound");
             }
-            return item.Fields.GetFieldByInternalName(fieldsAsLoweredStrings[lowerRightString]);
+            return item.Fields.GetFieldByInternalName(fieldsAsLoweredStrings[loweredFieldName]);
         }
 
         /// <summary>
@@ -395,22 +395,22 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// </summary>
         internal static SPField GetSpFieldCaseInsensitive(SPList list, string internalFieldNameToCompare)
         {
-            string lowerRightString = internalFieldNameToCompare.Trim().ToLower();
+            string loweredFieldName = internalFieldNameToCompare.Trim().ToLower();
             Dictionary<string, SPField> fieldsAsLoweredStrings = new Dictionary<string, SPField>();
             var fields = list.Fields;
-            foreach (SPField leftField in fields)
+            foreach (SPField field in fields)
             {
-                if (!fieldsAsLoweredStrings.ContainsKey(leftField.InternalName.Trim().ToLower()))
+                if (!fieldsAsLoweredStrings.ContainsKey(field.InternalName.Trim().ToLower()))
                 {
-                    fieldsAsLoweredStrings.Add(leftField.InternalName.Trim().ToLower(), leftField);
+                    fieldsAsLoweredStrings.Add(field.InternalName.Trim().ToLower(), field);
                 }
             }
 
-            if (!fieldsAsLoweredStrings.ContainsKey(lowerRightString))
+            if (!fieldsAsLoweredStrings.ContainsKey(loweredFieldName))
             {
                 return null;
             }
-            return fieldsAsLoweredStrings[lowerRightString];
+            return fieldsAsLoweredStrings[loweredFieldName];
         }
 
         internal static string ExtractDateTimeAsFormattedString(object listItemObject)
@@ -427,7 +427,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             // The cast assumes the field is a number field. No-decimal fields are rounded to Int32
             // with invariant formatting, and a null value gives "0". Other values are formatted as
             // doubles using the current culture, and null gives NaN.
-            if (((SPFieldNumber)(object)field).DisplayFormat.Equals(SPNumberFormatTypes.NoDecimal))
+            if (((SPFieldNumber)field).DisplayFormat.Equals(SPNumberFormatTypes.NoDecimal))
             {
                 return Convert.ToInt32(objectToConvert).ToString(CultureInfo.InvariantCulture);
             }
@@ -568,7 +568,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 case SPFieldType.Number:
                     // No-decimal numbers are read as int first. On OverflowException they fall
                     // back to a big integer, so values beyond the Int32 range still map.
-                    if (((SPFieldNumber)(object)currentField).DisplayFormat.Equals(SPNumberFormatTypes.NoDecimal))
+                    if (((SPFieldNumber)currentField).DisplayFormat.Equals(SPNumberFormatTypes.NoDecimal))
                     {
                         try
                         {
@@ -608,18 +608,18 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 string internalFieldName = field.InternalName;
                 for (int j = 0; j < primaryKeys.Length; j++)
                 {
-                    string decodedInternalKey = GetInternalFieldNameByDbColumnName(primaryKeys[j]);
-                    string prefixedDecodedInternalKey = Constants.INTERNAL_NAME_PREFIX + decodedInternalKey;
+                    string encodedInternalKey = GetInternalFieldNameByDbColumnName(primaryKeys[j]);
+                    string prefixedEncodedInternalKey = Constants.INTERNAL_NAME_PREFIX + encodedInternalKey;
                     // The check passes the encoded name to IsInternalSharePointField, whereas
                     // GetInternalFieldTypeByDbColumnName passes the raw column name. Both the
                     // plain and the prefixed forms are then compared, ignoring case.
-                    if (IsInternalSharePointField(item.ParentList, decodedInternalKey))
+                    if (IsInternalSharePointField(item.ParentList, encodedInternalKey))
                     {
-                        decodedInternalKey = prefixedDecodedInternalKey;
+                        encodedInternalKey = prefixedEncodedInternalKey;
                     }
 
-                    if (decodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase) ||
-                        prefixedDecodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase))
+                    if (encodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase) ||
+                        prefixedEncodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase))
                     {
                         BDLCField keyField = GetBDLCFieldByListItemField(item, internalFieldName, (int)language);
                         // A key whose formatted value is empty counts as missing and throws
@@ -644,8 +644,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// <returns></returns>
         internal static object[] GetPrimaryKeyValuesFromSharePoint(SPListItem listItem, List<BdlcColumn> columns, string[] primaryKeys)
         {
-            Syrilix.SharePoint.UI.Administration.Lists.Logging.Logger.LogMessage(
-                Syrilix.SharePoint.UI.Administration.Lists.Logging.LogCategory.WriteBack,
+            Logger.LogMessage(
+                LogCategory.WriteBack,
                 "Helper.GetPrimaryKeyValuesFromSharePoint...",
                 TraceSeverity.Verbose);
 
@@ -678,8 +678,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// <returns>Returns the value of the key as object array</returns>
         internal static object[] GetPrimaryKeyValueFromSpListItemForSync(SPListItem item, string[] primaryKeys, uint language)
         {
-            Syrilix.SharePoint.UI.Administration.Lists.Logging.Logger.LogMessage(
-                Syrilix.SharePoint.UI.Administration.Lists.Logging.LogCategory.WriteBack,
+            Logger.LogMessage(
+                LogCategory.WriteBack,
                 "Helper.GetPrimaryKeyValueFromSPListItemForSync...",
                 TraceSeverity.Verbose);
             try
@@ -693,18 +693,18 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                     for (int j = 0; j < primaryKeys.Length; j++)
                     {
                         //decode dataname
-                        string decedeInternalKey = GetInternalFieldNameByDbColumnName(primaryKeys[j]);                        
-                        string prefixedDecodedInternalKey = Constants.INTERNAL_NAME_PREFIX + decedeInternalKey;
+                        string encodedInternalKey = GetInternalFieldNameByDbColumnName(primaryKeys[j]);                        
+                        string prefixedEncodedInternalKey = Constants.INTERNAL_NAME_PREFIX + encodedInternalKey;
                         //prefix it again
                         //could be builtin field
-                        if (Helpers.IsInternalSharePointField(item.ParentList, decedeInternalKey))
+                        if (Helpers.IsInternalSharePointField(item.ParentList, encodedInternalKey))
                         {
-                            decedeInternalKey = prefixedDecodedInternalKey;
+                            encodedInternalKey = prefixedEncodedInternalKey;
                         }
 
                         //check if the decoded key equals the internalized key
-                        if (decedeInternalKey.Equals( internalFieldName, StringComparison.InvariantCultureIgnoreCase) ||
-                            prefixedDecodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase))
+                        if (encodedInternalKey.Equals( internalFieldName, StringComparison.InvariantCultureIgnoreCase) ||
+                            prefixedEncodedInternalKey.Equals(internalFieldName, StringComparison.InvariantCultureIgnoreCase))
                         {
                             // Raw values are returned, not BDLCField wrappers. Every failure,
                             // including the missing-key SPException, is logged and rewrapped as a
@@ -721,8 +721,8 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             }
             catch (Exception ex)
             {
-                Syrilix.SharePoint.UI.Administration.Lists.Logging.Logger.LogError(
-                    Syrilix.SharePoint.UI.Administration.Lists.Logging.LogCategory.Internal,
+                Logger.LogError(
+                    LogCategory.Internal,
                     "Error in Helper.GetPrimaryKeyValueFromSPListItemForSync " + ExceptionMessage.GetUserFriendly(ex), ex);
                 throw new Exception("(L2) Unable to retrieve PrimaryKey values from ListItem", ex);
             }
@@ -808,8 +808,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         internal static string BuildEmailSubject(BdlcConfigurationListItem item)
         {
             var pattern = !string.IsNullOrEmpty(item.EmailSubject) ? item.EmailSubject : GetResource(Constants.PATTERN_ERROR_EMAILSUBJECT);
-            var returnvalue = pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList != null ? item.LinkToList.Description : item.ListId);
-            return returnvalue;
+            return pattern.Replace(Constants.PLACEHOLDER_ERROR_LISTNAME, item.LinkToList != null ? item.LinkToList.Description : item.ListId);
         }
 
         internal static bool SendEmail(SPWeb web, BdlcConfigurationListItem item, string error)
@@ -825,10 +824,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 var body = BuildEmailText(item, error);
                 // The message is sent as HTML. Send failures and exceptions return false and never
                 // propagate.
-                var returntvalue = Microsoft.SharePoint.Utilities.SPUtility.SendEmail(web, true, true, item.EmailAddress, subject, body);
+                var mailSent = Microsoft.SharePoint.Utilities.SPUtility.SendEmail(web, true, true, item.EmailAddress, subject, body);
 
-                Logger.LogMessage(LogCategory.Internal, !returntvalue ? "Unable to send error notification" : "Error notification sent");
-                return returntvalue;
+                Logger.LogMessage(LogCategory.Internal, !mailSent ? "Unable to send error notification" : "Error notification sent");
+                return mailSent;
             }
             catch (Exception ex)
             {
@@ -909,7 +908,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 }
                 catch (FieldMappingException e)
                 {
-                    Logger.LogError(LogCategory.WriteBack, "Error in Helpers.GetChangedProperties FieldMappingException:" + Syrilix.SharePoint.UI.Administration.Lists.Exceptions.ExceptionMessage.GetUserFriendly(e), e);
+                    Logger.LogError(LogCategory.WriteBack, "Error in Helpers.GetChangedProperties FieldMappingException:" + ExceptionMessage.GetUserFriendly(e), e);
                     throw;
                 }
                 catch (Exception ex)
@@ -1005,14 +1004,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         {
             // The BSTR holds the plain text in unmanaged memory, so it is freed in finally even
             // when the conversion throws.
-            IntPtr result = Marshal.SecureStringToBSTR(source);
+            IntPtr bstr = Marshal.SecureStringToBSTR(source);
             try
             {
-                return Marshal.PtrToStringBSTR(result);
+                return Marshal.PtrToStringBSTR(bstr);
             }
             finally
             {
-                Marshal.FreeBSTR(result);
+                Marshal.FreeBSTR(bstr);
             }
         }
     }
