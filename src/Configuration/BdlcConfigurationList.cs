@@ -249,7 +249,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Configuration
                     field = _list.Fields.GetFieldByInternalName(fieldName);
                     // Default timeout value of 30, stored as text as SharePoint field defaults
                     // require.
-                    field.DefaultValue = "30";
+                    field.DefaultValue = Constants.TIMEOUT_DEFAULT.ToString();
                     field.Title = Helpers.GetResource(Constants.BDLC_FIELD_TIMEOUT_DISPLAYNAME);
                     field.Update(true);
                     updateList = true;

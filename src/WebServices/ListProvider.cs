@@ -136,16 +136,16 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
             {
                 // A value may itself contain '=', so the parts after the first are joined back
                 // together below; for example "pwd=a=b" gives "a=b".
-                var @splittedValue = connValue.Split('=');
-                if (@splittedValue.Length > 1)
+                var splittedValue = connValue.Split('=');
+                if (splittedValue.Length > 1)
                 {
-                    string theKey = @splittedValue[0].ToLower().Trim();
-                    string theValue = @splittedValue[1].Trim();
-                    if (@splittedValue.Length > 2)
+                    string theKey = splittedValue[0].ToLower().Trim();
+                    string theValue = splittedValue[1].Trim();
+                    if (splittedValue.Length > 2)
                     {
-                        for(int i = 2; i < @splittedValue.Length; i++)
+                        for(int i = 2; i < splittedValue.Length; i++)
                         {
-                            theValue += "=" + @splittedValue[i];
+                            theValue += "=" + splittedValue[i];
                         }
                     }
                     switch (theKey)
@@ -311,15 +311,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                        
             // A row limit of exactly 1 returns only the view's column layout with no rows, so
             // callers get no item data in this case.
-            if (RowLimit == 1)
+            if (RowLimit == (uint)DataLayer.NumberOfData.Validation)
             {
                 // this must be a querytype "single Id" which will be triggered by Business 
                 // Data Catalog in examplorer mode
                 return GetViewSchema();
             }
 
-            var tmpData = GetDataTable();
-            return tmpData;
+            return GetDataTable();
         }
 
         private DataTable GetViewSchema()
@@ -337,8 +336,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
         /// <returns></returns>
         private XmlNode GetListInfo()
         {
-            XmlNode theList = _service.GetListCollection();
-            return theList;
+            return _service.GetListCollection();
         }
 
 
@@ -412,7 +410,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
             XmlDocument xmlDoc = new System.Xml.XmlDocument();
             string webId = null;
             // Zero means no limit, and it is sent as null so the server default applies.
-            string rowLimit = (RowLimit == 0 ? null : RowLimit.ToString());
+            string rowLimit = (RowLimit == (uint)DataLayer.NumberOfData.All ? null : RowLimit.ToString());
             string viewName = ViewName;
             
             // The Query element in the parameters is similiar to the 'where' clause in SQL queries. Also, the Query allows you to set the sort direction of the query.
@@ -476,11 +474,11 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                             nsMgr = new XmlNamespaceManager(xmlDoc.NameTable);
                             nsMgr.AddNamespace("rs", "urn:schemas-microsoft-com:rowset");
                         }
-                        XmlNode innerItems = tmpNode.SelectSingleNode("descendant::rs:data", nsMgr);
-                        XmlNode responseNodeClone = responseNode.SelectSingleNode("descendant::rs:data", nsMgr);
+                        XmlNode pageData = tmpNode.SelectSingleNode("descendant::rs:data", nsMgr);
+                        XmlNode responseData = responseNode.SelectSingleNode("descendant::rs:data", nsMgr);
                         // Rows from later pages are appended into the first page's rs:data node,
                         // so the first response holds every row.
-                        responseNodeClone.InnerXml += innerItems.InnerXml;
+                        responseData.InnerXml += pageData.InnerXml;
                     }
                     if (pagingInfo == null) break;
                     // This mutates the caller's queryOptions element, so a reused element keeps
@@ -489,10 +487,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                 }
                 return responseNode;
             }
-            catch (OutOfMemoryException error1)
+            catch (OutOfMemoryException error)
             {
                 string message = @"Out of memory exception was thrown while reading data from SharePoint Lists Webservice";
-                Logger.LogError(LogCategory.Update, message, error1);
+                Logger.LogError(LogCategory.Update, message, error);
             }
             catch (Exception error)
             {
@@ -548,10 +546,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
                 }
                 return responseTable;
             }
-            catch (OutOfMemoryException error1)
+            catch (OutOfMemoryException error)
             {
                 string message = @"Out of memory exception was thrown while reading data from SharePoint Lists Webservice";
-                Logger.LogError(LogCategory.Update, message, error1);
+                Logger.LogError(LogCategory.Update, message, error);
             }
             catch (Exception error)
             {
@@ -600,7 +598,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.WebServices
             // Field schemata are reloaded from the server on every call, which costs one GetList
             // request for each page.
             GetFieldSchemata();
-            var columnsToRemove = tmpData.Columns.Cast<DataColumn>().Where(@dataColumn => !FieldSchemata.ContainsKey(@dataColumn.ColumnName)).ToList();
+            var columnsToRemove = tmpData.Columns.Cast<DataColumn>().Where(dataColumn => !FieldSchemata.ContainsKey(dataColumn.ColumnName)).ToList();
             // Relations and constraints from the DataSet read are cleared first, because a column
             // they reference cannot be removed.
             tmpData.ChildRelations.Clear();
