@@ -22,9 +22,9 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             // detected by its full class name.
             SPEventReceiverDefinitionCollection eventlist = web.EventReceivers;
 
-            foreach (SPEventReceiverDefinition test in eventlist)
+            foreach (SPEventReceiverDefinition definition in eventlist)
             {
-                if (test.Class.Equals(typeof(BdlcConfigurationListCleanUpWebDeleting).ToString()))
+                if (definition.Class.Equals(typeof(BdlcConfigurationListCleanUpWebDeleting).ToString()))
                 {
                     return;
                 }
@@ -93,7 +93,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
         /// </summary>
         /// <param name="web">Web context</param>
         /// <param name="list">List to bind</param>
-        internal static void DeleteWorkflowActicationEventReceivers(SPWeb web, SPList list)
+        internal static void DeleteWorkflowActivationEventReceivers(SPWeb web, SPList list)
         {
             // This removes the ItemAdded, ItemUpdated and ItemDeleted bindings by name, leaving
             // the synchronous write-back bindings in place.

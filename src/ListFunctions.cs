@@ -21,7 +21,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             foreach (SPListItem spListItem in list.Items)
                 itemIds.Add(spListItem.ID);
 
-            Syrilix.SharePoint.UI.Administration.Lists.Batch.BatchLogic batchLogic = new BatchLogic(list);
+            BatchLogic batchLogic = new BatchLogic(list);
             batchLogic.ProcessBatchDeleteItems(itemIds, list.ID);
             batchLogic.Execute();
         }
@@ -40,15 +40,15 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             {
                 // NECESSARY CODE for renaming column "id" as it will happen to bind the default ID-Column of the List giving the handling
                 //  that it will come up not to be empty and thus red/yellow colored in the "All Items"-View
-                string trpPrefix = kvp.Key;
+                string fieldName = kvp.Key;
 
                 if (kvp.Key.Equals("id", StringComparison.InvariantCultureIgnoreCase) ||
                     kvp.Key.Equals("created", StringComparison.InvariantCultureIgnoreCase) ||
                     kvp.Key.Equals("modified", StringComparison.InvariantCultureIgnoreCase) ||
                     kvp.Key.Equals("author", StringComparison.InvariantCultureIgnoreCase))
-                    trpPrefix = Constants.FIELD_INTERNAL_NAME_PREFIX + kvp.Key;
+                    fieldName = Constants.FIELD_INTERNAL_NAME_PREFIX + kvp.Key;
 
-                if (dbDataTable.Columns.Contains(kvp.Key) && !list.Fields.ContainsField(trpPrefix))
+                if (dbDataTable.Columns.Contains(kvp.Key) && !list.Fields.ContainsField(fieldName))
                 {
                     FieldSchema fieldSchema = kvp.Value;
 
@@ -59,7 +59,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                         fieldSchema.FieldType = SPFieldType.Text;
 
 
-                    SPField field = list.Fields.CreateNewField(fieldSchema.FieldType.ToString(), trpPrefix);
+                    SPField field = list.Fields.CreateNewField(fieldSchema.FieldType.ToString(), fieldName);
                     string internalName = list.Fields.Add(field);
                     field = list.Fields.GetFieldByInternalName(internalName);
 

@@ -36,14 +36,14 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
             // that site's rights.
             using (SPSite site = ElevatedSite.GetElevatedSite(web.Site))
                 {
-                SPWeb tmpWeb = site.OpenWeb(web.ID);
-                SPList tmpList = tmpWeb.Lists[item.ParentList.ID];
+                SPWeb elevatedWeb = site.OpenWeb(web.ID);
+                SPList elevatedList = elevatedWeb.Lists[item.ParentList.ID];
                 // get the current item under proper conditions
-                SPListItem tmpItem = tmpList.GetItemById(item.ID);
+                SPListItem elevatedItem = elevatedList.GetItemById(item.ID);
 
                 // get all the associated declarative workflows ...
                 var workflowAssociations = new List<Guid>();
-                SPWorkflowAssociationCollection associations = tmpList.WorkflowAssociations;
+                SPWorkflowAssociationCollection associations = elevatedList.WorkflowAssociations;
                 foreach (SPWorkflowAssociation association in associations)
 		        {
 			        if (!association.IsDeclarative)
@@ -70,16 +70,16 @@ namespace Syrilix.SharePoint.UI.Administration.Lists
                 // start the declarative workflows
                 foreach (Guid workflowId in workflowAssociations)
                 {
-                    SPWorkflowAssociation currentWorkflowAssociation = tmpList.WorkflowAssociations[workflowId];
+                    SPWorkflowAssociation currentWorkflowAssociation = elevatedList.WorkflowAssociations[workflowId];
                     Logger.LogMessage(LogCategory.WriteBack, "Starting Workflow ...", TraceSeverity.Medium);
-                    site.WorkflowManager.StartWorkflow(tmpItem, currentWorkflowAssociation, currentWorkflowAssociation.AssociationData);
+                    site.WorkflowManager.StartWorkflow(elevatedItem, currentWorkflowAssociation, currentWorkflowAssociation.AssociationData);
                     Logger.LogMessage(LogCategory.WriteBack, "Starting Workflow ... DONE!", TraceSeverity.Medium);
                 }
                 Logger.LogMessage(LogCategory.WriteBack, "Checking if a declarative workflow could be started... DONE!", TraceSeverity.Medium);
 
                 // The web from OpenWeb is disposed explicitly. An exception before this line skips
                 // the dispose.
-                tmpWeb.Dispose();
+                elevatedWeb.Dispose();
             }
         }
     }

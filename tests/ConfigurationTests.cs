@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 1: configure a list, as the list settings page does.</summary>
+    /// <summary>Configure a list, as the list settings page does.</summary>
     public class ConfigurationTests
     {
         [Fact]
@@ -50,7 +50,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 16: licence and version.</summary>
+    /// <summary>Licence and version.</summary>
     public class LicenseTests
     {
         [Fact]

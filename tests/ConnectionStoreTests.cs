@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 12: connection strings kept in the web application's web.config or in the Secure Store.</summary>
+    /// <summary>Connection strings kept in the web application's web.config or in the Secure Store.</summary>
     public class ConnectionStoreTests
     {
         private static readonly Lazy<WebApplicationDomain> WebApplication = new Lazy<WebApplicationDomain>(WebApplicationDomain.Create);

@@ -55,7 +55,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 2: check a data source, as the settings page's validate buttons do.</summary>
+    /// <summary>Check a data source, as the settings page's validate buttons do.</summary>
     public class DataSourceCheckTests
     {
         [Fact]
@@ -105,7 +105,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 3: create the list structure from the source's columns.</summary>
+    /// <summary>Create the list structure from the source's columns.</summary>
     public class StructureTests
     {
         [Fact]
@@ -154,7 +154,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 4: preview the field mapping, as the mapping preview page shows it.</summary>
+    /// <summary>Preview the field mapping, as the mapping preview page shows it.</summary>
     public class MappingPreviewTests
     {
         private static DataTable Preview(SPWeb web, SPList list, Source source, out bool failed)
@@ -209,7 +209,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 17: typed copy of a source table.</summary>
+    /// <summary>Typed copy of a source table.</summary>
     public class DataConverterTests
     {
         /// <summary>Field schemata by internal name, as the list provider reads them from a Fields element.</summary>

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 13: a list of a remote SharePoint site, read through its Lists web service, as data source.</summary>
+    /// <summary>A list of a remote SharePoint site, read through its Lists web service, as data source.</summary>
     public class ListProviderTests : IDisposable
     {
         private static readonly string Provider = Constants.BDLC_PROVIDERS_SHAREPOINTLISTPROVIDER_VALUE;

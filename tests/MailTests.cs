@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 14: the error mail of a failed background update.</summary>
+    /// <summary>The error mail of a failed background update.</summary>
     public class MailTests
     {
         private static SPList FailingList(SPSite site, string email)

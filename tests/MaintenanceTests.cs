@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 11: unlock, remove and repair the configuration.</summary>
+    /// <summary>Unlock, remove and repair the configuration.</summary>
     public class MaintenanceTests
     {
         private static SPList ConfiguredList(SPWeb web, string title, bool locked)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 8: the receivers the settings page binds and repairs.</summary>
+    /// <summary>The receivers the settings page binds and repairs.</summary>
     public class ReceiverBindingTests
     {
         private static List<SPEventReceiverType> Bound(SPEventReceiverDefinitionCollection receivers, Type receiverClass)
@@ -116,7 +116,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 9: declarative workflows started after an add or a change by the system account.</summary>
+    /// <summary>Declarative workflows started after an add or a change by the system account.</summary>
     public class WorkflowActivationTests
     {
         [Fact]
@@ -164,7 +164,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 10: the configuration list cleaned up when a sub web is deleted.</summary>
+    /// <summary>The configuration list cleaned up when a sub web is deleted.</summary>
     public class WebDeletingTests
     {
         [Fact]

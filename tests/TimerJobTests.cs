@@ -90,7 +90,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 6: the background update, started as SharePoint's timer service starts it.</summary>
+    /// <summary>The background update, started as SharePoint's timer service starts it.</summary>
     public class TimerJobTests
     {
         [Fact]

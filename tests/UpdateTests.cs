@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 5: update a list now, as the update page does.</summary>
+    /// <summary>Update a list now, as the update page does.</summary>
     public class UpdateTests
     {
         private static BusinessDataListConnectorLogic Configured(SPWeb web, SPList list, Source source)
@@ -148,7 +148,7 @@ namespace Tests
         }
     }
 
-    /// <summary>Job 15: the update menu action on a list view web part.</summary>
+    /// <summary>The update menu action on a list view web part.</summary>
     public class UpdateActionTests
     {
         private static MenuItemTemplate ActionOn(SPList list)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 7: list edits written back to the source by the write-back receivers.</summary>
+    /// <summary>List edits written back to the source by the write-back receivers.</summary>
     public class WriteBackTests
     {
         [Fact]

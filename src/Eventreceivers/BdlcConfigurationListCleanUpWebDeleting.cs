@@ -35,9 +35,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                 return;
             }
             // web.Site and its RootWeb belong to the event's web, so they are not disposed here.
-            SPSite parentsite = web.Site;
-            SPWeb root = parentsite.RootWeb;
-            using (BdlcConfigurationList configlist = new BdlcConfigurationList(root))
+            using (BdlcConfigurationList configlist = new BdlcConfigurationList(web.Site.RootWeb))
             {
                 // The list is initialized before any read so that GetAllItems works on a
                 // usable list.

@@ -108,23 +108,23 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
 
                 // while un-checkout a document library item a new document version is created. The item: properties.ListItem.Url doesnt ends with a .xsn-file or a wrong folder will be ignored
                 // while un-checkout, the SharePoint API provides a ItemAdding event and if it is a .xsn-file the synchronization is performed.
-                SPList l = properties.Web.Lists[properties.ListId];
+                SPList list = properties.Web.Lists[properties.ListId];
                 // Synchronization runs when there is no BeforeUrl, when BeforeUrl points at the
                 // list root folder, or when the file is not a .xsn file. So .xsn files outside the
                 // root folder are not written back on add.
                 if (string.IsNullOrEmpty(properties.BeforeUrl) ||
-                    properties.BeforeUrl.EndsWith(l.RootFolder.Name) ||
+                    properties.BeforeUrl.EndsWith(list.RootFolder.Name) ||
                     !properties.BeforeUrl.EndsWith(".xsn", StringComparison.InvariantCultureIgnoreCase))
                 {
                     // An empty result means success. Any other text is the error to show, and it
                     // cancels the add.
-                    string tempresult = StartSynchronization(properties, SynchronisationType.Add);
-                    if (!string.IsNullOrEmpty(tempresult))
+                    string syncError = StartSynchronization(properties, SynchronisationType.Add);
+                    if (!string.IsNullOrEmpty(syncError))
                     {
-                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemAdding: {0}", tempresult), TraceSeverity.Unexpected);
+                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemAdding: {0}", syncError), TraceSeverity.Unexpected);
                         properties.Status = SPEventReceiverStatus.CancelWithError;
                         properties.Cancel = true; // !important, otherwise the error isn't displayed
-                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Insert': {0}", tempresult);
+                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Insert': {0}", syncError);
                     }
                 }
             }
@@ -159,13 +159,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                 // delete simply proceeds.
                 if (properties != null && properties.ListItem != null)
                 {
-                    string tempresult = StartSynchronization(properties, SynchronisationType.Delete);
-                    if (!String.IsNullOrEmpty(tempresult))
+                    string syncError = StartSynchronization(properties, SynchronisationType.Delete);
+                    if (!String.IsNullOrEmpty(syncError))
                     {
-                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemDeleting: {0}", tempresult), TraceSeverity.Unexpected);
+                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemDeleting: {0}", syncError), TraceSeverity.Unexpected);
                         properties.Status = SPEventReceiverStatus.CancelWithError;
                         properties.Cancel = true; // !important, otherwise the error isn't displayed
-                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Delete': {0}", tempresult);
+                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Delete': {0}", syncError);
                     }
                 }
             }
@@ -195,13 +195,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                 // Without a ListItem the update proceeds without a write-back.
                 if (properties != null && properties.ListItem != null)
                 {
-                    string tempresult = StartSynchronization(properties, SynchronisationType.Update);
-                    if (!String.IsNullOrEmpty(tempresult))
+                    string syncError = StartSynchronization(properties, SynchronisationType.Update);
+                    if (!String.IsNullOrEmpty(syncError))
                     {
-                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemUpdating: {0}", tempresult), TraceSeverity.Unexpected);
+                        Logger.LogMessage(LogCategory.WriteBack, string.Format("Error in ItemUpdating: {0}", syncError), TraceSeverity.Unexpected);
                         properties.Status = SPEventReceiverStatus.CancelWithError;
                         properties.Cancel = true; // !important, otherwise the error isn't displayed
-                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Update': {0}", tempresult);
+                        properties.ErrorMessage = String.Format("An error occurred on Write-Back operation 'Update': {0}", syncError);
                     }
                 }
             }
@@ -243,12 +243,12 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                 }
 
                 // necessary for configuration list
-                using (BusinessDataListConnectorLogic lb = new BusinessDataListConnectorLogic())
+                using (BusinessDataListConnectorLogic logic = new BusinessDataListConnectorLogic())
                 {
-                    lb.Init(properties.Web, currentlist);
+                    logic.Init(properties.Web, currentlist);
                     // The new values come from AfterProperties, because ListItem still holds the
                     // old values during "-ing" events.
-                    return lb.Synchronize(
+                    return logic.Synchronize(
                         properties.AfterProperties,
                         synchronisationType,
                         currentitem,
@@ -284,9 +284,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Eventreceivers
                 }
 
                 // properties.Web belongs to the event, so it is not disposed here.
-                SPWeb web = properties.Web;
-                SPListItem item = properties.ListItem;
-                WorkflowActivation.StartDeclarativeWorkflows(web, item, synchronisationType);
+                WorkflowActivation.StartDeclarativeWorkflows(properties.Web, properties.ListItem, synchronisationType);
             }
             catch (Exception exception)
             {

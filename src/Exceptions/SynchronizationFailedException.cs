@@ -4,13 +4,13 @@ using System.Runtime.Serialization;
 namespace Syrilix.SharePoint.UI.Administration.Lists.Exceptions
 {
 	/// <summary>
-	/// The protected constructor lets the exception be deserialized across application domains.
+	/// Signals that a synchronization run could not be completed.
 	/// </summary>
 	[Serializable]
 	public class SynchronizationFailedException : Exception
   {
 	  /// <summary>
-	  /// Signals that a synchronization run could not be completed.
+	  /// The protected constructor lets the exception be deserialized across application domains.
 	  /// </summary>
 	  public SynchronizationFailedException()
 	  {

@@ -14,8 +14,7 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Security
 
             if (bag.ContainsKey(_userTokenKey))
             {
-                var tmpstr = bag[_userTokenKey];
-                if (!DateTime.TryParse(tmpstr, out date))
+                if (!DateTime.TryParse(bag[_userTokenKey], out date))
                     date = DateTime.MinValue;
             }
 
@@ -30,10 +29,10 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.Security
             else
                 bag.Add(_userTokenKey, DateTime.Now.ToString());
 
-            bool old = site.RootWeb.AllowUnsafeUpdates;
+            bool oldAllowUnsafeUpdates = site.RootWeb.AllowUnsafeUpdates;
             site.RootWeb.AllowUnsafeUpdates = true;
             bag.Update();
-            site.RootWeb.AllowUnsafeUpdates = old;
+            site.RootWeb.AllowUnsafeUpdates = oldAllowUnsafeUpdates;
         }
     }
 }
