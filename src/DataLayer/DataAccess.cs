@@ -18,13 +18,13 @@ namespace Syrilix.SharePoint.UI.Administration.Lists.DataLayer
     internal class DataAccess 
     {
         #region attributes
-        /// <summary>
-        /// Culture is stored but not read by any method here.
-        /// </summary>
         private string _connectionString;
         private string _provider;
         private string _statement;
         private string[] _primaryKeys;
+        /// <summary>
+        /// Culture is stored but not read by any method here.
+        /// </summary>
         private CultureInfo _culture;
         private int _timeout;
 
